@@ -1,0 +1,29 @@
+using System;
+using Platform.IO;
+using Platform.Ext;
+
+namespace Platform.Ext
+{
+    [MeasurementBitmapAttribute(1 << 1)]
+    public class ResultPhaseError : ResultBase
+    {
+        public override int Verdict { get; protected set; }
+        public double PhaseError { get; private set; }
+        public double FreqError { get; private set; }
+        /// <summary>
+        /// Verdict is not read, so it stays at the -1 preset by CreateResult, and ToString then
+        /// reports Fail.
+        /// </summary>
+        internal override void Fill(double[] results)
+        {
+            // Position 0 is skipped: frequency error is at 1 and phase error at 2.
+            FreqError = results[1];
+            PhaseError = results[2];
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Phase error = {0}deg ({1})", Math.Round(PhaseError, 2), Verdict == 0 ? "Pass" : "Fail");
+        }
+    }
+}
