@@ -86,9 +86,9 @@ namespace Platform
             log.Debug("Connecting to '{0}'", visaAddress);
             try
             {
-                // Both COM objects are created from their class ids, so no registered interop
-                // assembly is needed.
-                var rm = (ResourceManager)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB8CBF1C-D6D3-11D4-AA51-00A024EE30BD")));
+                // Both objects come from the Ivi.Visa.Interop assembly; there is no COM class to
+                // create from a class id.
+                var rm = new ResourceManager();
                 // The session object is cast to two interfaces: one carries messages and one
                 // carries events.
                 var visaSession = ((IResourceManager3)rm).Open(visaAddress, AccessMode.NO_LOCK, 10000, "");
@@ -102,7 +102,7 @@ namespace Platform
                     return;
                 }
 
-                formatter = (FormattedIO488)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB8CBF1D-D6D3-11D4-AA51-00A024EE30BD")));
+                formatter = new FormattedIO488();
                 formatter.IO = instrument;
 
                 State = StatusState.Connected;

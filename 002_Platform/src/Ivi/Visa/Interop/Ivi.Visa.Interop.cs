@@ -7,10 +7,9 @@ namespace Ivi.Visa.Interop
     #region ENUMS
 
     /// <summary>
-    /// TypeIdentifier makes these local declarations type-equivalent to the interop types with the
-    /// same scope and name, so the values must match the type library.
+    /// The values must match the type library. These declarations carry no TypeIdentifier: a
+    /// compiler hides such local types from the assemblies that reference this one.
     /// </summary>
-    [TypeIdentifier("db8cbf00-d6d3-11d4-aa51-00a024ee30bd", "Ivi.Visa.Interop.AccessMode")]
     public enum AccessMode
     {
         NO_LOCK = 0,
@@ -22,7 +21,6 @@ namespace Ivi.Visa.Interop
         LOAD_CONFIG = 4
     }
 
-    [TypeIdentifier("db8cbf00-d6d3-11d4-aa51-00a024ee30bd", "Ivi.Visa.Interop.EventMechanism")]
     public enum EventMechanism
     {
         EVENT_QUEUE = 1,
@@ -37,7 +35,6 @@ namespace Ivi.Visa.Interop
         EVENT_ALL_MECH = -1
     }
 
-    [TypeIdentifier("db8cbf00-d6d3-11d4-aa51-00a024ee30bd", "Ivi.Visa.Interop.EventType")]
     public enum EventType
     {
         EVENT_IO_COMPLETION = 1073684489,
@@ -66,7 +63,6 @@ namespace Ivi.Visa.Interop
         CUSTOM_EVENT_TYPE = -1,
     }
 
-    [TypeIdentifier("db8cbf00-d6d3-11d4-aa51-00a024ee30bd", "Ivi.Visa.Interop.IEEEBinaryType")]
     public enum IEEEBinaryType
     {
         BinaryType_I2 = 2,
@@ -84,13 +80,13 @@ namespace Ivi.Visa.Interop
     /// For IUnknown-based ComImport interfaces, the CLR binds methods to vtable slots by
     /// declaration order, so members must not be reordered.
     /// </summary>
-    [ComImport, Guid("DB8CBF13-D6D3-11D4-AA51-00A024EE30BD"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("DB8CBF13-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IEventHandler
     {
         void HandleEvent([In, MarshalAs(UnmanagedType.Interface)] IEventManager vi, [In, MarshalAs(UnmanagedType.Interface)] IEvent @event, [In] int userHandle);
     }
 
-    [ComImport, Guid("DB8CBF14-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    [ComImport, Guid("DB8CBF14-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IEventManager : IVisaSession
     {
         void EnableEvent([In] EventType type, [In] EventMechanism mech, [In] int customEventType = 0);
@@ -99,7 +95,7 @@ namespace Ivi.Visa.Interop
         void UninstallHandler([In] EventType type, [In] int userHandle = 0, [In] int customEventType = 0);
     }
 
-    [ComImport, Guid("DB8CBF1A-D6D3-11D4-AA51-00A024EE30BD"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("DB8CBF1A-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IFormattedIO488
     {
         IMessage IO
@@ -109,6 +105,7 @@ namespace Ivi.Visa.Interop
             [param: In, MarshalAs(UnmanagedType.Interface)]
             set;
         }
+        void WriteString([In, MarshalAs(UnmanagedType.BStr)] string data, [In] bool flushAndEND = true);
         /// <summary>
         /// data is marshalled as a VARIANT. The callers pass a byte array.
         /// </summary>
@@ -119,7 +116,7 @@ namespace Ivi.Visa.Interop
         object ReadIEEEBlock([In] IEEEBinaryType type, [In] bool seekToBlock = false, [In] bool flushToEND = true);
     }
 
-    [ComImport, Guid("DB8CBF05-D6D3-11D4-AA51-00A024EE30BD"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("DB8CBF05-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMessage : IBaseMessage, IVisaSession
     {
         /// <summary>
@@ -131,7 +128,7 @@ namespace Ivi.Visa.Interop
         int WriteString([In, MarshalAs(UnmanagedType.BStr)] string buffer);
     }
 
-    [ComImport, TypeIdentifier, Guid("DB8CBF20-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("DB8CBF20-D6D3-11D4-AA51-00A024EE30BD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IResourceManager3 : IResourceManager
     {
         [return: MarshalAs(UnmanagedType.Interface)]
