@@ -43,6 +43,31 @@ namespace Platform
         /// <summary>
         /// Time out while waiting for a trigger.
         /// </summary>
-        TriggerTimeout
+        TriggerTimeout,
+
+        /// <summary>
+        /// Connected and not measuring.
+        /// </summary>
+        Idle,
+
+        /// <summary>
+        /// The instrument cannot be used (not opened, or lost).
+        /// </summary>
+        Unavailable,
+
+        /// <summary>
+        /// A measurement is running.
+        /// </summary>
+        Measuring,
+
+        /// <summary>
+        /// The trigger did not arrive as expected.
+        /// </summary>
+        TriggerProblem,
+
+        /// <summary>
+        /// The connection was lost or closed.
+        /// </summary>
+        Disconnected
     }
 }

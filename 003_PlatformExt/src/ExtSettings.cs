@@ -113,7 +113,7 @@ namespace Platform.Ext
             }
         }
 
-        public enum AlignmentMethod { ExtCriteria, UserCriteria }
+        public enum AlignmentMethod { ExtCriteria, UserCriteria, EveryTesttime }
         AlignmentMethod _AlignMethod;
 
         public enum IFGain { LOW, HIGH }

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Platform.IO;
-using Platform.Scpi;
 
 namespace Platform.Ext
 {

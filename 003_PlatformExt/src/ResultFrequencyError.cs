@@ -1,5 +1,4 @@
 using System;
-using Platform.IO;
 
 namespace Platform.Ext
 {

@@ -1,4 +1,3 @@
-using Platform.IO;
 
 namespace Platform.Ext
 {

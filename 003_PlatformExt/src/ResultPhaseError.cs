@@ -1,5 +1,4 @@
 using System;
-using Platform.IO;
 using Platform.Ext;
 
 namespace Platform.Ext

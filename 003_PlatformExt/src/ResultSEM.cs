@@ -5,7 +5,7 @@ namespace Platform.Ext
     /// <summary>
     /// Provides access to measurement results for a Spectrum Emission measurement.
     /// </summary>
-    [MeasurementBitmap( MeasurementType.SEM )]
+    [MeasurementBitmap( (int)MeasurementType.SEM )]
     public class ResultSEM : ResultBase
     {
         /// <summary>

@@ -5,7 +5,7 @@ namespace Platform.Ext
     /// <summary>
     /// Result class for Transmit Power measurements
     /// </summary>
-    [MeasurementBitmap( MeasurementType.TxPower )]
+    [MeasurementBitmap( (int)MeasurementType.TxPower )]
     public class ResultTxPower : ResultBase
     {
         /// <summary>
