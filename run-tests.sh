@@ -9,6 +9,6 @@ mapfile -t dlls < <(ls tests/*/bin/Debug/*.Tests.dll)
 out=$(mktemp)
 mono "$runner" "${dlls[@]}" -noappdomain "$@" 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
-read -r total failed errors < <(grep -oP 'Total: \d+, Errors: \d+, Failed: \d+' "$out" | awk -F'[:,] *' '{t+=$2; e+=$4; f+=$6} END {print t+0, f+0, e+0}')
+read -r total failed errors < <(grep -oP 'Total:\s+\d+, Errors:\s+\d+, Failed:\s+\d+' "$out" | awk -F'[:,] *' '{t+=$2; e+=$4; f+=$6} END {print t+0, f+0, e+0}')
 echo "$((total - failed - errors)) passed, $((failed + errors)) failed"
 [ "$rc" -eq 0 ] && [ "$failed" -eq 0 ] && [ "$errors" -eq 0 ] && [ "$total" -gt 0 ]

@@ -566,18 +566,18 @@ namespace Platform
 
         /// <summary>
         /// Either returns with add_idx set to -1 or throws. It returns only for a frequency in
-        /// range that is a multiple of 200 kHz.
+        /// range that is on the 100 kHz channel raster.
         /// </summary>
         private static void CheckFrequency(ChannelInfo_t ci, double frequency, out int add_idx)
         {
             // Calculate rollover point
-            // (the first 200-KHz frequency after the 100-KHz frequency set provided by the bands)
-            double rollover_f = ci.F_low + (200 * 1000.0 * (ci.N_upper - ci.N_offset));
+            // (the frequency of the last channel of the band, on the 100-KHz raster)
+            double rollover_f = ci.F_low + (100 * 1000.0 * (ci.N_upper - ci.N_offset));
             double remainder;
 
             if (ci.F_low <= frequency && frequency <= rollover_f)
             {
-                remainder = Math.IEEERemainder(frequency, 200 * 1000);
+                remainder = Math.IEEERemainder(frequency, 100 * 1000);
                 // IEEERemainder can be slightly negative or positive, so the magnitude is compared
                 // against a small tolerance instead of zero.
                 if (Math.Abs(remainder) < 0.0001)
@@ -599,9 +599,9 @@ namespace Platform
 
         private static int FrequencyToChannel(ChannelInfo_t ci, int add_idx, double frequency)
         {
-            double   offset    = (add_idx < 0) ? (ci.N_offset) : (ci.N_offset);
-            // Multiplying by 5e-06 divides by 200 kHz.
-            double   chinv     = (frequency - offset) * 5e-06;
+            double   offset    = ci.F_low;
+            // Multiplying by 1e-05 divides by 100 kHz; channels count up from N_offset at F_low.
+            double   chinv     = ci.N_offset + (frequency - offset) * 1e-05;
             // Adding 0.1 before truncating keeps a product that lands just below a whole number
             // from dropping to the channel below.
             int      channel   = (int) (0.1 + chinv);

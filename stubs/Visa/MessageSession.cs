@@ -67,7 +67,12 @@ namespace Ivi.Visa.Interop
             int b = ReadByte();
             while (b != '#')
             {
-                if (!seekToBlock && b != ' ' && b != ',') throw new IOException("VI_ERROR_NSUP_FMT: no IEEE block");
+                if (!seekToBlock && b != ' ' && b != ',')
+                {
+                    // Drop the rest of the answer, so the next read does not start inside it.
+                    while (flushToEnd && b != '\n') b = ReadByte();
+                    throw new IOException("VI_ERROR_NSUP_FMT: no IEEE block");
+                }
                 b = ReadByte();
             }
             int digits = ReadByte() - '0';
@@ -90,7 +95,9 @@ namespace Ivi.Visa.Interop
             {
                 b = stream.ReadByte();
             }
-            catch (IOException e) when (e.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut)
+            // A receive timeout is TimedOut on .NET Framework and WouldBlock under Mono.
+            catch (IOException e) when (e.InnerException is SocketException se
+                                        && (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
             {
                 throw new IOException("VI_ERROR_TMO: timeout expired before operation completed", e);
             }
