@@ -23,7 +23,7 @@ namespace Agilent.Interceptor.Framework
     {
         public static event LogOutputDelegate MessageLogged;
         
-        public static void Log(string source, string description, string message, string comment)
+        public static void Log(string source, string description, string message, string comment = "")
         {
             // Calling this with no subscriber throws NullReferenceException, because the event is
             // raised without a null check.

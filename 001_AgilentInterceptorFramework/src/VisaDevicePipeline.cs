@@ -33,7 +33,9 @@ namespace Agilent.Interceptor.Framework
             Int32,
             Real32,
             Real64,
-            Byte8
+            Byte8,
+            BlockIeee4Byte,
+            Indefinite
         }
         /// <summary>
         /// The data object must fit what the host writer expects for the block type.
@@ -52,7 +54,9 @@ namespace Agilent.Interceptor.Framework
             Int32,
             Real32,
             Real64,
-            Byte8
+            Byte8,
+            TrimEol,
+            Autodetect
         }
         
         public delegate void delVisaWriteList(string deviceName, int? timeoutMilliseconds, AsciiType asciiType, object data, string listSeparator, bool flushAndEnd);

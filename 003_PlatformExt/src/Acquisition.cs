@@ -49,6 +49,8 @@ namespace Platform.Ext {
 		private bool _MpaPreamp;
 		public string IntegrationType { get { return _IntegrationType; } set { _IntegrationType = value; OnPropertyChanged("IntegrationType"); } }
 		private string _IntegrationType;
+		public string RFInputBand { get { return _RFInputBand; } set { _RFInputBand = value; OnPropertyChanged("RFInputBand"); } }
+		private string _RFInputBand;
 
 		/// <summary>
 		/// Has no meaning for an acquisition: reads always return NaN and writes are ignored.

@@ -115,6 +115,11 @@ namespace Platform.Ext
         public enum IntegrityIndicator : int
         {
             /// <summary>
+            /// No integrity error
+            /// </summary>
+            Ok = 0,
+            None = Ok,
+            /// <summary>
             /// Trigger error
             /// </summary>
             TriggerError = 1,
@@ -130,6 +135,14 @@ namespace Platform.Ext
             /// Acquisition error
             /// </summary>
             AcqFailure = 8,
+            /// <summary>
+            /// Measurement incomplete
+            /// </summary>
+            Incomplete = 16,
+            /// <summary>
+            /// Measurement timed out
+            /// </summary>
+            Timeout = 32,
 
             /// <summary>
             /// One or more burst not found
@@ -150,14 +163,34 @@ namespace Platform.Ext
             /// <summary>
             /// A measurment error occured
             /// </summary>
-            MeasError = 1024
+            MeasError = 1024,
+            /// <summary>
+            /// No result fetched yet
+            /// </summary>
+            NoData = 2048
         }
 
         public enum ResultTechType
         {
             Wlan = 0,
             BT = 1,
-            Zigbee = 2
+            Zigbee = 2,
+            /// <summary>
+            /// Other names of the three modes: None keeps the WLAN result types, Interconnect the
+            /// BT ones.
+            /// </summary>
+            None = Wlan,
+            Interconnect = BT,
+            ZigbeeAnalysisResult = Zigbee
+        }
+
+        /// <summary>
+        /// Verdict values: 0 - Pass, -1 - no verdict (Error).
+        /// </summary>
+        public static class VerdictResult
+        {
+            public const int Pass = 0;
+            public const int Error = -1;
         }
 
         /// <summary>

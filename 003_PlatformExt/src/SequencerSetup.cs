@@ -185,7 +185,7 @@ namespace Platform.Ext {
             }
         }
         public enum RFLevelAutoRuleType {
-            EMAT, IMAT
+            EMAT, IMAT, None, NONE = None, Once, AsInCornerAutoLevel
         }
 
         /// <summary>

@@ -1,6 +1,4 @@
 using Platform.Ext;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.N7617;
 
 // DO NOT CHANGE NAMESPACE
 namespace RenteNix

@@ -2,8 +2,6 @@ using Agilent.Interceptor.Framework;
 using System;
 using System.Threading;
 using System.Timers;
-using Agilent.SignalStudio.N7617.QuickCal.PluginFramework;
-using Agilent.SignalStudio.N7601B.MeasApp.Messages;
 
 namespace RenteNix
 {

@@ -6,12 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Web.Script.Serialization;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.SignalGenerator;
-using Agilent.SignalStudio.Resources;
-using Agilent.SignalStudio.Control;
 using System.IO;
-using Agilent.SignalStudio.Generic;
 using System.Reflection;
 #endregion
 
@@ -55,7 +50,7 @@ namespace RenteNix
             //1. get the catalog from instrument
             xSA.Write("SOUR:RAD:ARB:CAT?");
             string[] buffList = (string[])xSA.ReadList(20000,
-                VisaDevice.AsciiType.Autodetect,
+                VisaDevicePipeline.AsciiType.Autodetect,
                 ",");
 
             for (int i = 0; i < buffList.Length; i++)
@@ -701,9 +696,10 @@ namespace RenteNix
 
         /// <summary>
         /// Rebuilds the DUT-port-to-module routing from scratch. On an unlicensed call it returns
-        /// before clearing anything, so the old routing stays in place.
+        /// before clearing anything, so the old routing stays in place. wlan_ports is a WlanPorts,
+        /// BtPorts or ZigbeePorts: they have the same members but no common type.
         /// </summary>
-        void WlanRouteDefinePort(int dut_port_mask, string[] inst_paths, bool is_source, WlanPorts wlan_ports, string scpi_command)
+        void WlanRouteDefinePort(int dut_port_mask, string[] inst_paths, bool is_source, dynamic wlan_ports, string scpi_command)
         {
             this.bTrigArmedOnLastCommand = false;
             if (!m_wlanIsLicensed)
@@ -906,7 +902,7 @@ namespace RenteNix
             wlan_ports.SetActiveMask(dut_port_mask); // Enables all as MODE INST command does not issue a mask select
         }
 
-        bool WlanSetActivePortMask(int dut_port_mask, WlanPorts wlan_ports, string scpi_command)
+        bool WlanSetActivePortMask(int dut_port_mask, dynamic wlan_ports, string scpi_command)
         {
             this.bTrigArmedOnLastCommand = false;
             // Refuses any mask with bits outside the routed ports and leaves the active mask

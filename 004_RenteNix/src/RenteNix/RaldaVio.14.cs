@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using Platform.Ext;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.N7617;
 using System.Linq;
 
 namespace RenteNix

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.IO;
 using Platform.Ext;
-using Platform.ObjectModel;
 using Agilent.Interceptor.Framework;
 using System.Dynamic;
 using Microsoft.CSharp.RuntimeBinder;
@@ -803,7 +802,7 @@ namespace RenteNix
                 amplitude[i] = 1;//we don't changing Amplitude, so NVXT will auto calculate everything;
                 txChannels[i] = m_wlamMaxMimoChannels;
             }
-            Agilent.SignalStudio.Wlan11ax.mimoTestType tt = mimoTestType.SISO;
+            mimoTestType tt = mimoTestType.SISO;
 
             // AXT80 picks the two-80 MHz types regardless of other counts. Otherwise 2, 3 and 4
             // streams map to M22, M33 and M44, and any other count stays SISO.

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using Agilent.SignalStudio.N7617;
 using System.Web.Script.Serialization;
 using System.Diagnostics;
 

@@ -1,25 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio.N7617.Measurement;
-using Agilent.SignalStudio.VectorSignalSource;
 // The DUT wrapper/interface
 using Agilent.Interceptor.Framework;
 // App settings
-using Agilent.Interceptor.Framework.App;
 // Extended instrument
-using Agilent.SignalStudio.ExtInstrument;
-using Agilent.Instrument.Console;
 // Protocol parsers
-using RALNOZA.N76xxElsazaParsers;
 using System.Web.Script.Serialization;
-using Agilent.Instrument.IQCaptureApplication;
-using Platform.ExtInstrument.Commands;
-using Platform.ExtInstrument;
-using Platform.Engine.Services;
-using Agilent.SignalStudio.WLAN;
-using WiFiParsing;
 
 namespace RenteNix
 {

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Agilent.SignalStudio.Hardware;
-using Agilent.SignalStudio.ExternalInstrument;
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio.ExternalInstrument.Connectivity;
 //Add the interceptor reference:
 using Agilent.Interceptor.Framework;
 using System.Threading;
-using Agilent.SignalStudio.Hardware.Measurement;
-using Agilent.SignalStudio;
 using System.IO;
-using Agilent.PSA.Common;
 
 namespace RenteNix
 {

@@ -4,10 +4,6 @@ using System.Linq;
 using System.Text;
 
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.N7617.Wlan;
-using Agilent.SignalStudio.N7617.Wlan.Generator;
-using Agilent.SignalStudio.WaveformCreation;
-using Agilent.SignalStudio.N7617.Bluetooth.Generator;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using System.IO;

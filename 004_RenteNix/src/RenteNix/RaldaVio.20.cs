@@ -3,16 +3,9 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.Station;
-using Agilent.SignalStudio.N7617;
 using System.Runtime.InteropServices;
 using System.Web.Script.Serialization;
-using AgPMEngine;
-using Agilent.SignalStudio.Device.IO;
 using static RenteNix.RaldaVio.InstIo;
-using Agilent.SignalStudio.Device;
-using Agilent.SignalStudio.LogicalDevice;
-using Agilent.SignalStudio.Device.IO.N7617;
 using Microsoft.Win32;
 
 

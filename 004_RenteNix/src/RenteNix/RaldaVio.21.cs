@@ -13,23 +13,7 @@ using System.Web.Script.Serialization;
 using System.Drawing.Drawing2D;
 
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.N7607; // Assemblies
-using Agilent.SignalStudio.Framework; // Assemblies
-using Agilent.SignalStudio.Framework.AgtDeviceEmulation;
-using Agilent.SignalStudio.Framework.LicenseManager;
-using Agilent.SignalStudio.Utilities;
-using Agilent.SignalStudio.Waveform;
-using Agilent.SignalStudio.Measurement.N7617; // Assemblies
-using Agilent.SignalStudio.Measurement;
-using Agilent.SignalStudio.PluginManager;
-using Agilent.SignalStudio.Framework.PropertyExplorer;
-using Agilent.SignalStudio.Framework.PropertyExplorer.EditorProvider;
-using Agilent.SignalStudio.Framework.PropertyExplorer.Converter;
-using Agilent.SignalStudio.Framework.PropertyExplorer.TypeDescriptor;
-using Agilent.SignalStudio.Framework.Model;
-using Agilent.SignalStudio.Wlan.N7616; // Assemblies
 
-using SignalStudio = Agilent.SignalStudio.Framework;
 
 namespace RenteNix
 {

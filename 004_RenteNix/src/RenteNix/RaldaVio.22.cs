@@ -1,13 +1,5 @@
 using System;
-using Agilent.AMD.UXA.Client.WLAN;
-using Agilent.SignalStudio.N7617B1.GUI;
-using Agilent.SignalStudio.N7617B1.GUI.DeviceUnderTest;
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio.N7617B1;
-using Agilent.AMD.UXA.Common;
 using Agilent.Interceptor.Framework;
-using Agilent.AMD.UXA.GUI.Visa.DataItemEditing;
-using Agilent.AMD.UXA.Client.FSA.DataItemEditing;
 
 namespace RenteNix
 {

@@ -64,7 +64,7 @@ namespace RenteNix
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
 
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 9e6, 11e6, 20e6, 30e6, };
                         freq_stop = new double[] { 9e6, 11e6, 20e6, 30e6, 34e6 + m_wlanSemSpanOffset20 * 1e6 };
@@ -92,7 +92,7 @@ namespace RenteNix
                         powa_start = new double[] { 0, 0, -20, -28, -40 };
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 9e6, 11e6, 20e6, 30e6, };
                         freq_stop = new double[] { 9e6, 11e6, 20e6, 30e6, 34e6 + m_wlanSemSpanOffset20 * 1e6 };
@@ -119,7 +119,7 @@ namespace RenteNix
                         powa_start = new double[] { 0, 0, -20, -28, -40 };
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 19e6, 21e6, 40e6, 60e6, };
                         freq_stop = new double[] { 19e6, 21e6, 40e6, 60e6, 65e6 + m_wlanSemSpanOffset40 * 1e6 };
@@ -146,7 +146,7 @@ namespace RenteNix
                         powa_start = new double[] { 0, 0, -20, -28, -40 };
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 19e6, 21e6, 40e6, 60e6, };
                         freq_stop = new double[] { 19e6, 21e6, 40e6, 60e6, 65e6 + m_wlanSemSpanOffset40 * 1e6 };
@@ -174,7 +174,7 @@ namespace RenteNix
                         powa_start = new double[] { 0, 0, -20, -28, -40 };
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 39e6, 41e6, 80e6, 120e6, };
                         freq_stop = new double[] { 39e6, 41e6, 80e6, 120e6, 125e6 + m_wlanSemSpanOffset80 * 1e6 };
@@ -201,7 +201,7 @@ namespace RenteNix
                         powa_start = new double[] { 0, 0, -20, -28, -40 };
                         powa_stop = new double[] { 0, -20, -28, -40, -40 };
                     }
-                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)  // 2.4GHz
+                    else if (m_WlanFreqChannelBand[freqchannelIdx] == WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)  // 2.4GHz
                     {
                         freq_start = new double[] { 0e6, 79e6, 81e6, 160e6, 240e6, };
                         freq_stop = new double[] { 79e6, 81e6, 160e6, 240e6, 250e6 + m_wlanSemSpanOffset160 * 1e6 };

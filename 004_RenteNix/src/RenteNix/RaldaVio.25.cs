@@ -5,17 +5,13 @@ using System.Web.Script.Serialization;
 using Agilent.Interceptor.Framework;
 using Platform.Ext;
 
-using Agilent.SignalStudio.FrameworkDesktop.SwDataModel;
-using Agilent.SignalStudio.WlanOlyMimoApp;
 
 using System.Linq;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using System.CodeDom;
 using System.Runtime.CompilerServices;
-using Agilent.Interceptor.Framework.LineArqTm;
 using System.Threading;
-using Agilent.SignalStudio.MeasModelInfo;
 using Platform;
 using System.Linq.Expressions;
 

@@ -1,26 +1,8 @@
 using System;
 using System.Linq;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.Framework;
-using Agilent.SignalStudio.Framework.Application;
-using Agilent.SignalStudio.Framework.UserFunction;
-using Agilent.SignalStudio.UI.WPF;
-using Agilent.SignalStudio.Utilities;
-using Agilent.SignalStudio.WirelessLAN.WLANMeasurementSystem.PHYFunctions;
-using Agilent.SignalStudio.WirelessLAN.WLANMeasurementSystemModule;
 using System.Windows;
-using Agilent.SignalStudio.WirelessLAN.ViewModel;
-using Agilent.SignalStudio.WirelessLAN.Model;
-using Agilent.SignalStudio.WirelessLAN.Service;
-using Agilent.Common.Plugins.Base;
-using ML605Testbench.UserSteps;
-using ML605Testbench;
-using ML605Testbench.Conversion;
 using System.Windows.Threading;
-using MultiSynthesizers;
-using ML605Testbench.TestScriptBuilder;
-using Agilent.SignalStudio.WirelessLAN.Common;
-using Agilent.SignalStudio.WirelessLAN.Model.Impl;
 
 namespace RenteNix
 {
@@ -297,9 +279,9 @@ namespace RenteNix
         }
 
 
-        private Model.UserInfoSummarySnapshot CollectMIMOOFDMAValues(int dut_index, RaldaVio.InstIo MasterMIMOAnalyzerInst, string evmfetch)
+        private UserInfoSummarySnapshot CollectMIMOOFDMAValues(int dut_index, RaldaVio.InstIo MasterMIMOAnalyzerInst, string evmfetch)
         {
-            Model.UserInfoSummarySnapshot userInfo = new Model.UserInfoSummarySnapshot();
+            UserInfoSummarySnapshot userInfo = new UserInfoSummarySnapshot();
 
             string s = evmfetch;
             var doubleArray = s.Split(',');

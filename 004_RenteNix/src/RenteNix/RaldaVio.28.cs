@@ -634,9 +634,9 @@ namespace RenteNix
             io.Write("INIT");
             // Segment 1 is selected again at the end so that later fetches read the first segment.
             io.Write("CALC:EVM:SEGM SEGM1");
-            this.m_wlanSavedEvmFetches.evmm1 = io.Query("FETC:EVM?");
+            this.m_wlanSavedEvmmFetches.evmm1 = io.Query("FETC:EVM?");
             io.Write("CALC:EVM:SEGM SEGM2");
-            WlanSavedEvmFetches fetches = this.m_wlanSavedEvmFetches;
+            WlanSavedEvmFetches fetches = this.m_wlanSavedEvmmFetches;
             fetches.evmm1 = fetches.evmm1 + "," + io.Query("FETC:EVM?");
             io.Write("CALC:EVM:SEGM SEGM1");
         }

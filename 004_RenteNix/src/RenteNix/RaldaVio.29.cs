@@ -1,14 +1,10 @@
 using System;
 using Agilent.Interceptor.Framework;
-using Agilent.Interceptor.Framework.IO;
-using Agilent.Interceptor.Framework.InterceptorException;
 using Platform.Ext;
+using static Platform.Ext.ResultBase;
 using System.Timers;
-using OBVEMEXMathLib;
 using System.Runtime.Serialization.Json;
-using edlnethernet;
 using System.Net.Sockets;
-using QcTranslator;
 
 namespace RenteNix
 {
@@ -41,8 +37,8 @@ namespace RenteNix
                     if (m_lastFetchOk)
                     {
                         Acquisition acq = seq.Acquisitions[0];
-                        IntegrityIndicator acqInt = acq.Integrity;
-                        IntegrityIndicator analysisInt = acq.AnalysisSteps[0].Integrity;
+                        IntegrityIndicator acqInt = (IntegrityIndicator)acq.Integrity;
+                        IntegrityIndicator analysisInt = (IntegrityIndicator)acq.AnalysisSteps[0].Integrity;
 
                         AnalysisStep armStep = acq.AnalysisSteps[0];
                         AnalysisStep asis = acq.AnalysisSteps[0];
@@ -261,8 +257,8 @@ namespace RenteNix
                     // With dut_channels 1 and base_offset 0, average round i_avg reads acquisition
                     // i_avg-1.
                     Acquisition acq = seq.Acquisitions[dut_channels * (i_avg - 1) + base_offset];
-                    IntegrityIndicator acqInt = acq.Integrity;
-                    IntegrityIndicator analysisInt = acq.AnalysisSteps[0].Integrity;
+                    IntegrityIndicator acqInt = (IntegrityIndicator)acq.Integrity;
+                    IntegrityIndicator analysisInt = (IntegrityIndicator)acq.AnalysisSteps[0].Integrity;
 
                     AnalysisStep armStep = acq.AnalysisSteps[0];
 
@@ -341,8 +337,8 @@ namespace RenteNix
                 for(int i_avg=1;i_avg<=avgCount;i_avg++)
                 {
                     Acquisition acq = seq.Acquisitions[dut_channels * (i_avg - 1)];
-                    IntegrityIndicator acqInt = acq.Integrity;
-                    IntegrityIndicator analysisInt = acq.AnalysisSteps[0].Integrity;
+                    IntegrityIndicator acqInt = (IntegrityIndicator)acq.Integrity;
+                    IntegrityIndicator analysisInt = (IntegrityIndicator)acq.AnalysisSteps[0].Integrity;
 
                     AnalysisStep armStep = acq.AnalysisSteps[0];
                     
@@ -529,8 +525,8 @@ namespace RenteNix
                         // The SEM result comes from its own acquisition, offset by base_offset
                         // within the round's block.
                         Acquisition semAcq = seq.Acquisitions[(dut_channels) * (i_avg - 1) + base_offset];
-                        IntegrityIndicator semAcqInt = semAcq.Integrity;
-                        IntegrityIndicator semAnalysisInt = semAcq.AnalysisSteps[0].Integrity;
+                        IntegrityIndicator semAcqInt = (IntegrityIndicator)semAcq.Integrity;
+                        IntegrityIndicator semAnalysisInt = (IntegrityIndicator)semAcq.AnalysisSteps[0].Integrity;
                         AnalysisStep semArmStep = semAcq.AnalysisSteps[0];
                         ResultSEM semResult = semArmStep.GetSpecificResult<ResultSEM>();
                         if ((i_avg == 1) || m_smaskResults.BurstGood[i_module])

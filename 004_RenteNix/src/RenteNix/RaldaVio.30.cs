@@ -4,9 +4,6 @@ using Agilent.Interceptor.Framework;
 using Platform;
 using System.Web.Script.Serialization; // Include class for parsing JSON format as opposed to CSV format
 using System.IO; //  Stream reader
-using Platform.Interfaces;
-using Agilent.N7617.Application.SignalStudio.Interfaces;
-using Agilent.SignalStudio; 
 namespace RenteNix
 {
     public partial class RaldaVio : InterceptorBehavior
@@ -18,7 +15,7 @@ namespace RenteNix
 
             if (get_modulation[0] || get_modulation[1] || get_modulation[2] || get_modulation[3])
             {
-                string[] modResults = m_wlanSavedEvmFetches.evmm1.Split(',');
+                string[] modResults = m_wlanSavedEvmmFetches.evmm1.Split(',');
                 double[] modResultsDouble = StringArrayToDoubleArray(modResults);
 
                 int senseOperation;

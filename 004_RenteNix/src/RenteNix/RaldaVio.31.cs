@@ -2,9 +2,6 @@
 using System;
 using Agilent.Interceptor.Framework;
 using System.Text;
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio;
-using SimpleIP;
 #endregion
 
 namespace RenteNix

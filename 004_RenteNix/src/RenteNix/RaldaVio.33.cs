@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.EXM.N7617A.Framework;
-using Agilent.SignalStudio.Framework;
 using System.Threading;
-using Agilent.SignalStudio.EXM.N7617A.DigitalModulation;
-using Agilent.SignalStudio.DigitalModulation;
 
 namespace RenteNix
 {

@@ -8,7 +8,6 @@ using System.Threading;
 using Agilent.Interceptor.Framework;
 
 using Platform.Ext;
-using Agilent.SignalStudio;
 
 using System.Timers;
 using System.Web.Script.Serialization;

@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Agilent.Interceptor.Framework;
-using Platform.Engine;
 using Platform.Ext;
-using Agilent.SignalStudio.Routing;
-using Agilent.SignalStudio.Framework;
 using System.Linq;
-using Agilent.SignalStudio.Control.Utilities;
-using Agilent.SignalStudio.Control;
 using System.Threading;
-using Agilent.SignalStudio.N7617;
 using System.Web.Script.Serialization;
 
 namespace RenteNix
@@ -93,7 +87,7 @@ namespace RenteNix
             foreach (InstIo instIO in m_wlanSensePorts[initIndex].ActiveInsts)
             {
                 ExtInstrument platInst = instIO.PlatformInst;
-                DutSenseSettings settings = instIO.SenseSettings;
+                InstIo.SenseSettings_t settings = instIO.SenseSettings;
 
                 //MXG - use analyzer
                 if (m_model == InstrumentModel.PXA || m_model == InstrumentModel.MXG)

@@ -3,13 +3,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.SA.WlanSvm;
-using Agilent.SignalStudio.SA.WlanMeas;
-using Agilent.SignalStudio.SA.Wlan;
-using Agilent.SignalStudio.SA.SvmCommon;
-using Agilent.SignalStudio.GeneratorSetup;
-using Ag89640ATypeDefs;
 
 namespace RenteNix
 {

@@ -6,8 +6,6 @@ using System.Diagnostics;
 using System.Threading;
 
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio;
 
 namespace RenteNix
 {

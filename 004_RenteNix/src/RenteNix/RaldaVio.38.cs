@@ -1,16 +1,9 @@
 using System;
 using Agilent.Interceptor.Framework;
 using System.Linq;
-using Agilent.SignalStudio.N7617;
 using Platform;
-using Platform.Engine;
 using System.Text;
-using Platform.Comms;
-using Platform.Engine.Core;
 
-using N7608B_Def = Agilent.SignalStudio.N7617.N7617;
-using SivComms = SivPlatform.SivComms;
-using N7608ExtView = Agilent.SignalStudio.N7617.N7617ExtendedView;
 
 #pragma warning disable 618
 
@@ -122,7 +115,7 @@ namespace RenteNix
             }
                         
             // for debugging - not truncated
-            Output.Log(OutputTypes.Information, "", string.Format(":QCOM:WLAN:CALC:SMAS1:MARG? (not truncated) = {0}", margins));
+            Output.Log("Information", "", string.Format(":QCOM:WLAN:CALC:SMAS1:MARG? (not truncated) = {0}", margins));
             string retStr = margins.ToString();
             return retStr;
         }
@@ -285,7 +278,7 @@ namespace RenteNix
                 var smaskstd = m_wlanSenseStd[mimoPortIdx];
                 // Outside 2.4 GHz the 5G variants of a, n and ac masks are used. AC80 and AC160
                 // use the 5G factories in both bands. The b, ax and p masks are band independent.
-                if (m_WlanFreqChannelBand[0] != WlanFreqChannelBand.WlanFreqChannelBand_2_4GHz)
+                if (m_WlanFreqChannelBand[0] != WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)
                 {
                     switch (smaskstd)
                     {

@@ -1,8 +1,6 @@
 using System;
 using System.Web.Script.Serialization;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.N7617;
 
 
 namespace RenteNix

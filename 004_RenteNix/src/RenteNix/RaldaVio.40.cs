@@ -15,7 +15,7 @@ namespace RenteNix
 			this.bFetchDone = false;
 			try
 			{
-				int elemCount = InterceptorBehavior.USER_INFO_ELEMENT_COUNT;
+				int elemCount = USER_INFO_ELEMENT_COUNT;
 				double freqStep = 1.0;
 				// An empty duration list returns with no error pushed, and the sequence from the
 				// previous run is left in place.
@@ -23,7 +23,7 @@ namespace RenteNix
 				{
 					return;
 				}
-				this.sequenceType = InterceptorBehavior.SequenceType.MultipleAcq;
+				this.sequenceType = SequenceType.MultipleAcq;
 				bool bFirstSegment = true;
 				double freqGuardBand = 0.0;
 				int delayBeforeFirstTrig = 10;
@@ -62,7 +62,7 @@ namespace RenteNix
 				bool[] confPowerSeg = new bool[numPorts];
 				string[] paramsStd = new string[numPorts];
 				string[] paramsioloss = new string[numPorts];
-				this.seqs = base.InitializeArray<Platform.Ext.ListSequence>(numPorts);
+				this.seqs = InitializeArray<Platform.Ext.ListSequence>(numPorts);
 				// Only the first length shortfall is reported. The three required lists (level,
 				// frequency, duration) are not padded. The optional lists are padded up to the
 				// segment count with 0, false or an average count of 1.
@@ -204,8 +204,8 @@ namespace RenteNix
 				double[] durationnavgap = new double[numPorts];
 				double[] tmpDurationGap = new double[numPorts];
 				double[] measModeDelaySeg = new double[numPorts];
-				Platform.Ext.Acquisition[] mainAcq = base.InitializeArray<Platform.Ext.Acquisition>(numPorts);
-				Platform.Ext.Acquisition[] acqMeasMode = base.InitializeArray<Platform.Ext.Acquisition>(numPorts);
+				Platform.Ext.Acquisition[] mainAcq = InitializeArray<Platform.Ext.Acquisition>(numPorts);
+				Platform.Ext.Acquisition[] acqMeasMode = InitializeArray<Platform.Ext.Acquisition>(numPorts);
 				Platform.Ext.AnalysisStep[] analysisStep1 = new Platform.Ext.AnalysisStep[numPorts];
 				Platform.Ext.AnalysisStep[] analysisStepMeasMode = new Platform.Ext.AnalysisStep[numPorts];
 				int acqNum = 1;
@@ -259,17 +259,17 @@ namespace RenteNix
 					}
 					if (this.m_wlanSenseListSegmentOperation.Length > 0 && this.m_wlanSenseListSegmentOperation.Length < this.m_wlanSenseListSegmentCount)
 					{
-						string seg_op = this.m_wlanSenseListSegmentOperation[0];
+						string seg_op = this.m_wlanSenseListSegmentOperation[0].ToString();
 					}
 					else
 					{
-						string seg_op = this.m_wlanSenseListSegmentOperation[segCount2];
+						string seg_op = this.m_wlanSenseListSegmentOperation[segCount2].ToString();
 					}
 					// PXA and MXG skip the sense port and correction table setup.
 					if (this.m_model != RaldaVio.InstrumentModel.PXA && this.m_model != RaldaVio.InstrumentModel.MXG)
 					{
 						this.RFPortConfigurationSense(1);
-						this.CorrectionTableSwitch(1, InterceptorBehavior.CorrDirection.SENSE);
+						this.CorrectionTableSwitch(1, CorrDirection.SENSE);
 					}
 					Platform.Ext.ListSequence seqTemp = new Platform.Ext.ListSequence();
 					
@@ -597,7 +597,7 @@ namespace RenteNix
 							for (int segCount3 = 0; segCount3 < segCountMax; segCount3++)
 							{
 								int spm = this.m_wlanSenseListSegmentPortMask[segCount3];
-								if (this.m_wlanWlanSenseMethod == RaldaVio.WlanSenseMethod.Param)
+								if (this.m_wlanWlanSenseMethod == WlanSenseMethod.Param)
 								{
 									if (this.m_model == RaldaVio.InstrumentModel.EXTC)
 									{
@@ -614,7 +614,7 @@ namespace RenteNix
 								}
 								else
 								{
-									if (this.m_wlanWlanSenseMethod == RaldaVio.WlanSenseMethod.ParamStd)
+									if (this.m_wlanWlanSenseMethod == WlanSenseMethod.ParamStd)
 									{
 										if (this.m_model == RaldaVio.InstrumentModel.EXTC)
 										{
@@ -731,7 +731,7 @@ namespace RenteNix
 								// added and before LoadSequence.
 								ins.Write("SERV:LSEQ:MULT:ACQ:STAT 1");
 							}
-							if (InterceptorBehavior.SEQ_STUDIO_DEBUG == 1)
+							if (SEQ_STUDIO_DEBUG == 1)
 							{
 								ins.Write("LSEQ:TIM:TRIG:STAT 0");
 							}

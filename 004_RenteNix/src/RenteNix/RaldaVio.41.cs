@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Agilent.Interceptor.Framework;
-using Agilent.SignalStudio.InstrumentFramework.Common;
 
 namespace RenteNix
 {
@@ -118,7 +117,7 @@ namespace RenteNix
 			if (m_model == InstrumentModel.VXT)
 			{
 				WlanRouteDefinePort_VXT(dut_port_mask, inst_paths, true, m_wlanSourcePorts[pmasIndex], "QCOM:WLAN:SOURce:ROUTe[:DEFINE][:PMASk]");
-				destinationDir = "C:\\NVARB";
+				wlanGenerator.destinationDir = "C:\\NVARB";
 
 				if (!Directory.Exists(@"C:\NVARB\"))
 				{
@@ -129,7 +128,7 @@ namespace RenteNix
 			else
 			{
 				WlanRouteDefinePort(dut_port_mask, inst_paths, true, m_wlanSourcePorts[pmasIndex], "QCOM:WLAN:SOURce:ROUTe[:DEFINE][:PMASk]");
-				destinationDir = "D:\\NVARB";
+				wlanGenerator.destinationDir = "D:\\NVARB";
 
 			}
 

@@ -9,9 +9,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 
 using Platform.Ext;
-using QCOM.Model.Configuration;
-using SigStudio;
-using SigStudio.Source;
 
 
 namespace RenteNix
@@ -105,7 +102,7 @@ public partial class RaldaVio : InterceptorBehavior
                         // the list durations are held in a unit 1000 times larger.
                         double durationMicroSec = m_wlanSourceListDuration[count2] * 1000;
                         string op = "1";
-                        string segmentOperation = m_wlanSourceListSegmentOperation[count2];
+                        string segmentOperation = m_wlanSourceListSegmentOperation[count2].ToString();
                         int sweepCount = m_wlanSourceListSweepCount[count2];
 
 

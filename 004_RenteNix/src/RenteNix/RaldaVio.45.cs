@@ -463,7 +463,7 @@ namespace RenteNix
                 {
                     // Parameters are taken one per set mask bit, lowest bit first; a value that
                     // does not convert is reported and the loop carries on.
-                    if (!Str2Bool(parms[i], out m_wlanConfModulation[i]))
+                    if (!Str2Bool(parms[i], ref m_wlanConfModulation[i]))
                         m_wlanScpiErrors.PushErrorDataOutOfRange("QCOM:WLAN:SENSe:CONFigure:MODulation " + parms[i]);
                     i++;
                 }
@@ -564,7 +564,7 @@ namespace RenteNix
                 {
                     // A value that does not convert is reported as out of range and the remaining
                     // ports are still processed.
-                    if (!Str2Bool(parms[i], out m_wlanConfigTraining[i])) 
+                    if (!Str2Bool(parms[i], ref m_wlanConfigTraining[i])) 
                         m_wlanScpiErrors.PushErrorDataOutOfRange("QCOM:WLAN:SENSe:CONFigure:TRAining: " + parms[i]); 
                     i++;
                 }

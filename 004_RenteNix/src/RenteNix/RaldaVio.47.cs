@@ -4,14 +4,9 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using Agilent.Interceptor.Framework;
-using Platform.Engine;
 using System.Threading;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.N7617.VisualModelArguments;
-using Agilent.SignalStudio.N7617.VisualModelArguments.ArbFiles;
-using Agilent.SignalStudio.N7617.VisualModelArguments.Dpd;
 using Platform.Ext;
 using System.Timers;
 

@@ -1,18 +1,5 @@
 using Agilent.Interceptor.Framework;
 
-using Agilent.SignalStudio.WLAN.DigitalModulation;
-using Agilent.SignalStudio.WLAN.Utility.MIMO;
-using Agilent.SignalStudio.WLAN.VSG;
-using Agilent.SignalStudio.WLAN.Analysis;
-using Agilent.SignalStudio.WLAN.RemoteControl;
-using Agilent.SignalStudio.WLAN.Connection;
-using Agilent.SignalStudio.WLAN.RemoteControl.Interception;
-using Agilent.SignalStudio.DigitalModulation.SourceSetup;
-using Agilent.SignalStudio.WLAN.Analysis.OFDMDataRetrieval;
-using Agilent.SignalStudio.WLAN.Analysis.TotalEvm;
-using Agilent.SignalStudio.WLAN.Analysis.DVM;
-using Platform.ExtInstrument;
-using Agilent.SignalStudio.WLAN.SsStreaming;
 
 using System;
 using System.Text;
@@ -54,7 +41,7 @@ namespace RenteNix
                 var cnt = 0;
                 // The selected ports are taken in ascending bit order, and frequencies[k] goes to
                 // the k-th of them.
-                int[] port_nums = m_btSourcePorts[pmasIndex].DutPortMaskToPortNums(dut_port_mask);
+                int[] port_nums = m_btSourcePorts[pmasIndex].DutPortMaskToPortNums(dut_port_mask).ToArray();
                 double[] frequency = new double[port_nums.Length];
                 
 

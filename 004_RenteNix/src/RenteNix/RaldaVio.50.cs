@@ -7,13 +7,7 @@ using System.Resources;
 using Agilent.Interceptor.Framework;
 using Platform;
 using Platform.Ext;
-using Platform.Ext.ResultBase;
-using Platform.Ext.LteTdd;
-using PolyGen.ApplicationSupport.Wlan.Logging;
-using SignalStudio.Agilent.VSA;
-using PolyGen.ApplicationSupport.Wlan;
-using N7617BT;
-using Agilent.SignalStudio.ApplicationFramework;
+using static Platform.Ext.ResultBase;
 using System.Threading;
 
 
@@ -812,6 +806,15 @@ namespace RenteNix
             /// </summary>
             private const int ExmMaxModules = 16;
             private InstIo[] m_insts = new InstIo[ExmMaxModules];
+
+            /// <summary>
+            /// Slots of the APVT master and slave analyzers (PAVTime:SYNC MASTer and SLAVe).
+            /// </summary>
+            public static class Source
+            {
+                public const int Master = 1;
+                public const int Slave = 3;
+            }
 
 
       

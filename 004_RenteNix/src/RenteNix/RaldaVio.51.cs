@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Agilent.Interceptor.Framework;
-using Agilent.Interceptor.Framework.Util;
 using Agilent.SignalStudio.N7617;
 using PlatformExt = Platform.Ext.ResultBase;
 

@@ -1665,7 +1665,17 @@ namespace RenteNix
             /// <summary>
             /// The none
             /// </summary>
-            None
+            None,
+
+            /// <summary>
+            /// The vsg
+            /// </summary>
+            VSG,
+
+            /// <summary>
+            /// The x3u
+            /// </summary>
+            X3U
         }
     }
     #endregion ZIGBEEPORT

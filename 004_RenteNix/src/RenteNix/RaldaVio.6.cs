@@ -6,9 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using Agilent.SignalStudio.LteFdd;
-using Agilent.SignalStudio.Framework;
-using Agilent.SignalStudio.Device;
 using Agilent.Interceptor.Framework;
 
 namespace RenteNix
@@ -1122,9 +1119,9 @@ namespace RenteNix
                 {
                     int portConfigNumber = portNum - ((portNum - 1) / 4 * 4);
                     InstIo inst = this.m_exmInsts.Inst((portNum - 1) / 4);
-                    if (inst.ModuleType == InstrumentModuleType.Mxa)
+                    if (inst.ModuleType == EXMModuleType.VXTHD)
                     {
-                        // On an Mxa module, local ports 3 and 4 are not selected through
+                        // On a VXT half-duplex module, local ports 3 and 4 are not selected through
                         // FEED:RF:PORT. The input is fed from RFOut and the port is picked with
                         // HDUP:PORT:INP instead.
                         if (portConfigNumber == 3 || portConfigNumber == 4)

@@ -70,7 +70,7 @@ namespace RenteNix
                     // gives instrument (7-1)/4 = 1 and subPort 7-4 = 3.
                     int subPort = qport - ((qport - 1) / 4) * 4;
                     InstIo currentInstrument = m_exmInsts.Inst((qport - 1) / 4);
-                    if (currentInstrument.ModuleType == ExmInstruments.ExmModuleType.VXT)
+                    if (currentInstrument.ModuleType == EXMModuleType.VXTHD)
                     {
                         // On VXT, sub-ports 3 and 4 are reached through the HDUP path. The main RF
                         // output is first pointed at RFOut, then the HDUP output is selected.

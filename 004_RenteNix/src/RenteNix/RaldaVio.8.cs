@@ -7,7 +7,6 @@ namespace RenteNix
     using Agilent.Interceptor;
     using Agilent.Interceptor.Framework;
     using Platform.Ext;
-    using Agilent.SignalStudio;
 
     public partial class RaldaVio : InterceptorBehavior
     {

@@ -9,8 +9,6 @@ using System.Web.Script.Serialization;
 using Platform.Ext;
 using Agilent.Interceptor.Framework;
 
-using Agilent.SignalStudio.N7617;
-using Agilent.SignalStudio;
 
 namespace RenteNix
 {

@@ -186,16 +186,6 @@ namespace RenteNix
 
         private SeqsResult[] sequencesResult;
 
-        public static Wlan11axAPI _n7617_ax_ofdma = null;
-        public static Wlan11axAPI _n7617_ax = null;
-        public static Wlan11acAPI _n7617_ac = null;
-        public static Waveform11n _n7617_n = null;
-        public static MimoAPI _n7617Mimo_n = null;
-        public static LegacyAPI _n7617_ag = null;
-        public static LegacyAPI _n7617_b = null;
-
-        public static bool firstWaweformConfiguration = false;
-
         private static readonly Dictionary<byte, RuToneAllocation> RuAllocationTable;
 
         private int generatorRepeatCount = 0;
@@ -620,7 +610,7 @@ namespace RenteNix
                 // they are programmed, and the fetch methods add it back to absolute power
                 // results. For example, reference level 10 with path loss 2 gives acqPeak 8.
                 double acqPeakPower = ss.ReferenceLevel - pl;
-                Output.Log(LogType.Information, "BtSenseInitiateSeqan", "pathLoss: " + pl, "");
+                Output.Log("Information", "BtSenseInitiateSeqan", "pathLoss: " + pl, "");
 
                 List <int> portsForModule = m_btSensePorts[dut_index].ModuleIndexToDutPorts(btInst.ModuleIndex);
                 if (portsForModule != null)
@@ -637,15 +627,15 @@ namespace RenteNix
                 double acqDelay = 0.25;
                 double acqPeak = acqPeakPower;
                 
-                Output.Log(LogType.Information, "BtSenseInitiateSeqan", "acqPeakPower: " + acqPeakPower, "");
+                Output.Log("Information", "BtSenseInitiateSeqan", "acqPeakPower: " + acqPeakPower, "");
 
-                int acqScaFre = ss.Frequency;
+                double acqScaFre = ss.Frequency;
                 // A whole-MHz frequency gives a plain integer string, e.g. 2402000000 gives
                 // "2402". Fractional values are formatted with the current culture.
                 string acqFreChan = (acqScaFre * 1e-6).ToString();
                 #region capture
                 double acqRefLev = ss.TriggerLevel - pl;
-                Output.Log(LogType.Information, "BtSenseInitiateSeqan", "acqTriggerLevel: " + acqRefLev, "");
+                Output.Log("Information", "BtSenseInitiateSeqan", "acqTriggerLevel: " + acqRefLev, "");
                 string inputTrigType = "RFBurst";
                 sequenceType = SequenceType.SingleAcq;
 
@@ -778,8 +768,8 @@ namespace RenteNix
 
                 // The trigger level is corrected for path loss the same way as in sequenced mode.
                 btInst.Write("TRIG:RFB:LEV:ABS " + (ss.TriggerLevel - pl));
-                Output.Log(LogType.Information, "BtSenseInitiateObm", "pathLoss: " + pl, "");
-                Output.Log(LogType.Information, "BtSenseInitiateObm", "Trigger level: " + (ss.TriggerLevel - pl), "");
+                Output.Log("Information", "BtSenseInitiateObm", "pathLoss: " + pl, "");
+                Output.Log("Information", "BtSenseInitiateObm", "Trigger level: " + (ss.TriggerLevel - pl), "");
 
                 // Spectrum and TX analysis are exclusive per instrument: CONF:ACP is sent instead
                 // of CONF:TX. BtFetchObm matches this by reading TX results only when spectrum is
@@ -846,7 +836,7 @@ namespace RenteNix
             {
                 InstIo.SenseSettings_t ss = btInst.SenseSettings;
                 double pl = this.BtSensePathLossTable[ss.Frequency];
-                Output.Log(LogType.Information, "BtFetchSeqan", "pathLoss: " + pl, "");
+                Output.Log("Information", "BtFetchSeqan", "pathLoss: " + pl, "");
 
                 inst = btInst.PlatformInst;
                 moduleIndex = btInst.ModuleIndex;
@@ -997,7 +987,7 @@ namespace RenteNix
             {
                 InstIo.SenseSettings_t ss = btInst.SenseSettings;
                 double pl = this.BtSensePathLossTable[ss.Frequency];
-                Output.Log(LogType.Information, "BtFetchObm", "pathLoss: " + pl, "");
+                Output.Log("Information", "BtFetchObm", "pathLoss: " + pl, "");
 
                 ExtInstrument inst = btInst.PlatformInst;
                 moduleIndex = btInst.ModuleIndex;

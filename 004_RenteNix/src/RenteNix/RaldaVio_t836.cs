@@ -1,12 +1,6 @@
 using System;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.UI.Framework;
-using Agilent.InterceptorEngine;
-using Agilent.SignalStudio.Model;
-using Agilent.SignalStudio.N7607.Api;
 using System.Threading;
 using System.Windows.Forms;
-using Agilent.SignalStudio.InstrumentInterface;
 using Agilent.Interceptor.Framework;
 
 

@@ -1,4 +1,3 @@
-using Agilent.SignalStudio.N7617;
 
 
 namespace RenteNix

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using Ivi.Visa.Interop;
 using Platform;
 using Platform.Ext;
-using Agilent.SignalStudio.N7617;
 
 namespace RenteNix
 {

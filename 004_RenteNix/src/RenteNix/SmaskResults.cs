@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Platform.Ext;
-using Agilent.SignalStudio;
-using Agilent.SignalStudio.N7617;
 
 // DO NOT CHANGE NAMESPACE
 namespace RenteNix

@@ -1,21 +1,11 @@
 using System;
 using System.Windows;
-using Interceptor;
-using LinkConnector;
-using TerminalConnector;
 using SivPlatform;
 
-using Agilent.SignalStudio.N7617b.Interceptor;
-using Agilent.SignalStudio.N7617b.Interceptor.Hardware;
-using Agilent.SignalStudio.Infrastructure;
 using Ivi.Visa.Interop;
 using System.Numerics;
 using System.Web;
 using System.Web.Script.Serialization;
-using Agilent.Signalstudio.Common;
-using Agilent.Signalstudio.Common.Generic;
-using Agilent.SignalStudio.N6841A.Interceptor;
-using Platform.ParametricList;
 
 namespace RenteNix
 {
@@ -25,6 +15,11 @@ namespace RenteNix
         NONE,
         Param,
         ParamStd,
+        /// <summary>
+        /// Other names of NONE: the start value, which INITiate rejects as not configured.
+        /// </summary>
+        NotConfigured = NONE,
+        StaticWaveform = NONE,
     }
 
     public enum WlanSourceMethod
@@ -32,6 +27,11 @@ namespace RenteNix
         NONE,
         ARBLoad,
         ParamStd,
+        /// <summary>
+        /// Other names of NONE: the start value, which INITiate rejects as not configured.
+        /// </summary>
+        UNCONF = NONE,
+        StaticWaveform = NONE,
     }
 
     public enum WlanFreqChannelBand
@@ -61,6 +61,10 @@ namespace RenteNix
         HalfDuplex,
         FullDuplex,
         VXTHD,
+        VXTCT,
+        CombinedTRx,
+        HighDynamicRange,
+        PXA,
     }
     #endregion
 
@@ -83,7 +87,11 @@ namespace RenteNix
     enum TrigType
     {
         SING,
-        CONT
+        CONT,
+        /// <summary>
+        /// The zero value under the name the Zigbee source code uses; the WLAN code tests it as 0.
+        /// </summary>
+        None = SING
     }
     enum CorrDirection
     {

@@ -1,5 +1,4 @@
 using Platform.Ext;
-using Agilent.SignalStudio;
 
 // DO NOT CHANGE NAMESPACE
 namespace RenteNix

@@ -1,21 +1,11 @@
 using System.Runtime.ExceptionServices;
 using System.Windows;
-using Interceptor;
-using LinkConnector;
-using TerminalConnector;
 using SivPlatform;
 
-using Agilent.SignalStudio.N7617b.Interceptor;
-using Agilent.SignalStudio.N7617b.Interceptor.Hardware;
-using Agilent.SignalStudio.Infrastructure;
 using Ivi.Visa.Interop;
 using System.Numerics;
 using System.Web;
 using System.Web.Script.Serialization;
-using Agilent.Signalstudio.Common;
-using Agilent.Signalstudio.Common.Generic;
-using Agilent.SignalStudio.N6841A.Interceptor;
-using Platform.ParametricList;
 
 
 
