@@ -1,0 +1,364 @@
+// Plain stand-in of the instrument (stubs/Instrument), not the device: the answer rules of one
+// module. Headers are normalised (upper case, short forms, leading ':' dropped, suffix 1 dropped,
+// ';'-joined headers completed from the previous header's path). A rule of the table answers
+// first; otherwise a command "HEADER value" stores value under HEADER and "HEADER?" returns it;
+// otherwise a default of the table below, else "0". It reports no licences, ever: the licence
+// list is always empty and cannot be set.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Instrument
+{
+    public sealed class Rules
+    {
+        public const string Model = "E6640A";
+        public const string Firmware = "A.19.32_R0001";   // read as version 1932 by the module
+        private const int ListLength = 250;               // values in a measurement result list
+        private const int IqSamples = 512;                // float32 samples in an I or Q block
+
+        private sealed class Cmd
+        {
+            public string Header, Args;
+            public byte[] Block;
+            public Match Match;
+            public bool Query { get { return Header.EndsWith("?"); } }
+        }
+
+        private delegate string Rule(Rules m, Cmd c);
+
+        private static readonly List<KeyValuePair<Regex, Rule>> Table = new List<KeyValuePair<Regex, Rule>>
+        {
+            R(@"^\*IDN\?$", (m, c) => "STANDIN," + Model + "," + m.index + "," + Firmware),
+            R(@"^\*OPC\?$", (m, c) => "1"),
+            R(@"^\*CLS$", (m, c) => { m.errors.Clear(); return null; }),
+            R(@"^\*RST$", (m, c) => { m.values.Clear(); return null; }),
+            R(@"^SYST:(LIC|LKEY)", (m, c) => c.Query ? "" : null),          // no licences
+            R(@"^SYST:MOD:IND\?$", (m, c) => m.index.ToString(CultureInfo.InvariantCulture)),
+            R(@"^SYST:MOD:MOD\?$", (m, c) => Model),
+            R(@"^SYST:ERR.*\?$", (m, c) => m.errors.Count > 0 ? m.errors.Dequeue() : "+0,\"No error\""),
+            R(@"^STAT:.*:(COND|EVEN)\?$", (m, c) => "0"),                    // idle
+            R(@"^INST(:SEL|:NSEL)?$", SetMode),
+            R(@"^MMEM:DATA$", (m, c) => { m.PutFile(Unquote(c.Args.TrimEnd(',', ' ')), c.Block ?? new byte[0]); return null; }),
+            R(@"^MMEM:DATA\?$", (m, c) => Block(m.GetFile(Unquote(c.Args)) ?? new byte[0])),
+            R(@"^MMEM:DEL$", (m, c) => { m.files.Remove(Path(Unquote(c.Args))); return null; }),
+            R(@"^MMEM:MDIR$", (m, c) => { m.MakeDir(Unquote(c.Args)); return null; }),
+            R(@"^MMEM:COPY$", (m, c) => { var a = Split(c.Args); m.PutFile(Unquote(a[1]), m.GetFile(Unquote(a[0])) ?? new byte[0]); return null; }),
+            R(@"^MMEM:CAT\?$", (m, c) => m.Catalog(Unquote(c.Args))),
+            R(@"^MMEM:LOAD:SEQ:(SAAL|ALIS|SLIS)$", LoadSequence),
+            R(@"^SOUR:RAD:ARB:LOAD$", (m, c) => { string f = Unquote(c.Args); m.PutFile("WFM1\\" + Name(f), m.GetFile(f) ?? new byte[0]); return null; }),
+            R(@"^SOUR:RAD:ARB:F?CAT\?$", (m, c) => string.Join(",", m.Children("WFM1").Select(e => "\"" + Name(e) + "\""))),
+            R(@"^SOUR:RAD:ARB:CAT:WAV\?$", (m, c) => "0,0," + m.Samples(Name(Unquote(c.Args)))),
+            R(@"^FETC:LSEQ\?$", (m, c) => m.SequenceResults()),
+            R(@"^FETC:LSEQ:.*BIQD:(IAMP|QPH)\?$", (m, c) => IqBlock(c.Match.Groups[1].Value == "QPH")),
+            R(@"^(FETC|READ|MEAS)(:.*)?\?$", (m, c) => List(c.Args.IndexOf("UserInfo", StringComparison.OrdinalIgnoreCase) >= 0 ? 20 : ListLength, 0)),
+        };
+
+        /// <summary>Answers of queries nothing has set (key: header, or header + " " + argument).</summary>
+        private static readonly Dictionary<string, string> Defaults = new Dictionary<string, string>
+        {
+            { "INST:SEL?", "SA" }, { "INST:NSEL?", "1" },
+            { "DIAG:APPL:LOAD?", "\"SA\",\"WLAN\",\"BT\",\"VSA\"" },
+            { "FEED:RF:PORT:OUTP?", "RFO" }, { "TRIG:LSEQ:VID:SLOP?", "POS" },
+            { "SOUR:SYNC:CONF?", "NONE" }, { "SOUR:RAD:ARB:WAV?", "\"WFM1:NONE.WFM\"" },
+            { "SOUR:RAD:ARB:SCL:RATE?", "100000000" }, { "SOUR:LIST:PLAY:COMP?", "1" },
+            { "SOUR:FREQ?", "1000000000" }, { "SOUR:FREQ? MAX", "6000000000" }, { "SOUR:FREQ? MIN", "10000000" },
+            { "SOUR:POW?", "-10" }, { "SOUR:POW? MAX", "20" }, { "SOUR:POW? MIN", "-150" },
+            { "CAL:TEMP:CURR?", "30" }, { "CAL:TEMP:LALL?", "30" },
+        };
+
+        /// <summary>Mode names and numbers that INST:SEL and INST:NSEL set together.</summary>
+        private static readonly Dictionary<string, string> Modes = new Dictionary<string, string>
+        {
+            { "SA", "1" }, { "SEQAN", "123" }, { "BT", "228" },
+        };
+
+        /// <summary>When set, every command and reply is written here.</summary>
+        public static System.IO.TextWriter Trace;
+
+        private readonly int index;
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private readonly Queue<string> errors = new Queue<string>();
+        private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private List<KeyValuePair<string, List<int>>> sequence;   // (integration type, step bitmaps) per acquisition
+
+        public Rules(int index)
+        {
+            this.index = index;
+            MakeDir(@"D:\Users\Instrument\Documents\Sequences");
+            MakeDir(@"D:\NVARB");
+            MakeDir("WFM1");
+        }
+
+        /// <summary>Runs the units (text, block) of one message; the query replies joined by ';', or null.</summary>
+        public string Execute(IEnumerable<KeyValuePair<string, byte[]>> units)
+        {
+            lock (this)
+            {
+                var replies = new List<string>();
+                string[] path = null;
+                foreach (var unit in units)
+                {
+                    if (unit.Key.Length == 0 && unit.Value == null) continue;
+                    int space = unit.Key.IndexOfAny(new[] { ' ', '\t' });
+                    var c = new Cmd
+                    {
+                        Header = Resolve(space < 0 ? unit.Key : unit.Key.Substring(0, space), ref path),
+                        Args = space < 0 ? "" : unit.Key.Substring(space + 1).Trim(),
+                        Block = unit.Value,
+                    };
+                    string reply;
+                    try
+                    {
+                        reply = Answer(c);
+                    }
+                    catch (Exception e)   // a malformed command: queued as an error, the message goes on
+                    {
+                        errors.Enqueue("-100,\"Command error;" + unit.Key + " (" + e.GetType().Name + ")\"");
+                        reply = "";
+                    }
+                    reply = reply ?? "";
+                    if (c.Query) replies.Add(reply);
+                    if (Trace != null)
+                        Trace.WriteLine("[" + index + "] " + unit.Key + (unit.Value == null ? "" : " <" + unit.Value.Length + " bytes>")
+                            + (c.Query ? " -> " + (reply.Length > 80 ? reply.Substring(0, 80) + "..." : reply) : ""));
+                }
+                return replies.Count == 0 ? null : string.Join(";", replies);
+            }
+        }
+
+        private string Answer(Cmd c)
+        {
+            foreach (var rule in Table)
+            {
+                c.Match = rule.Key.Match(c.Header);
+                if (c.Match.Success) return rule.Value(this, c);
+            }
+            string key = c.Header.TrimEnd('?');
+            if (!c.Query)
+            {
+                if (c.Args.Length > 0) values[key] = Bool(c.Args);
+                return null;
+            }
+            string v;
+            if (c.Args.Length == 0 && values.TryGetValue(key, out v)) return v;
+            if (Defaults.TryGetValue(c.Header + " " + c.Args.ToUpperInvariant(), out v) || Defaults.TryGetValue(c.Header, out v)) return v;
+            return "0";
+        }
+
+        private static string SetMode(Rules m, Cmd c)
+        {
+            string mode = Unquote(c.Args).ToUpperInvariant();
+            bool numeric = c.Header.EndsWith("NSEL");
+            m.values[numeric ? "INST:NSEL" : "INST:SEL"] = mode;
+            string other = numeric ? Modes.FirstOrDefault(p => p.Value == mode).Key : (Modes.ContainsKey(mode) ? Modes[mode] : null);
+            if (other != null) m.values[numeric ? "INST:SEL" : "INST:NSEL"] = other;
+            else m.values.Remove(numeric ? "INST:SEL" : "INST:NSEL");
+            return null;
+        }
+
+        // ---- sequence: FETCh:LSEQ? is built from the analyzer part of the loaded sequence file ----
+
+        private static string LoadSequence(Rules m, Cmd c)
+        {
+            string file = Unquote(c.Args);
+            byte[] data = m.GetFile(file);
+            if (data == null)
+            {
+                m.errors.Enqueue("-256,\"File name not found;" + file + "\"");
+                return null;
+            }
+            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(Server.Latin1.GetString(data));
+            return null;
+        }
+
+        /// <summary>Acquisition rows have a first column; step rows follow them with it empty.</summary>
+        private static List<KeyValuePair<string, List<int>>> ParseSequence(string text)
+        {
+            var acqs = new List<KeyValuePair<string, List<int>>>();
+            string[] header = null, columns = null;
+            bool analyzer = false;
+            foreach (string line in text.Split('\n').Select(l => l.TrimEnd('\r')))
+            {
+                string[] cells = line.Split('\t');
+                if (cells.Length == 1)
+                {
+                    if (line.Contains("Version:")) continue;
+                    if (line.Contains("Analyzer")) { analyzer = true; columns = header; }
+                    else if (line.Contains("Source")) analyzer = false;
+                }
+                else if (line.StartsWith("#")) header = cells.Select(h => h.Trim(' ', '#')).ToArray();
+                else if (analyzer && columns != null)
+                {
+                    int it = Array.IndexOf(columns, "Integration Type"), bm = Array.IndexOf(columns, "Measurement Bitmap");
+                    if (cells[0].Length > 0)
+                        acqs.Add(new KeyValuePair<string, List<int>>(it >= 0 && it < cells.Length ? cells[it] : "", new List<int>()));
+                    else if (acqs.Count > 0)
+                        acqs[acqs.Count - 1].Value.Add(bm >= 0 && bm < cells.Length && cells[bm].Length > 0 ? int.Parse(cells[bm], CultureInfo.InvariantCulture) : 1);
+                }
+            }
+            return acqs;
+        }
+
+        /// <summary>
+        /// keyword, interface, integrity, acquisition count; per acquisition: checksum, step count;
+        /// per step: checksum, bitmap; per set bit 0-30: integrity, value count, values. A "lower"
+        /// or "upper" acquisition repeats the block of the last other one.
+        /// </summary>
+        private string SequenceResults()
+        {
+            if (sequence == null) return "0,0,0,0," + List(ListLength, 0);
+            var sb = new StringBuilder("0,0,0," + sequence.Count);
+            string last = "";
+            int seed = 0;
+            foreach (var acq in sequence)
+            {
+                string it = acq.Key.ToLowerInvariant();
+                if (it == "lower" || it == "upper") { sb.Append(last); continue; }
+                var block = new StringBuilder(",0," + acq.Value.Count);
+                foreach (int bitmap in acq.Value)
+                {
+                    block.Append(",0," + bitmap);
+                    for (int i = 0; i < 31; i++)
+                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + List(ListLength, ++seed));
+                }
+                last = block.ToString();
+                sb.Append(last);
+            }
+            return sb.ToString();
+        }
+
+        // ---- generated values ----
+
+        /// <summary>n values between -30 and -10 with one decimal, varied by seed.</summary>
+        private static string List(int n, int seed)
+        {
+            return string.Join(",", Enumerable.Range(0, n).Select(i => (-10 - ((i + 13 * seed) * 37 % 200) / 10.0).ToString("0.0", CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>A tone of amplitude 0.1 over 32 samples: cosine for I, sine for Q, float32 in host order.</summary>
+        private static string IqBlock(bool q)
+        {
+            var bytes = new byte[IqSamples * 4];
+            for (int k = 0; k < IqSamples; k++)
+            {
+                double phase = 2 * Math.PI * k / 32;
+                BitConverter.GetBytes((float)(0.1 * (q ? Math.Sin(phase) : Math.Cos(phase)))).CopyTo(bytes, 4 * k);
+            }
+            return Block(bytes);
+        }
+
+        private static string Block(byte[] data)
+        {
+            string len = data.Length.ToString(CultureInfo.InvariantCulture);
+            return "#" + len.Length + len + Server.Latin1.GetString(data);
+        }
+
+        // ---- files on the instrument ----
+
+        private void PutFile(string path, byte[] data)
+        {
+            path = Path(path);
+            files[path] = data;
+            MakeDir(Parent(path));
+        }
+
+        private byte[] GetFile(string path)
+        {
+            byte[] data;
+            return files.TryGetValue(Path(path), out data) ? data : null;
+        }
+
+        /// <summary>Samples of a waveform file (4 bytes each) found by name in any folder; 1000 if unknown.</summary>
+        private int Samples(string name)
+        {
+            byte[] data = files.Where(f => Name(f.Key).Equals(name, StringComparison.OrdinalIgnoreCase) && f.Value.Length > 0).Select(f => f.Value).FirstOrDefault();
+            return data == null ? 1000 : Math.Max(1, data.Length / 4);
+        }
+
+        private void MakeDir(string path)
+        {
+            for (path = Path(path); path.Length > 0 && dirs.Add(path); path = Parent(path)) { }
+        }
+
+        private IEnumerable<string> Children(string dir)
+        {
+            dir = Path(dir);
+            return dirs.Concat(files.Keys).Where(e => e.Length > 0 && Parent(e).Equals(dir, StringComparison.OrdinalIgnoreCase)).OrderBy(e => e);
+        }
+
+        /// <summary>used, free, then "[DIR],,0" and "FILE,,size" entries.</summary>
+        private string Catalog(string dir)
+        {
+            var entries = Children(dir).Select(e => files.ContainsKey(e) ? "\"" + Name(e) + ",," + files[e].Length + "\"" : "\"[" + Name(e) + "],,0\"");
+            return string.Join(",", new[] { files.Values.Sum(f => (long)f.Length).ToString(CultureInfo.InvariantCulture), "1000000000" }.Concat(entries));
+        }
+
+        private static string Path(string p)
+        {
+            return p.Replace('/', '\\').TrimEnd('\\', ':');
+        }
+
+        private static string Parent(string p)
+        {
+            int i = p.LastIndexOfAny(new[] { '\\', ':' });
+            return i < 0 ? "" : p.Substring(0, i).TrimEnd(':');
+        }
+
+        private static string Name(string p)
+        {
+            return p.Substring(p.LastIndexOfAny(new[] { '\\', ':' }) + 1);
+        }
+
+        // ---- parsing ----
+
+        private static KeyValuePair<Regex, Rule> R(string pattern, Rule rule)
+        {
+            return new KeyValuePair<Regex, Rule>(new Regex(pattern, RegexOptions.Compiled), rule);
+        }
+
+        /// <summary>Normalises a header; one without a leading ':' or '*' continues the previous header's path.</summary>
+        private static string Resolve(string header, ref string[] path)
+        {
+            header = header.ToUpperInvariant();
+            if (header.StartsWith("*")) return header;
+            var nodes = header.TrimStart(':').Split(':').Select(Short).ToList();
+            if (!header.StartsWith(":") && path != null) nodes.InsertRange(0, path);
+            path = nodes.Take(nodes.Count - 1).ToArray();
+            return string.Join(":", nodes);
+        }
+
+        /// <summary>Short form: 4 letters, or 3 when the 4th is a vowel; a numeric suffix 1 is the default.</summary>
+        private static string Short(string node)
+        {
+            bool query = node.EndsWith("?");
+            var m = Regex.Match(node.TrimEnd('?'), @"^([A-Z]+)(\d*)$");
+            if (!m.Success) return node;
+            string word = m.Groups[1].Value, suffix = m.Groups[2].Value;
+            if (word.Length > 4) word = word.Substring(0, "AEIOU".IndexOf(word[3]) >= 0 ? 3 : 4);
+            return word + (suffix == "1" ? "" : suffix) + (query ? "?" : "");
+        }
+
+        private static string Unquote(string s)
+        {
+            s = s.Trim();
+            return s.Length >= 2 && (s[0] == '"' || s[0] == '\'') && s[s.Length - 1] == s[0] ? s.Substring(1, s.Length - 2) : s;
+        }
+
+        /// <summary>Splits arguments at commas outside quotes.</summary>
+        private static string[] Split(string args)
+        {
+            return Regex.Matches(args, @"(?:""[^""]*""|'[^']*'|[^,])+").Cast<Match>().Select(x => x.Value.Trim()).ToArray();
+        }
+
+        private static string Bool(string value)
+        {
+            string v = value.Trim().ToUpperInvariant();
+            return v == "ON" ? "1" : v == "OFF" ? "0" : value.Trim();
+        }
+    }
+}
