@@ -50,43 +50,44 @@ namespace Agilent.SignalStudio
     }
 
     /// <summary>
-    /// The settings document behind one API object: its model, function and setup parts. Generate()
+    /// The settings document behind each API object: its model, function and setup parts. Generate()
     /// keeps a copy of the settings text, ExportWaveform() writes that copy, SaveSettingsFile() the
     /// current one, as "Name=Value" lines.
     /// </summary>
-    internal class WaveformDocument
+    public abstract class WaveformDocument
     {
         private readonly N7617.ModelNumber model;
-        private readonly object[] nameAndPart;
         private string generated;
 
-        internal WaveformDocument(N7617.ModelNumber model, params object[] nameAndPart)
+        protected WaveformDocument(N7617.ModelNumber model)
         {
             this.model = model;
-            this.nameAndPart = nameAndPart;
         }
 
-        internal object Function { get; set; }
+        /// <summary>Pairs of part name and setup object.</summary>
+        protected abstract object[] Parts { get; }
 
-        internal void New()
+        protected object Function { get; set; }
+
+        public void New()
         {
-            for (int i = 1; i < nameAndPart.Length; i += 2)
-                Reset(nameAndPart[i]);
+            for (int i = 1; i < Parts.Length; i += 2)
+                Reset(Parts[i]);
             generated = null;
         }
 
-        internal void Generate()
+        public void Generate()
         {
             generated = Text();
         }
 
-        internal void SaveSettingsFile(string path)
+        public void SaveSettingsFile(string path)
         {
             Save(path, Text());
         }
 
         /// <summary>Writes one file per path: the settings the waveform was generated from and its output number.</summary>
-        internal void ExportWaveform(string[] paths)
+        public void ExportWaveform(string[] paths)
         {
             if (generated == null)
                 throw new InvalidOperationException("No waveform has been generated: call Generate() before ExportWaveform().");
@@ -100,8 +101,8 @@ namespace Agilent.SignalStudio
             text.AppendLine("Model=" + model);
             if (Function != null)
                 text.AppendLine("Function=" + Function);
-            for (int i = 0; i < nameAndPart.Length; i += 2)
-                Describe((string)nameAndPart[i] + ".", nameAndPart[i + 1], text);
+            for (int i = 0; i < Parts.Length; i += 2)
+                Describe((string)Parts[i] + ".", Parts[i + 1], text);
             return text.ToString();
         }
 

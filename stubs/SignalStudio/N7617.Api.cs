@@ -1,6 +1,6 @@
 // Plain stand-in (stubs/SignalStudio) for the Agilent.SignalStudio waveform-generation API: the setup
-// objects hold what is set; no waveform is synthesised. The API objects pass New(), Generate(),
-// SaveSettingsFile() and ExportWaveform() to their settings document (Common.cs).
+// objects hold what is set; no waveform is synthesised. The API objects are settings documents
+// (Common.cs), which give them New(), Generate(), SaveSettingsFile() and ExportWaveform().
 using System;
 using System.Text;
 
@@ -16,144 +16,77 @@ namespace Agilent.SignalStudio.N7617
 
     public enum MarkerRouting { B, Marker2 }
 
-    public class Wlan11axAPI
+    public class Wlan11axAPI : WaveformDocument
     {
-        private readonly WaveformDocument document;
-
-        public Wlan11axAPI(ModelNumber model = ModelNumber.N7617)
+        public Wlan11axAPI(ModelNumber model = ModelNumber.N7617) : base(model)
         {
-            document = new WaveformDocument(model, "WaveformSetup", WaveformSetup, "Hardware", Hardware);
         }
 
         public Wlan11ax.Waveform11ax WaveformSetup { get; } = new Wlan11ax.Waveform11ax();
         public SignalGeneratorConfig Hardware { get; } = new SignalGeneratorConfig();
 
+        protected override object[] Parts
+        {
+            get { return new object[] { "WaveformSetup", WaveformSetup, "Hardware", Hardware }; }
+        }
+
         public void SetWlan11axFunction(Mimo11axFunction function)
         {
-            document.Function = function;
-        }
-
-        public void New()
-        {
-            document.New();
-        }
-
-        public void Generate()
-        {
-            document.Generate();
-        }
-
-        public void SaveSettingsFile(string path)
-        {
-            document.SaveSettingsFile(path);
-        }
-
-        public void ExportWaveform(string[] paths)
-        {
-            document.ExportWaveform(paths);
+            Function = function;
         }
     }
 
-    public class Wlan11acAPI
+    public class Wlan11acAPI : WaveformDocument
     {
-        private readonly WaveformDocument document;
-
-        public Wlan11acAPI(ModelNumber model = ModelNumber.N7617)
+        public Wlan11acAPI(ModelNumber model = ModelNumber.N7617) : base(model)
         {
-            document = new WaveformDocument(model, "WaveformSetup", WaveformSetup, "Hardware", Hardware);
         }
 
         public Wlan11ac.Waveform11ac WaveformSetup { get; } = new Wlan11ac.Waveform11ac();
         public SignalGeneratorConfig Hardware { get; } = new SignalGeneratorConfig();
 
+        protected override object[] Parts
+        {
+            get { return new object[] { "WaveformSetup", WaveformSetup, "Hardware", Hardware }; }
+        }
+
         public void SetWlan11acFunction(Mimo11acFunction function)
         {
-            document.Function = function;
-        }
-
-        public void New()
-        {
-            document.New();
-        }
-
-        public void Generate()
-        {
-            document.Generate();
-        }
-
-        public void SaveSettingsFile(string path)
-        {
-            document.SaveSettingsFile(path);
-        }
-
-        public void ExportWaveform(string[] paths)
-        {
-            document.ExportWaveform(paths);
+            Function = function;
         }
     }
 
-    public class MimoAPI
+    public class MimoAPI : WaveformDocument
     {
-        private readonly WaveformDocument document;
-
-        public MimoAPI(ModelNumber model)
+        public MimoAPI(ModelNumber model) : base(model)
         {
-            document = new WaveformDocument(model, "WaveformSetup", WaveformSetup);
         }
 
         public Waveform11n WaveformSetup { get; } = new Waveform11n();
 
+        protected override object[] Parts
+        {
+            get { return new object[] { "WaveformSetup", WaveformSetup }; }
+        }
+
         public void SetMimoFunction(MimoFunction function)
         {
-            document.Function = function;
-        }
-
-        public void Generate()
-        {
-            document.Generate();
-        }
-
-        public void SaveSettingsFile(string path)
-        {
-            document.SaveSettingsFile(path);
-        }
-
-        public void ExportWaveform(string[] paths)
-        {
-            document.ExportWaveform(paths);
+            Function = function;
         }
     }
 
-    public class LegacyAPI
+    public class LegacyAPI : WaveformDocument
     {
-        private readonly WaveformDocument document;
-
-        public LegacyAPI(ModelNumber model)
+        public LegacyAPI(ModelNumber model) : base(model)
         {
-            document = new WaveformDocument(model, "WaveformSetup", WaveformSetup, "Hardware", Hardware);
         }
 
         public WaveformLegacy WaveformSetup { get; } = new WaveformLegacy();
         public SignalGeneratorConfig Hardware { get; } = new SignalGeneratorConfig();
 
-        public void New()
+        protected override object[] Parts
         {
-            document.New();
-        }
-
-        public void Generate()
-        {
-            document.Generate();
-        }
-
-        public void SaveSettingsFile(string path)
-        {
-            document.SaveSettingsFile(path);
-        }
-
-        public void ExportWaveform(string[] paths)
-        {
-            document.ExportWaveform(paths);
+            get { return new object[] { "WaveformSetup", WaveformSetup, "Hardware", Hardware }; }
         }
     }
 
