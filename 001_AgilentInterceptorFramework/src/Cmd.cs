@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace Agilent.Interceptor.Framework.Feed
 {
@@ -39,6 +40,8 @@ namespace Agilent.Interceptor.Framework.Feed
             }
             else
             {
+                // The callers' cmd.exe idioms: "ping -n N host" waits about N-1 s, ">nul" discards.
+                command = Regex.Replace(command, @"\bping -n (\d+) \S+", m => "sleep " + Math.Max(0, int.Parse(m.Groups[1].Value) - 1)).Replace(">nul", ">/dev/null");
                 // Single quotes pass the line to the shell unchanged; each ' inside becomes '\''.
                 info.FileName = "/bin/sh";
                 info.Arguments = "-c '" + command.Replace("'", "'\\''") + "'";

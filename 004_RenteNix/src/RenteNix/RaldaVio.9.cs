@@ -434,10 +434,9 @@ namespace RenteNix
                         state = sourceListSegmentState[i];
 
                     int op;
-                    // This test uses listSegmentOperation and listSegmentCount rather than the
-                    // source list values, and the op it reads is not used below.
+                    // The op read from the analyzer's operation list is not used below.
                     if ((listSegmentOperation.Length >= 0) && 
-                        (listSegmentOperation.Length < listSegmentCount))
+                        (listSegmentOperation.Length < sourceListSegmentCount))
                         op = listSegmentOperation[0];
                     else
                         op = listSegmentOperation[i];
@@ -740,8 +739,8 @@ namespace RenteNix
         {
             bTrigArmedOnLastCommand = false;
             apvtSegmentListCount = count;
-            // Allocates the length, measurement-length and offset arrays to match the count. The
-            // type list is not reallocated here.
+            // Allocates the type, length, measurement-length and offset arrays to match the count.
+            apvtSegmentTypeList = new string[count];
             apvtSegmentLengthList = new double[count];
             apvtSegmentMeasLengthList = new double[count];
             apvtSegmentOffsetList = new double[count];
