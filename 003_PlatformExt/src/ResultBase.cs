@@ -61,9 +61,9 @@ namespace Platform.Ext
                             if (resultTypes.ContainsKey(mBMAttr.Bitmap))
                             {
                                 //special handling for BT, since the 117 and 011 modes have the same measmap, but different result structures
-                                if (resultTechTypeFlag == ResultTechType.Wlan)
+                                if (resultTechTypeFlag == ResultTechType.Wlan || resultTechTypeFlag == ResultTechType.Zigbee)
                                 {
-                                    // For Wlan the modulation accuracy type is kept: a Bluetooth
+                                    // For Wlan (and Zigbee, which reads neither) the modulation accuracy type is kept: a Bluetooth
                                     // type met second is skipped, and a modulation accuracy type
                                     // met second replaces the first entry.
                                     if (t.FullName == "Platform.Ext.ResultBtTransmitAnalysis")

@@ -19,6 +19,8 @@ namespace Instrument
         public const string Firmware = "A.19.32_R0001";   // read as version 1932 by the module
         private const int ListLength = 250;               // values in a measurement result list
         private const int IqSamples = 512;                // float32 samples in an I or Q block
+        private const double MaxFrequency = 6e9;          // analyzer range: tuned above it, no burst is found
+        private const double MaxInputDbm = 30;            // highest peak power (reference level) an acquisition takes
 
         private sealed class Cmd
         {
@@ -35,11 +37,13 @@ namespace Instrument
             R(@"^\*IDN\?$", (m, c) => "STANDIN," + Model + "," + m.index + "," + Firmware),
             R(@"^\*OPC\?$", (m, c) => "1"),
             R(@"^\*CLS$", (m, c) => { m.errors.Clear(); return null; }),
-            R(@"^\*RST$", (m, c) => { m.values.Clear(); return null; }),
+            R(@"^\*RST$", (m, c) => { foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:")).ToList()) m.values.Remove(k); return null; }),   // the mode stays
             R(@"^SYST:(LIC|LKEY)", (m, c) => c.Query ? "" : null),          // no licences
             R(@"^SYST:MOD:IND\?$", (m, c) => m.index.ToString(CultureInfo.InvariantCulture)),
             R(@"^SYST:MOD:MOD\?$", (m, c) => Model),
             R(@"^SYST:ERR.*\?$", (m, c) => m.errors.Count > 0 ? m.errors.Dequeue() : "+0,\"No error\""),
+            R(@"^SOUR:LIST:TRIG$", (m, c) => { m.listPlayed = true; return null; }),
+            R(@"^STAT:OPER:COND\?$", (m, c) => { bool p = m.listPlayed; m.listPlayed = false; return p ? "4096" : "0"; }),   // bit 12 once: source list played
             R(@"^STAT:.*:(COND|EVEN)\?$", (m, c) => "0"),                    // idle
             R(@"^INST(:SEL|:NSEL)?$", SetMode),
             R(@"^MMEM:DATA$", (m, c) => { m.PutFile(Unquote(c.Args.TrimEnd(',', ' ')), c.Block ?? new byte[0]); return null; }),
@@ -54,7 +58,8 @@ namespace Instrument
             R(@"^SOUR:RAD:ARB:CAT:WAV\?$", (m, c) => "0,0," + m.Samples(Name(Unquote(c.Args)))),
             R(@"^FETC:LSEQ\?$", (m, c) => m.SequenceResults()),
             R(@"^FETC:LSEQ:.*BIQD:(IAMP|QPH)\?$", (m, c) => IqBlock(c.Match.Groups[1].Value == "QPH")),
-            R(@"^(FETC|READ|MEAS)(:.*)?\?$", (m, c) => List(c.Args.IndexOf("UserInfo", StringComparison.OrdinalIgnoreCase) >= 0 ? 20 : ListLength, 0)),
+            R(@"^FETC:ACP2\?$", (m, c) => { string ch; return Math.Round(double.Parse(m.values.TryGetValue("CHAN", out ch) ? ch : "0", CultureInfo.InvariantCulture)) + "," + List(4, 1); }),   // BT ACP: reference channel (the CHAN set), 4 values
+            R(@"^(FETC|READ|MEAS)(:.*)?\?$", (m, c) => m.Burst(List(c.Args.IndexOf("UserInfo", StringComparison.OrdinalIgnoreCase) >= 0 ? 20 : ListLength, 0))),
         };
 
         /// <summary>Answers of queries nothing has set (key: header, or header + " " + argument).</summary>
@@ -82,6 +87,7 @@ namespace Instrument
         private readonly int index;
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly Queue<string> errors = new Queue<string>();
+        private bool listPlayed;                                  // SOUR:LIST:TRIG seen, not yet reported
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private List<KeyValuePair<string, List<int>>> sequence;   // (integration type, step bitmaps) per acquisition
@@ -172,12 +178,18 @@ namespace Instrument
                 m.errors.Enqueue("-256,\"File name not found;" + file + "\"");
                 return null;
             }
-            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(Server.Latin1.GetString(data));
+            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(Server.Latin1.GetString(data), m.values);
             return null;
         }
 
+        /// <summary>Settings of a loaded acquisition n that LSEQ:ACQn:SET:&lt;key&gt;? reads back: key, column.</summary>
+        private static readonly Dictionary<string, string> AcqSettings = new Dictionary<string, string>
+        {
+            { "CNFR", "Freq(MHz)/Chan" }, { "PPOW", "Peak Power (dBm)" },
+        };
+
         /// <summary>Acquisition rows have a first column; step rows follow them with it empty.</summary>
-        private static List<KeyValuePair<string, List<int>>> ParseSequence(string text)
+        private static List<KeyValuePair<string, List<int>>> ParseSequence(string text, Dictionary<string, string> values)
         {
             var acqs = new List<KeyValuePair<string, List<int>>>();
             string[] header = null, columns = null;
@@ -196,7 +208,11 @@ namespace Instrument
                 {
                     int it = Array.IndexOf(columns, "Integration Type"), bm = Array.IndexOf(columns, "Measurement Bitmap");
                     if (cells[0].Length > 0)
+                    {
                         acqs.Add(new KeyValuePair<string, List<int>>(it >= 0 && it < cells.Length ? cells[it] : "", new List<int>()));
+                        foreach (var s in AcqSettings.Where(s => Array.IndexOf(columns, s.Value) >= 0 && Array.IndexOf(columns, s.Value) < cells.Length))
+                            values["LSEQ:" + Short("ACQ" + cells[0].Trim()) + ":SET:" + s.Key] = cells[Array.IndexOf(columns, s.Value)];
+                    }
                     else if (acqs.Count > 0)
                         acqs[acqs.Count - 1].Value.Add(bm >= 0 && bm < cells.Length && cells[bm].Length > 0 ? int.Parse(cells[bm], CultureInfo.InvariantCulture) : 1);
                 }
@@ -213,18 +229,22 @@ namespace Instrument
         {
             if (sequence == null) return "0,0,0,0," + List(ListLength, 0);
             var sb = new StringBuilder("0,0,0," + sequence.Count);
-            string last = "";
-            int seed = 0;
+            string last = "", ppow;
+            int seed = 0, n = 0;
+            double level;
             foreach (var acq in sequence)
             {
                 string it = acq.Key.ToLowerInvariant();
-                if (it == "lower" || it == "upper") { sb.Append(last); continue; }
-                var block = new StringBuilder(",0," + acq.Value.Count);
+                if (it == "lower" || it == "upper") { n++; sb.Append(last); continue; }
+                // a peak power above the input range: acquisition failure (8), -999 for every value
+                bool over = values.TryGetValue("LSEQ:" + Short("ACQ" + ++n) + ":SET:PPOW", out ppow)
+                    && double.TryParse(ppow, NumberStyles.Float, CultureInfo.InvariantCulture, out level) && level > MaxInputDbm;
+                var block = new StringBuilder("," + (over ? 8 : 0) + "," + acq.Value.Count);
                 foreach (int bitmap in acq.Value)
                 {
                     block.Append(",0," + bitmap);
                     for (int i = 0; i < 31; i++)
-                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + List(ListLength, ++seed));
+                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + (over ? string.Join(",", Enumerable.Repeat("-999", ListLength)) : List(ListLength, ++seed + 100 * index)));
                 }
                 last = block.ToString();
                 sb.Append(last);
@@ -233,6 +253,15 @@ namespace Instrument
         }
 
         // ---- generated values ----
+
+        /// <summary>A result list, or with FREQ:CENT above the range no burst: -999 in field 0.</summary>
+        private string Burst(string list)
+        {
+            string f;
+            double hz;
+            bool none = values.TryGetValue("FREQ:CENT", out f) && double.TryParse(f, NumberStyles.Float, CultureInfo.InvariantCulture, out hz) && hz > MaxFrequency;
+            return none ? "-999" + list.Substring(list.IndexOf(',')) : list;
+        }
 
         /// <summary>n values between -30 and -10 with one decimal, varied by seed.</summary>
         private static string List(int n, int seed)
@@ -300,7 +329,8 @@ namespace Instrument
 
         private static string Path(string p)
         {
-            return p.Replace('/', '\\').TrimEnd('\\', ':');
+            p = p.Replace('/', '\\').TrimEnd('\\', ':');
+            return p.StartsWith("NVWFM:", StringComparison.OrdinalIgnoreCase) ? @"D:\NVARB\" + p.Substring(6) : p;   // the ARB's non-volatile folder
         }
 
         private static string Parent(string p)

@@ -1075,7 +1075,7 @@ namespace RenteNix
                         string[] pTest = sLine.Split('=');
                         if (pTest.Length > 1)
                         {
-                            m_wlanwfmgenheadidlelength = int.Parse((pTest[1].Split(';'))[0]);
+                            m_wlansourcewfmgensamplerate_mhz = int.Parse((pTest[1].Split(';'))[0]);
                             Output.Log("Information", "", "wlanwfmgensamplerate = " + pTest[1], "");
                         }
                     }

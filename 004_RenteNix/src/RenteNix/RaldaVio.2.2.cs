@@ -31,7 +31,7 @@ namespace RenteNix
         }
 
         /// <summary>
-        /// Converts each DUT port mask through port entry 1 into an RFIO mask. It also records how
+        /// Stores each segment's DUT port mask. It also records how
         /// many ports each segment uses and the total number across all segments. Unlike the other
         /// setters, it leaves bTrigArmedOnLastCommand unchanged.
         /// </summary>
@@ -44,7 +44,7 @@ namespace RenteNix
             m_btSenseListFullCount = 0;
             for (int i = 0; i < dut_port_masks.Length; i++)
             {
-                rfios[i] = m_btSensePorts[1].DutPortToRfioNum(dut_port_masks[i]);
+                rfios[i] = dut_port_masks[i];
                 m_btSenseListSegmentPortMask[i] = rfios[i];
                 m_btSenseListSegmentPortCount[i] = Num1sInMask(rfios[i]);
                 // The total is the sum of set bits across segments; for example, masks 0b11 and

@@ -435,6 +435,7 @@ namespace RenteNix
                     }
                     break;
                 case "P10":
+                case "JP10":   // the name GetWlanStd and WlanEnumNameToStd give 10 MHz 11p
                     {
                         FreqList = new double[] { 0,  4.5e6,  5e6,   5.5e6, 10e6,  15e6 };
                         FreqOffsetList = new double[] {4.5e6,5e6,5.5e6,10e6,15e6, 18e6 };
@@ -587,7 +588,7 @@ namespace RenteNix
             m_exmInsts.Write(trx, prefix + "SEM:OFFS:LIST:STOP:RCAR " + String.Join(",", LimitStop));
             // The fail mask from the table is sent only for the P5/P10/P20 standards. For all
             // others, the instrument keeps its existing TEST setting.
-            if (wlanSenseStd == "P5" || wlanSenseStd == "P10" || wlanSenseStd == "P20")
+            if (wlanSenseStd == "P5" || wlanSenseStd == "P10" || wlanSenseStd == "JP10" || wlanSenseStd == "P20")
             {
                 m_exmInsts.Write(trx, prefix + "SEM:OFFS:LIST:TEST " + limit_fail_mask);
             }

@@ -445,7 +445,7 @@ namespace RenteNix
             }
         }
 
-        [InterceptAttribute("QCOM:UNIT:POWer:RELative?")]
+        [InterceptAttribute("QCOM:WLAN:UNIT:POWer:RELative?")]
         public string WlanUnitPowerRelative()
         {
             bTrigArmedOnLastCommand = false;
@@ -1199,8 +1199,6 @@ namespace RenteNix
                             inst.SenseSettings.Frequency = double.Parse(parms[j]);
                         }
 
-                        // Here the index is the value position j, while the power command stores
-                        // the bit position instead.
                         this.m_FreqErrorDutPortIndex = j;
                         j++;
                     }
@@ -1235,9 +1233,7 @@ namespace RenteNix
                     if ((dut_port_mask & 1) > 0)    //if it had the port set, translate to a parm list position
                     {
                         m_FreqErrorPowers[j] = double.Parse(parms[j]);
-                        // The stored index is the bit position, e.g. mask 0b100 gives 2, unlike
-                        // the frequency command which stores the value position.
-                        this.m_FreqErrorDutPortIndex = dutCount;
+                        this.m_FreqErrorDutPortIndex = j;
                         j++;
                     }
                     dut_port_mask >>= 1;

@@ -75,14 +75,16 @@ public partial class RaldaVio : InterceptorBehavior
                     foreach (string waveform2Load in m_wlanSourceListWaveforms2Load)
                     {
                         WlanLoadArbWaveform(inst, "'" + waveform2Load + "'", "", false);
-                        // The sample rate is read back straight after each load, so it belongs to
-                        // the waveform that was just loaded. Only the first rate seen for a name
-                        // is kept, and later instruments do not overwrite it.
+                        // The sample rate and size are read back straight after each load, so they
+                        // belong to the waveform that was just loaded (GetWaveformDuration needs
+                        // both). Only the first values seen for a name are kept.
                         double sampleRate = double.Parse(inst.Query(":SOURce:RADio:ARB:SCLock:RATE?"));
                         if (!waveformSampleRate.ContainsKey(waveform2Load))
                         {
                             waveformSampleRate.Add(waveform2Load, sampleRate);
                         }
+                        if (!waveformSampleSize.ContainsKey(waveform2Load))
+                            waveformSampleSize.Add(waveform2Load, Int32.Parse(inst.Query("SOURce:RADio:ARB:CATalog:WAVeform? \"" + waveform2Load + "\"").Split(',')[2]));
                     }
 
                    
@@ -306,6 +308,7 @@ public partial class RaldaVio : InterceptorBehavior
                     // The shared sequence is cleared after each instrument, because the loop
                     // rebuilds it from scratch for the next instrument.
                     seq.SourceSteps.Clear();
+                    stepNum = 1;
                     // Set Default Source List Index to 0
                     inst.Write("SOUR:LIST 0");
 

@@ -374,7 +374,7 @@ namespace RenteNix
             {
                 bool bDone = true;
 
-                foreach (InstIo inst in m_btSourcePorts[1].ActiveInsts)
+                foreach (InstIo inst in m_zigbeeSourcePorts[1].ActiveInsts)
                 {
                     string response = inst.Query("STAT:OPER:COND?");
                     int iResult = int.Parse(response);
@@ -518,7 +518,7 @@ namespace RenteNix
             return zigbee_timeUnits;
         }
 
-        [Intercept("QCOM:BT:UNIT:FREQuency")]
+        [Intercept("QCOM:ZIGBee:UNIT:FREQuency")]
         public void ZigbeeUnitFrequency(string units)
         {
             bTrigArmedOnLastCommand = false;
@@ -647,9 +647,9 @@ namespace RenteNix
                         //write PathLossTables into mapping structures
                         for (int i = 0; i < zigbeePathLossTables[callname].OffsetAndLossList.Count; i += 2)
                         {
-                            if (BtSensePathLossTable.Exists(zigbeePathLossTables[callname].OffsetAndLossList[i]))
+                            if (ZbSensePathLossTable.Exists(zigbeePathLossTables[callname].OffsetAndLossList[i]))
                             {
-                                BtSensePathLossTable.Delete(zigbeePathLossTables[callname].OffsetAndLossList[i]);
+                                ZbSensePathLossTable.Delete(zigbeePathLossTables[callname].OffsetAndLossList[i]);
                             }
                             // Adds each (frequency, loss) pair keyed by frequency.
                             // ZigbeeFetchSeqan looks the loss up by sense frequency.
@@ -706,9 +706,9 @@ namespace RenteNix
                     {
                         for (int i = 0; i < zigbeePathLossTables[callname].OffsetAndLossList.Count; i += 2)
                         {
-                            if (BtSourcePathLossTable.Exists(zigbeePathLossTables[callname].OffsetAndLossList[i]))
+                            if (ZbSourcePathLossTable.Exists(zigbeePathLossTables[callname].OffsetAndLossList[i]))
                             {
-                                BtSourcePathLossTable.Delete(zigbeePathLossTables[callname].OffsetAndLossList[i]);
+                                ZbSourcePathLossTable.Delete(zigbeePathLossTables[callname].OffsetAndLossList[i]);
                             }
                             // Source losses add the fixed m_sourceBtLosses on top of the table
                             // loss. For example, 1.2 dB with an extra 0.5 gives 1.7 dB.

@@ -397,8 +397,8 @@ namespace RenteNix
             public Int32 NumberOfEntries { get; set; }
         }  
         /// <summary>
-        /// Errors are kept as a LIFO stack, so Pop returns the newest error first. Each entry is a
-        /// quoted "code,text" string in SCPI error-queue form.
+        /// Errors are kept first in, first out, so Pop returns the oldest error first. Each entry is
+        /// a quoted "code,text" string in SCPI error-queue form.
         /// </summary>
         private class WlanScpiErrors
         {
@@ -417,40 +417,39 @@ namespace RenteNix
 
             public string Pop()
             {
-                return m_errors.Pop();
+                return m_errors.Dequeue();
             }
 
             public void PushError(int error_num, string error_desc)
             {
                 string error_str = "\"" + error_num.ToString() + "," + error_desc + "\"";
-                m_errors.Push(error_str);
+                m_errors.Enqueue(error_str);
             }
 
             public void PushError(string error)
             {
-                m_errors.Push(error);
+                m_errors.Enqueue(error);
             }
 
             public void PushErrorDataOutOfRange(string scpi_cmd)
             {
                 string error_str = "\"-222,Data out of range;" + scpi_cmd + "\"";
-                m_errors.Push(error_str);
+                m_errors.Enqueue(error_str);
             }
 
             public void PushErrorInvalidCharData(string scpi_cmd)
             {
                 string error_str = "\"-141,Invalid character data;" + scpi_cmd + "\"";
-                m_errors.Push(error_str);
+                m_errors.Enqueue(error_str);
             }
 
             public void PushErrorInvalidStringData(string scpi_cmd)
             {
-                // Code -151 is used here with the same "Invalid character data" text as -141.
-                string error_str = "\"-151,Invalid character data;" + scpi_cmd + "\"";
-                m_errors.Push(error_str);
+                string error_str = "\"-151,Invalid string data;" + scpi_cmd + "\"";
+                m_errors.Enqueue(error_str);
             }
 
-            private Stack<string> m_errors = new Stack<string>();
+            private Queue<string> m_errors = new Queue<string>();
         }
 
         /// <summary>
@@ -898,7 +897,7 @@ namespace RenteNix
             }
         }
         /// <summary>
-        /// Same LIFO, quoted "code,text" format as the WLAN error stack.
+        /// LIFO stack of quoted "code,text" entries, in the format of the WLAN error queue.
         /// </summary>
         private class ZigbeeScpiErrors
         {

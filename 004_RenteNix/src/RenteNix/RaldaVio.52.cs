@@ -1250,7 +1250,7 @@ namespace RenteNix
                     {
                         double lowestFreqLevel = this.valueTables[kvp.Key];
                     }
-                    else if (iter == this.valueTables.Count - 1)
+                    if (iter == this.valueTables.Count - 1)
                     {
                         highestFreqLevel = this.valueTables[kvp.Key];
                     }

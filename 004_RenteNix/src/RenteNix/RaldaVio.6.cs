@@ -984,8 +984,15 @@ namespace RenteNix
         public void DeleteCorrection(string name)
         {
             bTrigArmedOnLastCommand = false;
-            // Only the cached table is removed. No instrument command is sent, and the name is not
-            // remapped for Aux/Downlink.
+            // Only the cached table is removed. No instrument command is sent.
+            if (m_setAuxAsDownlink == 1 && name.Contains("Aux"))
+            {
+                name = "'DownlinkLosses'";
+            }
+            else if (m_setAuxAsDownlink == 1 && name.Contains("Downlink"))
+            {
+                name = "'AuxDownlinkLosses'";
+            }
             pathLossTables.Delete(name);
         }
 

@@ -78,8 +78,8 @@ namespace RenteNix
         private double m_wlanTpcCaptureLen = 0;
         private int m_wlanXtalTriggerLevelOffset = 0;
         private int m_wlantpcTriggerLevelOffset = 0;
-        private double m_wlanFtmSemTriggerDelaySiso = 0;
-        private double m_wlanFtmSemAcquisitionTimeSiso = 0;
+        private double m_wlanFtmSemTriggerDelaySiso = -999;     // -999: not set (RV.25, RV.40)
+        private double m_wlanFtmSemAcquisitionTimeSiso = -999;
         private int m_wlanFtmSemAcquisitionNumberSiso = 0;
         private double m_wlanFtmSemTriggerDelayMimo = 0;
         private double m_wlanFtmSemAcquisitionTimeMimo = 0;
@@ -127,7 +127,7 @@ namespace RenteNix
         private int m_wlansourcewfmplaytimingforhepowerlevel = 0;
         private int m_TestModeEnable_Wlan = 0;
         private int m_uxmSourcePort = 0;
-        private int m_wlansourcewfmgensamplerate_mhz; // no key sets it: "wlanwfmgensamplerate" writes m_wlanwfmgenheadidlelength
+        private int m_wlansourcewfmgensamplerate_mhz;
 
         // Units (QCOM:UNIT:...); the values are those SystemPreset sets, "default value from SEQAN"
         private string timeUnits = "MS";

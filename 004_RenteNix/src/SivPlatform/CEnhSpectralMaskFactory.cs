@@ -594,7 +594,7 @@ namespace SivPlatform
     #region CEnhSpectralMaskFactory
 
     /// <summary>
-    /// Lazily created singleton that caches one mask per trace size per standard family. The cache
+    /// Lazily created singleton that caches one mask per trace size per standard family and band. The cache
     /// key is the size only, so the span passed on the first call for a size is the one kept.
     /// </summary>
     internal class EnhSpectralMaskFactory
@@ -618,19 +618,14 @@ namespace SivPlatform
         public IEnhSpectralMask Get11a2G(int size, double span = 68e6)
         {
             IEnhSpectralMask mask = null;
-            // 2.4 GHz and 5 GHz share m_11a, so whichever band is requested first for a size is
-            // returned for both.
-            if (!m_11a.TryGetValue(size, out mask))
+            if (!m_11a2G.TryGetValue(size, out mask))
             {
                 mask = new CEnhSpectralMask11a2G(size, span);
-                m_11a[size] = mask;
+                m_11a2G[size] = mask;
             }
             return mask;
         }
 
-        /// <summary>
-        /// Shares the m_11a cache with Get11a2G and is keyed by size only.
-        /// </summary>
         public IEnhSpectralMask Get11a5G(int size, double span = 68e6)
         {
             IEnhSpectralMask mask = null;
@@ -656,11 +651,10 @@ namespace SivPlatform
         public IEnhSpectralMask Get11n202G(int size, double span = 68e6)
         {
             IEnhSpectralMask mask = null;
-            // The 11n 20 MHz bands share m_11n20, so the first band built for a size serves both.
-            if (!m_11n20.TryGetValue(size, out mask))
+            if (!m_11n202G.TryGetValue(size, out mask))
             {
                 mask = new CEnhSpectralMask11n202G(size, span);
-                m_11n20[size] = mask;
+                m_11n202G[size] = mask;
             }
             return mask;
         }
@@ -678,12 +672,10 @@ namespace SivPlatform
         public IEnhSpectralMask Get11n402G(int size, double span = 130e6)
         {
             IEnhSpectralMask mask = null;
-            // 2.4 GHz and 5 GHz 40 MHz masks share m_11n40. The -45 or -40 outer level depends on
-            // which was requested first.
-            if (!m_11n40.TryGetValue(size, out mask))
+            if (!m_11n402G.TryGetValue(size, out mask))
             {
                 mask = new CEnhSpectralMask11n402G(size, span);
-                m_11n40[size] = mask;
+                m_11n402G[size] = mask;
             }
             return mask;
         }
@@ -701,11 +693,10 @@ namespace SivPlatform
         public IEnhSpectralMask Get11ac202G(int size, double span = 68e6)
         {
             IEnhSpectralMask mask = null;
-            // The 11ac 20 MHz bands share one cache keyed by size.
-            if (!m_11ac20.TryGetValue(size, out mask))
+            if (!m_11ac202G.TryGetValue(size, out mask))
             {
                 mask = new CEnhSpectralMask11ac202G(size, span);
-                m_11ac20[size] = mask;
+                m_11ac202G[size] = mask;
             }
             return mask;
         }
@@ -723,11 +714,10 @@ namespace SivPlatform
         public IEnhSpectralMask Get11ac402G(int size, double span = 130e6)
         {
             IEnhSpectralMask mask = null;
-            // The 11ac 40 MHz bands share m_11ac40.
-            if (!m_11ac40.TryGetValue(size, out mask))
+            if (!m_11ac402G.TryGetValue(size, out mask))
             {
                 mask = new CEnhSpectralMask11ac402G(size, span);
-                m_11ac40[size] = mask;
+                m_11ac402G[size] = mask;
             }
             return mask;
         }
@@ -819,31 +809,24 @@ namespace SivPlatform
             return mask;
         }
 
-        /// <summary>
-        /// Looks up m_11p10 but builds CEnhSpectralMask11p5 and stores it in m_11p5, so this lookup
-        /// never hits.
-        /// </summary>
         public IEnhSpectralMask Get11p10(int size)
         {
             IEnhSpectralMask mask = null;
             if (!m_11p10.TryGetValue(size, out mask))
             {
-                mask = new CEnhSpectralMask11p5(size);
-                m_11p5[size] = mask;
+                mask = new CEnhSpectralMask11p10(size);
+                m_11p10[size] = mask;
             }
             return mask;
         }
 
-        /// <summary>
-        /// Same pattern as Get11p10. The m_11p20 lookup never finds an entry.
-        /// </summary>
         public IEnhSpectralMask Get11p20(int size)
         {
             IEnhSpectralMask mask = null;
             if (!m_11p20.TryGetValue(size, out mask))
             {
-                mask = new CEnhSpectralMask11p5(size);
-                m_11p5[size] = mask;
+                mask = new CEnhSpectralMask11p20(size);
+                m_11p20[size] = mask;
             }
             return mask;
         }
@@ -874,6 +857,8 @@ namespace SivPlatform
         Dictionary<int, IEnhSpectralMask> m_11p5 = new Dictionary<int, IEnhSpectralMask>();
         Dictionary<int, IEnhSpectralMask> m_11p10 = new Dictionary<int, IEnhSpectralMask>();
         Dictionary<int, IEnhSpectralMask> m_11p20 = new Dictionary<int, IEnhSpectralMask>();
+        Dictionary<int, IEnhSpectralMask> m_11a2G = new Dictionary<int, IEnhSpectralMask>(), m_11n202G = new Dictionary<int, IEnhSpectralMask>(), m_11n402G = new Dictionary<int, IEnhSpectralMask>();
+        Dictionary<int, IEnhSpectralMask> m_11ac202G = new Dictionary<int, IEnhSpectralMask>(), m_11ac402G = new Dictionary<int, IEnhSpectralMask>();
         #endregion
     }
 
