@@ -1499,6 +1499,7 @@ namespace RenteNix
                         }
                     }
                 }
+                pOptionsFile.Close();
             }
         }
     }
