@@ -385,7 +385,7 @@ namespace RenteNix
 					double step_size = smask_span / (Freqs.Length - 1);
 					int pos_ix = center_index + 1;
 					int neg_ix = center_index - 1;
-					for (int i = 1; i <= center_index; i++)
+					for (int i = 1; pos_ix < Freqs.Length; i++)
 					{
 						double offset = step_size * i;
 						Freqs[pos_ix++] = SmaskResults.InitCenterFreq + offset;
