@@ -59,7 +59,9 @@ namespace Instrument
             R(@"^FETC:LSEQ\?$", (m, c) => m.SequenceResults()),
             R(@"^FETC:LSEQ:.*BIQD:(IAMP|QPH)\?$", (m, c) => IqBlock(c.Match.Groups[1].Value == "QPH")),
             R(@"^FETC:ACP2\?$", (m, c) => { string ch; return Math.Round(double.Parse(m.values.TryGetValue("CHAN", out ch) ? ch : "0", CultureInfo.InvariantCulture)) + "," + List(4, 1); }),   // BT ACP: reference channel (the CHAN set), 4 values
-            R(@"^(FETC|READ|MEAS)(:.*)?\?$", (m, c) => m.Burst(List(c.Args.IndexOf("UserInfo", StringComparison.OrdinalIgnoreCase) >= 0 ? 20 : ListLength, 0))),
+            R(@"^MMEM:LOAD:(SET:WLAN|AXC)$", (m, c) => { m.values[c.Header] = c.Args; m.users = Users(Unquote(c.Args)); return null; }),
+            R(@"^CALC:LSEQ:WLAN:EVM:RUAL:DET:AUTO$", (m, c) => { m.values[c.Header] = Bool(c.Args); if (Bool(c.Args) == "1") m.users = 1; return null; }),   // detected: one user
+            R(@"^(FETC|READ|MEAS)(:.*)?\?$", (m, c) => m.Burst(c.Args.IndexOf("UserInfo", StringComparison.OrdinalIgnoreCase) >= 0 ? m.UserInfo() : List(ListLength, 0))),
         };
 
         /// <summary>Answers of queries nothing has set (key: header, or header + " " + argument).</summary>
@@ -88,6 +90,7 @@ namespace Instrument
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly Queue<string> errors = new Queue<string>();
         private bool listPlayed;                                  // SOUR:LIST:TRIG seen, not yet reported
+        private int users = 1;                                    // users of the loaded RU allocation
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private List<KeyValuePair<string, List<int>>> sequence;   // (integration type, step bitmaps) per acquisition
@@ -261,6 +264,25 @@ namespace Instrument
             double hz;
             bool none = values.TryGetValue("FREQ:CENT", out f) && double.TryParse(f, NumberStyles.Float, CultureInfo.InvariantCulture, out hz) && hz > MaxFrequency;
             return none ? "-999" + list.Substring(list.IndexOf(',')) : list;
+        }
+
+        /// <summary>Users of an RU allocation file (its "Number of Users" row, one per RU entry); 1 without the file.</summary>
+        private static int Users(string file)
+        {
+            string row = System.IO.File.Exists(file) ? System.IO.File.ReadAllLines(file).FirstOrDefault(l => l.StartsWith("Vector-Number of Users")) : null;
+            return row == null ? 1 : row.Split(',').Skip(1).Sum(v => int.Parse(v, CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>One 20-value record per user; DCM (field 5) and FEC (field 6) as 0/1.</summary>
+        private string UserInfo()
+        {
+            return string.Join(",", Enumerable.Range(0, users).Select(k =>
+            {
+                string[] f = List(20, k + 1 + 100 * index).Split(',');
+                f[5] = (k % 2).ToString(CultureInfo.InvariantCulture);
+                f[6] = ((k + index + 1) % 2).ToString(CultureInfo.InvariantCulture);
+                return string.Join(",", f);
+            }));
         }
 
         /// <summary>n values between -30 and -10 with one decimal, varied by seed.</summary>
