@@ -18,19 +18,9 @@ namespace RenteNix.Tests
         [Fact]
         public void SessionOpen_WithFourModules_OpensTheSlavesOverVisa()
         {
-            string ini = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
-            string options = System.IO.File.ReadAllText(ini);
-            System.IO.File.WriteAllText(ini, options.Replace("numtrxmaxlimit=1", "numtrxmaxlimit=4"));
-            try
+            using (var b = new Bench(4))
             {
-                using (var b = new Bench())
-                {
-                    Assert.Equal(4, b.Field<RaldaVio.ExmInstruments>("m_exmInsts").InstCount);
-                }
-            }
-            finally
-            {
-                System.IO.File.WriteAllText(ini, options);
+                Assert.Equal(4, b.Field<RaldaVio.ExmInstruments>("m_exmInsts").InstCount);
             }
         }
 

@@ -16,17 +16,10 @@ namespace RenteNix.Tests
         /// <summary>A session with extra option lines (';'-separated) and, unless told, the WLAN licence flag.</summary>
         private static Bench Open(string options = null, bool wlan = true)
         {
-            string ini = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
-            string saved = File.ReadAllText(ini);
-            if (options != null) File.WriteAllText(ini, saved + "\n" + options.Replace(";", "\n") + "\n");
-            try
-            {
-                var b = new Bench();
-                if (wlan) b.License("m_wlanIsLicensed");
-                b.Send("*RST");   // settings other tests left on the shared stand-in
-                return b;
-            }
-            finally { File.WriteAllText(ini, saved); }
+            var b = new Bench(1, (options ?? "").Split(';'));
+            if (wlan) b.License("m_wlanIsLicensed");
+            b.Send("*RST");   // settings other tests left on the shared stand-in
+            return b;
         }
 
         private static void Send(Bench b, params string[] lines)

@@ -19,11 +19,7 @@ namespace RenteNix.Tests
         /// <summary>A bench on n modules (numtrxmaxlimit=n while the session opens).</summary>
         private static Bench Modules(int n)
         {
-            string ini = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
-            string options = File.ReadAllText(ini);
-            File.WriteAllText(ini, options.Replace("numtrxmaxlimit=1", "numtrxmaxlimit=" + n));
-            try { return new Bench(); }
-            finally { File.WriteAllText(ini, options); }
+            return new Bench(n);
         }
 
         private static RaldaVio.InstIo Inst(Bench b, int slot)

@@ -13,12 +13,7 @@ namespace RenteNix.Tests
         /// <summary>A licensed bench on n modules, with the module's own command checks on (commandscheck=1).</summary>
         private static Bench Open(int modules = 2)
         {
-            string ini = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
-            string options = File.ReadAllText(ini);
-            File.WriteAllText(ini, options.Replace("numtrxmaxlimit=1", "numtrxmaxlimit=" + modules) + "\ncommandscheck=1\n");
-            Bench b;
-            try { b = new Bench(); }
-            finally { File.WriteAllText(ini, options); }
+            var b = new Bench(modules, "commandscheck=1");
             b.License("m_wlanIsLicensed");
             return b;
         }

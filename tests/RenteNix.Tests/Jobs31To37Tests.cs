@@ -22,20 +22,16 @@ namespace RenteNix.Tests
         /// </summary>
         private sealed class Rig : IDisposable
         {
-            private static readonly string Ini = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
             private readonly string home = Environment.CurrentDirectory, temp = Path.Combine(Path.GetTempPath(), "jobs31-37-" + Guid.NewGuid().ToString("N"));
             private readonly StringWriter io = new StringWriter();
             public readonly Bench B;
 
             public Rig(int modules, params string[] options)
             {
-                string text = File.ReadAllText(Ini);
-                File.WriteAllText(Ini, text.Replace("numtrxmaxlimit=1", "numtrxmaxlimit=" + modules) + "\n" + string.Join("\n", options) + "\n");
                 Directory.CreateDirectory(temp);
                 Environment.CurrentDirectory = temp;
-                try { B = new Bench(); }
+                try { B = new Bench(modules, options); }
                 catch { Environment.CurrentDirectory = home; throw; }
-                finally { File.WriteAllText(Ini, text); }
                 B.License("m_wlanIsLicensed");
                 for (int m = 0; m < Insts.InstCount; m++) Insts.Inst(m).Write("*RST");   // no values left on the stand-in by earlier tests
                 Sync();

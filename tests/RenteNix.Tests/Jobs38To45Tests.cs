@@ -17,19 +17,9 @@ namespace RenteNix.Tests
 
         private static Bench Open()
         {
-            string ini = Path.Combine(Path.GetDirectoryName(typeof(Bench).Assembly.Location), "RenteNixOptions.ini");
-            string options = File.ReadAllText(ini);
-            File.WriteAllText(ini, options.Replace("numtrxmaxlimit=1", "numtrxmaxlimit=4") + "\ncommandscheck=1\n");
-            try
-            {
-                var b = new Bench();
-                b.License("m_wlanIsLicensed");   // BT and Zigbee routing pass the WLAN licence check (J09)
-                return b;
-            }
-            finally
-            {
-                File.WriteAllText(ini, options);
-            }
+            var b = new Bench(4, "commandscheck=1");
+            b.License("m_wlanIsLicensed");   // BT and Zigbee routing pass the WLAN licence check (J09)
+            return b;
         }
 
         private static void Send(Bench b, params string[] lines)
