@@ -409,7 +409,7 @@ namespace RenteNix
 											Power = tmpRefLevel[ports] - 10,
 											AbsoluteOffset = 0,
 											Duration = mDurfor1stMeasMode,
-											MeasurementBitmap = 2048
+											MeasurementBitmap = 2048 + (m_wlanDemodHasPower ? 0 : WlanMeasurementFilterType.OmitPowerAvgWarning)
 										};
 										acqMod.AnalysisSteps.Add(analysisStep1[ports]);
 									}

@@ -41,7 +41,7 @@ namespace SivPlatform
         public void Compare(List<double> amplitudes, ref double margin, ref int num_violations, ref double pct_violations)
         {
             // check bounds
-            if (amplitudes.Count < m_stop)
+            if (amplitudes.Count <= m_stop)
             {
                 throw new Exception("AEnhSmaskSection::Compare - amplitudes.Count < m_stop");
             }
