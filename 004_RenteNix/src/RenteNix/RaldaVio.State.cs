@@ -78,11 +78,11 @@ namespace RenteNix
         private double m_wlanTpcCaptureLen = 0;
         private int m_wlanXtalTriggerLevelOffset = 0;
         private int m_wlantpcTriggerLevelOffset = 0;
-        private double m_wlanFtmSemTriggerDelaySiso = -999;     // -999: not set (RV.25, RV.40)
+        private double m_wlanFtmSemTriggerDelaySiso = -999;     // -999: not set (RV.25, RV.27, RV.40)
         private double m_wlanFtmSemAcquisitionTimeSiso = -999;
         private int m_wlanFtmSemAcquisitionNumberSiso = 0;
-        private double m_wlanFtmSemTriggerDelayMimo = 0;
-        private double m_wlanFtmSemAcquisitionTimeMimo = 0;
+        private double m_wlanFtmSemTriggerDelayMimo = -999;
+        private double m_wlanFtmSemAcquisitionTimeMimo = -999;
         private int m_wlanSemSpanOffset20 = 0;
         private int m_wlanSemSpanOffset40 = 0;
         private int m_wlanSemSpanOffset80 = 0;
@@ -395,7 +395,7 @@ namespace RenteNix
         private string m_btSourceStd;
         private string m_btSenseParameters;
         private string m_btSourceArbEnumWfmParameter;
-        private int[] m_btSenseAverageCount = new int[m_wlamMaxMimoChannels];
+        private int[] m_btSenseAverageCount = new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 }; // 1 where no count was given, as the setter does
         private double[] m_btSenseTrigLevel = new double[m_wlamMaxMimoChannels];
         private double[] m_btSenseTrigTimeout = new double[m_wlamMaxMimoChannels];
         private double[] m_btSenseTrigOffset = new double[m_wlamMaxMimoChannels];
@@ -435,7 +435,7 @@ namespace RenteNix
         private string m_zigbeeSourceStd;
         private string m_zigbeeSenseParameters;
         private string m_zigbeeSourceArbEnumWfmParameter;
-        private int[] m_zigbeeSenseAverageCount = new int[m_wlamMaxMimoChannels];
+        private int[] m_zigbeeSenseAverageCount = new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 }; // 1 where no count was given, as the setter does
         private double[] m_zigbeeSenseTrigLevel = new double[m_wlamMaxMimoChannels];
         private double[] m_zigbeeSenseTrigTimeout = new double[m_wlamMaxMimoChannels];
         private double[] m_zigbeeSenseTrigOffset = new double[m_wlamMaxMimoChannels];
