@@ -86,6 +86,19 @@ namespace RenteNix.Tests
                 Assert.Equal(0.1 / Math.Sqrt(2), BitConverter.ToSingle(block, 8 * 8 + 4), 5);  // a quarter period later: Q
                 Assert.Equal("-1", b.Send("QCOM:WLAN:CALCulate:IQ:TRACe? 8"));                  // port 4 is not routed
                 Assert.Equal("0,1, 40000000", b.Send("QCOM:WLAN:CALCulate:IQ:SRATe? 1"));
+
+                // 10 MHz 11p is named "JP10"; a PARameters setup keeps its standard apart (AC40: 130 MHz span)
+                var masks = new List<string>();
+                foreach (string setup in new[] { "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11P','WIFI_11P'|QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,10e6,10e6",
+                    "OBVIRO:WLAN:SENSe:PARameters:PMASk 3,'WIFI_11AC_HT40_MCS7',1,'WIFI_11AC_HT40_MCS7',1" })
+                {
+                    foreach (string line in (setup + "|QCOM:WLAN:SENSe:INITiate").Split('|'))
+                        b.Send(line);
+                    masks.Add(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:MASK? 1"));
+                }
+                Assert.True(masks.All(m => m.StartsWith("0,250,")) && masks[0] != masks[1]);
+                f1 = Numbers(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency? 1"), 2);
+                Assert.Equal(130e6 / 249, f1[250 - 1] - f1[250 - 2], 0);
             }
         }
 

@@ -151,6 +151,21 @@ namespace RenteNix.Tests
                 Assert.Contains("[0] SOUR:FREQ 5180000000", r.Io);
                 Assert.Contains("[0] SOUR:SYNC:STAR", r.Io);
                 Assert.Equal(NoError, r.Error);
+                // 1 stream, LTF 2x, duty cycle: still one generated file per chain, named as the generator wrote it
+                r.Send("KS:WLAN:SOUR:CONF:WFM:DUTY:CYCL 50", "QCOM:WLAN:SOUR:LTFT 7,2,2,2", "QCOM:WLAN:SOUR:CONF:INIT");
+                for (int m = 0; m < 3; m++)
+                {
+                    Assert.Contains("UserSetups[0].NumOfSpatialStreams=1", r.Read(m, @"D:\NVARB\" + OnTheFly + "_" + m + ".wfm"));
+                    Assert.Contains("[" + m + "] SOUR:RAD:ARB:LOAD \"NVWFM:" + OnTheFly + "_" + m + ".wfm\"", r.Io);
+                }
+            }
+            using (var r = new Rig(1, "wlansourcewfmloadingmethod=1", "wlanwaveformonthefly=1"))
+            {
+                r.Send("QCOM:WLAN:SOUR:ROUT 1,1", "QCOM:WLAN:SOUR:PAR:STAN 1,'WIFI_11N'", "QCOM:WLAN:SOUR:FREQ:BWID 1,20e6",
+                    "QCOM:WLAN:SOUR:MCS 1,3", "QCOM:WLAN:SOUR:FEC 1,BCC", "QCOM:WLAN:SOUR:CONF:INIT");   // generated on the fly: that file plays
+                Assert.Contains("Config.McsIndex.Index=3", r.Read(0, @"D:\NVARB\" + OnTheFly + ".wfm"));
+                Assert.Contains("[0] SOUR:RAD:ARB:LOAD \"NVWFM:" + OnTheFly + ".wfm\"", r.Io);
+                Assert.Equal(NoError, r.Error);
             }
         }
 

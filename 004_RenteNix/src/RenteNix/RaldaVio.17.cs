@@ -143,6 +143,7 @@ namespace RenteNix
                                 {
                                     GenerateWaveformOnTheFly(session, m_sourceStreamCount, m_wlanSourcePorts[ch].ActiveInsts.Count,
                                         excelItr, m_sourceMIGroup[excelItr]);
+                                    inst_mimo_sorting_enable = true;   // the generated file is named, transferred and loaded below
                                 }
                                 measStart = true;
                             }
@@ -735,6 +736,8 @@ namespace RenteNix
                             // sortRequired1 is set only for the port that took this path, and it
                             // is passed to the load on that port.
                             sortRequired1 = true;
+                            // The generator's own name: one file per chain when there are several, no length or duty-cycle suffix.
+                            waveformname = "'QC_WLAN_GENERAL_WAVEFORM_ON_THE_FLY" + (m_wlanSourcePorts[ch].ActiveInsts.Count > 1 ? "_" + excelItr : "") + ".wfm'";
                             string dummyWaveformName = waveformname.Replace("'", "");
                             if (m_model == InstrumentModel.EXM)
                             {

@@ -228,7 +228,7 @@ namespace RenteNix
                 // Frequencies are rebuilt from the standard's span on every query before being
                 // listed. The count field reports Powers.Length, so the frequency list must be the
                 // same length as the power list.
-                double spectralMaskSpan = WlanStdToSmaskSpan(m_wlanSenseStd[mimoPortIdx]);
+                double spectralMaskSpan = WlanStdToSmaskSpan(m_wlanWlanSenseMethod == WlanSenseMethod.ParamStd ? m_wlanSenseStd[mimoPortIdx] : m_wlanSenseStdOld);
                 m_smaskResults.Traces[mimoPortIdx].CalculateSmaskFrequencies(spectralMaskSpan);
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat("0,{0},{1}", m_smaskResults.Traces[mimoPortIdx].Powers.Length, String.Join(",", m_smaskResults.Traces[mimoPortIdx].Freqs));
@@ -275,7 +275,7 @@ namespace RenteNix
 
                 var ptscnt = m_smaskResults.Traces[mimoPortIdx].Powers.Length;
 
-                var smaskstd = m_wlanSenseStd[mimoPortIdx];
+                var smaskstd = m_wlanWlanSenseMethod == WlanSenseMethod.ParamStd ? m_wlanSenseStd[mimoPortIdx] : m_wlanSenseStdOld;
                 // Outside 2.4 GHz the 5G variants of a, n and ac masks are used. AC80 and AC160
                 // use the 5G factories in both bands. The b, ax and p masks are band independent.
                 if (m_WlanFreqChannelBand[0] != WlanFreqChannelBand.WlanFreqChannelBand_2P4GHz)
@@ -331,6 +331,7 @@ namespace RenteNix
                             testMask = m_wlanSmaskFactory.Get11p5(ptscnt);
                             break;
                         case "P10":
+                        case "JP10":
                             testMask = m_wlanSmaskFactory.Get11p10(ptscnt);
                             break;
                         case "P20":
@@ -391,6 +392,7 @@ namespace RenteNix
                             testMask = m_wlanSmaskFactory.Get11p5(ptscnt);
                             break;
                         case "P10":
+                        case "JP10":
                             testMask = m_wlanSmaskFactory.Get11p10(ptscnt);
                             break;
                         case "P20":
