@@ -164,14 +164,7 @@ namespace Agilent.Interceptor.Framework
                                         {
                                             indexOf = iIndex;
                                             String blockData = commandString.Substring(iIndex + 2 + countDigits, count);
-                                            data = new byte[blockData.Length];
-                                            for (Int32 valuesIndex = 0; valuesIndex < blockData.Length; valuesIndex++)
-                                            {
-                                                // Each char is cast to a byte, which keeps only the
-                                                // low 8 bits. This matches codepage 1252 only for
-                                                // chars below 256.
-                                                data[valuesIndex] = (byte)blockData[valuesIndex];
-                                            }
+                                            data = GetEncoder().GetBytes(blockData);
                                             break;
                                         }
                                     }
@@ -278,15 +271,15 @@ namespace Agilent.Interceptor.Framework
         }
         
         /// <summary>
-        /// The length is rebuilt from the header and data. Any failure, such as an out-of-range
-        /// index, gives "".
+        /// The length is taken from the original header's digit count and the data. Any failure,
+        /// such as an out-of-range index, gives "".
         /// </summary>
         public string GetTextAfterBlock()
         {
             string textAfterBlock = "";
             try
             {
-                textAfterBlock = _OriginalCommandString.Substring(_IndexOf + this.GetHeader().Length + this._Data.Length);    
+                textAfterBlock = _OriginalCommandString.Substring(_IndexOf + 2 + (_OriginalCommandString[_IndexOf + 1] - '0') + this._Data.Length);    
             }
             catch { }
             return textAfterBlock;

@@ -131,7 +131,7 @@ namespace Platform
             {
                 if (first)
                 {
-                    trace.TraceEvent(level, 2, "  Inner exception: " + exception.Message, false);
+                    trace.TraceEvent(level, 2, "  Inner exception: " + exception.Message);
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace Platform
                 }
                 if (exception.StackTrace != null)
                     foreach (var line in exception.StackTrace.Split('\n'))
-                        trace.TraceEvent(TraceEventType.Verbose, 2, "    " + line.Trim(), false);
+                        trace.TraceEvent(TraceEventType.Verbose, 2, "    " + line.Trim());
                 if (exception is ReflectionTypeLoadException)
                 {
                     var loadException = (ReflectionTypeLoadException)exception;

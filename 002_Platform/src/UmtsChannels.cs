@@ -75,8 +75,7 @@ namespace Platform
         {
             var bi = GetBand(band);
             var gen = bi.Downlink.Gen;
-            // The upper channel is excluded here.
-            var r = gen.N_lower <= dl_channel && dl_channel < gen.N_upper;
+            var r = gen.N_lower <= dl_channel && dl_channel <= gen.N_upper;
             return r;
         }
 
@@ -187,7 +186,7 @@ namespace Platform
         {
             var bi = GetBand(band);
             var gen = bi.Uplink.Gen;
-            var r = gen.N_lower <= ul_channel && ul_channel < gen.N_upper;
+            var r = gen.N_lower <= ul_channel && ul_channel <= gen.N_upper;
             return r;
         }
 

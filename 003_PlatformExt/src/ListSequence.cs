@@ -888,6 +888,8 @@ namespace Platform.Ext
                         prop.SetValue(destination, source[name], null);
                     else if (prop.PropertyType == typeof(int))
                         prop.SetValue(destination, int.Parse(source[name]), null);
+                    else if (prop.PropertyType == typeof(byte))
+                        prop.SetValue(destination, byte.Parse(source[name]), null);
                     else if (prop.PropertyType == typeof(double))
                         prop.SetValue(destination, double.Parse(source[name]), null);
                     else if (prop.PropertyType == typeof(bool))

@@ -402,6 +402,7 @@ namespace Platform.Ext
         public override void Open(string visaAddress)
         {
             base.Open(visaAddress);
+            State = StatusState.Idle;
             // Mode changes and resets during setup can take long, so a 90 s timeout is used until
             // the user timeout is applied at the end.
             this.IoTimeout = 90000;
@@ -902,9 +903,7 @@ namespace Platform.Ext
 
                 if (float.IsPositiveInfinity(tracePoint))
                     acq.TraceData[i] = float.NaN;
-                // This is a separate if, not else-if, so after a positive infinity sets NaN the
-                // else branch stores the infinite tracePoint over it.
-                if (float.IsNegativeInfinity(tracePoint))
+                else if (float.IsNegativeInfinity(tracePoint))
                     acq.TraceData[i] = float.NaN;
                 else
                     acq.TraceData[i] = tracePoint;

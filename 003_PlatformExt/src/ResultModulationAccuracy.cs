@@ -234,14 +234,13 @@ namespace Platform.Ext
             IqGainImbalance = results[17];
             IqQuadratureError = results[18];
 
-            // The last three values are optional, but any length from 20 to 21 still throws,
-            // because all three are read once the length is above 19.
+            // The last three values are optional; each is read only when the reply holds it.
             if (results.Length > 19)
-            {
                 DataRate = results[19];
+            if (results.Length > 20)
                 BurstPowerAverage = results[20];
+            if (results.Length > 21)
                 BurstPowerPeak = results[21];
-            }
         }
 
         #endregion

@@ -65,6 +65,14 @@ namespace Platform.Tests
             Assert.False(UmtsChannels.IsDownlinkChannelAdditional(2, 9662));
         }
 
+        [Fact]
+        public void Umts_GeneralChannelRangeHoldsBothEnds()
+        {
+            Assert.True(UmtsChannels.IsDownlinkChannelGeneral(1, 10562) && UmtsChannels.IsDownlinkChannelGeneral(1, 10838));
+            Assert.True(UmtsChannels.IsUplinkChannelGeneral(1, 9612) && UmtsChannels.IsUplinkChannelGeneral(1, 9888));
+            Assert.False(UmtsChannels.IsDownlinkChannelGeneral(1, 10839) || UmtsChannels.IsUplinkChannelGeneral(1, 9889));
+        }
+
         [Theory]
         [InlineData(1, 0, 2110.0, 18000, 1920.0)]
         [InlineData(1, 599, 2169.9, 18599, 1979.9)]

@@ -13,6 +13,9 @@ namespace Platform.Tests
         // "#" in text, an indefinite "#0" and a block cut short are skipped; text after the block is kept.
         [InlineData("A#B #0 #3999 #15hello;*OPC?", 13, "hello", "#15", "A#B #0 #3999 ", ";*OPC?")]
         [InlineData("X #15abc", -1, "", "#10", "", null)]
+        // The payload is code page 1252 (80 99 9F), and a count with leading zeros ends where its header says.
+        [InlineData("#13\u20AC\u2122\u0178", 0, "\u20AC\u2122\u0178", "#13", "", "")]
+        [InlineData("#3010ABCDEFGHIJ;X", 0, "ABCDEFGHIJ", "#210", "", ";X")]
         public void BinaryBlock_FindsFirstCompleteBlock(string cmd, int index, string data, string header, string before, string after)
         {
             var b = new BinaryBlock(cmd);

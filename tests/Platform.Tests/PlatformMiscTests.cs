@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace Platform.Tests
@@ -46,6 +47,26 @@ namespace Platform.Tests
                 Assert.EndsWith(" : X             : Error       : kept {0}", lines[1]);
             }
             finally { File.Delete(path); }
+        }
+
+        class BracedException : Exception
+        {
+            public BracedException() : base("outer {0}", new Exception("inner {x}")) { }
+            public override string StackTrace { get { return "at A.B{C}\n at D"; } }
+        }
+
+        [Fact]
+        public void TraceError_WritesBracesInInnerMessageAndStackAsText()
+        {
+            var ms = new MemoryStream();
+            var source = new TraceSource("T", SourceLevels.All);
+            source.Listeners.Clear();
+            source.Listeners.Add(new FileTraceListener(ms));
+            source.Error(new BracedException());
+            source.Flush();
+            var lines = Encoding.UTF8.GetString(ms.ToArray()).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(new[] { "Exception: outer {0}", "    at A.B{C}", "    at D", "  Inner exception: inner {x}" },
+                Array.ConvertAll(lines, l => l.Substring(l.LastIndexOf(" : ") + 3)));
         }
 
         [Fact]

@@ -76,10 +76,23 @@ namespace PlatformExt.Tests
             Assert.False(seq.IsDirty);
         }
 
+        // Catches: a saved sequence with a source step (byte MpaTxPortBitmap) failing to load.
+        [Fact]
+        public void Load_ReadsASavedSequenceWithItsSourceStep()
+        {
+            var ms = new MemoryStream();
+            BuildSequence().Save(ms);
+            bool valid;
+            var seq = new ListSequence(new MemoryStream(ms.ToArray()), out valid);
+            Assert.True(valid);
+            Assert.Equal(5, seq.SourceSteps.Single().MpaTxPortBitmap);
+        }
+
         // Answers the queries from the test, as the module's PipedExtInstrument answers from its pipeline.
         class AnsweringExt : ExtInstrument
         {
             public readonly List<string> Sent = new List<string>();
+            public byte[] Block;
             readonly string fetchReply;
             public AnsweringExt(string fetchReply) { this.fetchReply = fetchReply; State = StatusState.Connected; }
             public override void ScpiCommand(string command) { Sent.Add(command); }
@@ -88,9 +101,11 @@ namespace PlatformExt.Tests
                 Sent.Add(query);
                 if (query == "FETCh:LSEQ?") return fetchReply;
                 if (query == "INST:NSEL?") return "123";
+                if (query == "SERV:LSEQ:SIQD:NUMB:ACQ?") return "1";
                 if (query.StartsWith("SYST")) return "+0,\"No error\"";
                 return "0";
             }
+            public override byte[] ScpiQueryBlock(string query, bool isSilent = false) { Sent.Add(query); return Block; }
         }
 
         static string Csv(params object[] values)
@@ -164,6 +179,41 @@ namespace PlatformExt.Tests
 
             Assert.False(new AnsweringExt(reply).GetListSequencerResults(seq, ref error, 5, false));
             Assert.False(seq.HasResults);
+        }
+
+        // Catches: a 20- or 21-value modulation accuracy reply failing the fetch (the last three
+        // values are optional).
+        [Theory]
+        [InlineData(20)]
+        [InlineData(21)]
+        public void GetListSequencerResults_ModAccuracyWithoutItsLastValues(int count)
+        {
+            var seq = new ListSequence();
+            var acq = new Acquisition { Number = 1 };
+            acq.AnalysisSteps.Add(new AnalysisStep(acq) { Number = 1, MeasurementBitmap = 2048 });
+            seq.Acquisitions.Add(acq);
+            var values = Enumerable.Range(0, count).Select(i => (object)(i + 0.5));
+            string error = "";
+
+            Assert.True(new AnsweringExt(Csv(new object[] { 1, "CSV", 0, 1, 11, 1, 21, 2048, 0, count }.Concat(values).ToArray()) + "\n").GetListSequencerResults(seq, ref error, 5, false));
+            var r = acq.AnalysisSteps[0].GetSpecificResult<ResultModulationAccuracy>();
+            Assert.Equal(new[] { 19.5, count > 20 ? 20.5 : 0, 0 }, new[] { r.DataRate, r.BurstPowerAverage, r.BurstPowerPeak });
+        }
+
+        // Catches: a +Inf trace sample stored over the NaN it maps to.
+        [Fact]
+        public void FillTraceData_MapsInfiniteSamplesToNaN()
+        {
+            var data = new List<byte> { 1 };
+            data.AddRange(BitConverter.GetBytes(3));
+            data.AddRange(new byte[16]);
+            foreach (var f in new[] { 1f, 0f, float.PositiveInfinity, 0f, 0f, 0f })
+                data.AddRange(BitConverter.GetBytes(f));
+            var inst = new AnsweringExt("") { Block = data.ToArray() };
+            var acq = new Acquisition { Number = 1 };
+
+            inst.FillTraceData(acq);
+            Assert.Equal(new[] { 10f, float.NaN, float.NaN }, acq.TraceData);
         }
 
         // Catches: a settings property lost or changed by save/load, the wrong file name
@@ -264,6 +314,22 @@ namespace PlatformExt.Tests
             }
 
             public void Dispose() { listener.Stop(); thread.Join(5000); }
+        }
+
+        // Catches: Open stopping short of Idle, so the user and limit settings are never sent.
+        [Fact]
+        public void Open_SendsUserAndLimitSettings()
+        {
+            using (var peer = new ScpiPeer(0))
+            {
+                var inst = new ExtInstrument();
+                inst.Open("TCPIP0::127.0.0.1::" + peer.Port + "::SOCKET");
+                Assert.Equal(StatusState.Idle, inst.State);
+                inst.Close();
+                peer.Dispose();
+                Assert.Contains(":DISPlay:ENABle ON", peer.Lines);
+                Assert.Contains(":LSEQuencer:BTXPower:LIMit:UPPer 5", peer.Lines);
+            }
         }
 
         // Catches: a broken command order or path for the sequence transfer, a corrupt or
