@@ -32,6 +32,8 @@ namespace RenteNix.Tests
                 string idn = b.Send("*IDN?");
                 Assert.StartsWith("STANDIN,E6640A,0,A.19.32_R0001;", idn);
                 Assert.Equal("2.0", b.Send("QCOM:SYST:VERS? WLAN"));
+                Assert.NotNull(b.Send("QCOM:SYST:VERS?"));            // the general and the TD-SCDMA version answer too
+                Assert.NotNull(b.Send("QCOM:SYST:VERS? TD-SCDMA"));
                 Assert.Equal(idn.Split(';').Last(), b.Send("QCOM:SYSTem:INSTrument:VERSion?"));
             }
         }

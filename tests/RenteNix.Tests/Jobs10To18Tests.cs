@@ -376,7 +376,9 @@ namespace RenteNix.Tests
                 Assert.Equal(new[] { "3", "1000", "0.002,0.001,0.003", "ON,OFF,ON", "-20,-30,-40", "GMSK,CW,CW" },
                     new[] { "OBVIRO:SOURce:LIST:SEGMent:COUNT?", "OBVIRO:SOURce:LIST:SEGMent:MAXCount?", "OBVIRO:SOURce:LIST:SEGMent:DURation?",
                         "OBVIRO:SOURce:LIST:SEGMent:STATe?", "OBVIRO:SOURce:LIST:SEGMent:POWer?", "OBVIRO:WCDMa:SOURce:LIST:SEGMent:WAVEform?" }.Select(b.Send));
+                b.Send("MMEM:DEL \"WFM1\\QC_GSM_DL.wfm\"");   // not in the ARB's memory yet
                 b.Send("OBVIRO:SOURce:LIST:INITiate");
+                Assert.Contains("\"QC_GSM_DL.wfm\"", b.Send("SOUR:RAD:ARB:CAT?"));   // GMSK: its file loaded
                 Assert.Equal(new[] { "1\tIMMediate\t1\tNONE\tDOWN\t1950\t-20\tCont\tTIME\t2", "2\tIMMediate\t1\tNONE\tDOWN\t1960\t-30\tCont\tTIME\t1",
                     "3\tIMMediate\t1\tNONE\tDOWN\t1970\t-40\tCW\tTIME\t3" }, SourceSteps());
                 Assert.Equal("1", b.Send("SOUR:LIST?"));

@@ -157,6 +157,19 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J24_Initiate_WithoutOcemOrCfoSent_Runs()
+        {
+            using (var b = Open())
+            {
+                Run(b, "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5", "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6",
+                    "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,20e6,20e6",
+                    "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX','WIFI_11AC'", "QCOM:WLAN:SENSe:INITiate");   // CFO for 11ax, OCEM for 11ac
+                Assert.Matches(@"^0,3,-?[\d.]+,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin?"));
+                Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
+            }
+        }
+
+        [Fact]
         public void J25_ScalarResults_OneValuePerModuleInPortOrder()
         {
             using (var b = Open())

@@ -154,9 +154,9 @@ namespace RenteNix.Tests
         /// <summary>
         /// A three-segment analyzer list: 11ac 20 MHz at 2.412 GHz (modulation), 11ax 80 MHz at
         /// 5.18 GHz (modulation and mask), 11ac 20 MHz at 5.5 GHz (modulation); then one override
-        /// line, and the list configure/initiate.
+        /// line, and the list configure/initiate (the lines keep passes, all without it).
         /// </summary>
-        private static void ConfigureList(Bench b, string change = null)
+        private static void ConfigureList(Bench b, string change = null, Func<string, bool> keep = null)
         {
             string[] lines =
             {
@@ -179,7 +179,7 @@ namespace RenteNix.Tests
                 change,
                 ":QCOM:WLAN:SENSe:LIST:CONFigure:INITiate",
             };
-            foreach (string line in lines.Where(l => l != null)) Assert.Null(b.Send(line));
+            foreach (string line in lines.Where(l => l != null && (keep == null || keep(l)))) Assert.Null(b.Send(line));
         }
 
         /// <summary>"status,value" pairs of a list result, one per segment.</summary>
@@ -235,6 +235,17 @@ namespace RenteNix.Tests
                 var seq = b.Field<Platform.Ext.ListSequence[]>("seqs")[0];
                 Assert.Equal(0.03, seq.Acquisitions[3].AnalysisSteps[0].Duration);
                 Assert.Equal(2048 + 1, seq.Acquisitions[0].AnalysisSteps[0].MeasurementBitmap);   // power read with the demodulation
+            }
+        }
+
+        [Fact]
+        public void J29_ListConfigure_WithoutOcemOrCfoSent_LoadsTheList()
+        {
+            using (var b = Routed())
+            {
+                ConfigureList(b, null, l => !l.Contains("EVM:OCEM") && !l.Contains("CFO:OEM"));
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                Assert.Equal("16", b.Send("FETC:LSEQ?").Split(',')[3]);
             }
         }
 

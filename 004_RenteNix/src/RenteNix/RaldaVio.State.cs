@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Platform.Ext;
 using SivPlatform;
 
@@ -16,7 +17,7 @@ namespace RenteNix
         private string m_destFilenameSuffix = ""; // "_TRX<n>", "_VXT<n>" or "_UXM<n>"; none for the other models
         private int m_wlanMaxMimoLicensed;
         private int m_TalvavanPort; // 0 until a sense port was chosen
-        private string m_TDSCDMA_SCPIVersion;
+        private string m_TDSCDMA_SCPIVersion = "2.0"; // no option sets it; the version WLAN reports
 
         // Port groups, indexed by the PMASk/DUT index counted from 1 (index 0 is unused but reset too)
         private WlanPorts[] m_wlanSensePorts = InitializeArray<WlanPorts>(m_wlamMaxMimoChannels + 1);
@@ -78,7 +79,7 @@ namespace RenteNix
         private double m_wlanTpcCaptureLen = 0;
         private int m_wlanXtalTriggerLevelOffset = 0;
         private int m_wlantpcTriggerLevelOffset = 0;
-        private double m_wlanFtmSemTriggerDelaySiso = -999;     // -999: not set (RV.25, RV.27, RV.40)
+        private double m_wlanFtmSemTriggerDelaySiso = -999;     // -999: not set
         private double m_wlanFtmSemAcquisitionTimeSiso = -999;
         private int m_wlanFtmSemAcquisitionNumberSiso = 0;
         private double m_wlanFtmSemTriggerDelayMimo = -999;
@@ -170,9 +171,9 @@ namespace RenteNix
         private string SourcePowerAttenMode = "AUTO"; // QCOM:SOURce:POWer:ATTenuation:MODE, "AUTO" or "MAN"
         private Dictionary<string, double> waveformSampleRate = new Dictionary<string, double>();
         private Dictionary<string, int> waveformSampleSize = new Dictionary<string, int>();
-        private string[] QCWaveformNames = new string[0];
-        private string[] AgilentWaveformNames = new string[0];
-        private string CSV_filePath;
+        private string[] QCWaveformNames = new string[] { "CDMA2000", "WCDMA_R99", "WCDMA_R99_CPICH", "GMSK" }; // the source list's names
+        private string[] AgilentWaveformNames = new string[] { C2K_WAVEFORM, WCDMA_WAVEFORM, WCDMA_WAVEFORM_CPICH_ONLY, GSM_WAVEFORM };
+        private string CSV_filePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "RuAllocation"); // "_<n>.csv" follows; the instrument loads it by this path
         private string std_old = "";
         private bool maskCombined;
         private bool b_freqchangeFlag;
@@ -257,8 +258,8 @@ namespace RenteNix
         private string[] m_sensePPDUExtended = new string[m_wlamMaxMimoChannels];
         private string[] m_sensePowerClass = new string[m_wlamMaxMimoChannels];
         private WlanFreqChannelBand[] m_WlanFreqChannelBand = new WlanFreqChannelBand[m_wlamMaxMimoChannels];
-        private string[] m_wlanCFOMethod = new string[m_wlamMaxMimoChannels];
-        private string[] m_wlanEvmChanEstMethod = new string[m_wlamMaxMimoChannels];
+        private string[] m_wlanCFOMethod = Enumerable.Repeat("PRE", m_wlamMaxMimoChannels).ToArray(); // preamble, as m_wlanevmFreqSync 0
+        private string[] m_wlanEvmChanEstMethod = Enumerable.Repeat("PRE", m_wlamMaxMimoChannels).ToArray();
         private bool[] m_wlanConfModulation = new bool[m_wlamMaxMimoChannels];
         private bool[] m_wlanConfigPower = new bool[m_wlamMaxMimoChannels];
         private bool[] m_wlanConfigSmask = new bool[m_wlamMaxMimoChannels];
@@ -286,9 +287,9 @@ namespace RenteNix
         private string[] m_sourceParameterStd = new string[m_wlamMaxMimoChannels];
         private string[] m_wlanSourceStd = new string[m_wlamMaxMimoChannels];
         private int[] m_sourceMCS = new int[m_wlamMaxMimoChannels];
-        private int[] m_sourceNSS = new int[m_wlamMaxMimoChannels];
-        private double[] m_sourceGInterval = new double[m_wlamMaxMimoChannels];
-        private int[] m_sourceLTFType = new int[m_wlamMaxMimoChannels];
+        private int[] m_sourceNSS = Enumerable.Repeat(1, m_wlamMaxMimoChannels).ToArray(); // 1, 0.8 and 4: what WlanSourceInitiate restores
+        private double[] m_sourceGInterval = Enumerable.Repeat(0.8, m_wlamMaxMimoChannels).ToArray();
+        private int[] m_sourceLTFType = Enumerable.Repeat(4, m_wlamMaxMimoChannels).ToArray();
         private string[] m_sourceFecTypes = new string[m_wlamMaxMimoChannels];
         private string[] m_sourceDCM = new string[m_wlamMaxMimoChannels];
         private string[] m_sourceLink = new string[m_wlamMaxMimoChannels];
@@ -353,8 +354,8 @@ namespace RenteNix
         private string[] m_wlanSenseListSegmentFEC;
         private string[] m_wlanSenseListSegmentLink;
         private string[] m_wlanSenseListSegmentPPDU;
-        private string[] m_wlanSenseListSegmentEvmOcem;
-        private string[] m_wlanSenseListSegmentCfoOem;
+        private string[] m_wlanSenseListSegmentEvmOcem = Enumerable.Repeat("PRE", 1000).ToArray(); // as the single sense, up to MAXCount? segments
+        private string[] m_wlanSenseListSegmentCfoOem = Enumerable.Repeat("PRE", 1000).ToArray();
         private string[] m_wlanSenseListSegmentSemPowerClass;
         private int[] m_wlanSenseListDutIndex = new int[m_wlamMaxMimoChannels]; // DINDex writes in place
         private List<int> m_wlanSenseListAcqIndexPerSegment = new List<int>();
