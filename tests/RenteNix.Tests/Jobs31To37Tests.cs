@@ -288,6 +288,7 @@ namespace RenteNix.Tests
 
         [Theory]
         [InlineData("'WIFI_11A_54',1", "OFF", "QC_WIFI_11A_54_MBPS_UNICAST.wfm|QC_WIFI_11A_54_MBPS_UNICAST.wfm")]   // the rate stays in a legacy name
+        [InlineData("'WIFI_11A_54_MBPS',1", "OFF", "QC_WIFI_11A_54_MBPS_UNICAST.wfm|QC_WIFI_11A_54_MBPS_UNICAST.wfm")]   // ... or spelled out
         [InlineData("'WIFI_11B_LONG_5_5',1", "ON", "QC_WIFI_11B_LONG_5_5_MBPS.wfm|QC_WIFI_11B_LONG_5_5_MBPS.wfm")]
         [InlineData("'WIFI_11N_HT40_MCS7',1", "ON", "QC_WIFI_11N_HT40_LDPC_MCS7.wfm|QC_WIFI_11N_HT40_LDPC_MCS7.wfm")]
         [InlineData("'WIFI_11AC_HT80_MCS11',2", "ON", "QC_WIFI_11AC_HT80_LDPC_MCS1B_0.wfm|QC_WIFI_11AC_HT80_LDPC_MCS1B_1.wfm")]  // 2 streams: 1B, one file each

@@ -479,7 +479,7 @@ namespace RenteNix
 						}
 						else
 						{
-							wfm_std = wfm_std + wfms[j] + "_MBPS";
+							wfm_std = wfm_std + wfms[j] + (wfms[j].ToUpper().EndsWith("MBPS") ? "" : "_MBPS");
 						}
 
 						if (m_wlanSourceStdOld.Contains("AC") && inst_src.SourceSettings.payloadLength > 2000)
