@@ -28,6 +28,7 @@ namespace Host
             StatusByte.Initialize(v => stb |= v, v => sre = v, v => stb &= (byte)~v, () => stb);
 
             Stream stdout = Console.OpenStandardOutput();
+            Console.SetOut(Console.Error);   // the module's own Console.WriteLine lines are log, not replies
             try
             {
                 InterceptorBehavior behavior = CreateBehavior(dir, settings);
