@@ -422,6 +422,7 @@ namespace RenteNix.Tests
             {
                 RaldaVio.InstIo master = Inst(b, 1), slave = Inst(b, 3);
                 b.Send("OBVIRO:APVT:CONF:MODE DUAL");   // presets first
+                Assert.Equal("DUAL", b.Send("OBVIRO:APVT:CONF:MODE?"));
                 b.Send("QCOM:SENSe:RLEVel 10");
                 b.Send("OBVIRO:SENSe:TRIGger:LEVel -20");
                 b.Send("OBVIRO:APVT:SEGM:NUM 3");

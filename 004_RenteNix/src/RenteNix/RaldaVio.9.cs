@@ -729,9 +729,10 @@ namespace RenteNix
         }
 
         [Intercept("OBVIRO:APVT:CONF:MODE?")]
-        public void APvTSegmentType()
+        public string APvTSegmentType()
         {
             bTrigArmedOnLastCommand = false;
+            return apvtSegmentType;
         }
 
         [Intercept("OBVIRO:APVT:SEGM:NUM")]
