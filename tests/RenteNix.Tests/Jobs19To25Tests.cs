@@ -157,6 +157,18 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J24_InitiateTwoDuts_KeepsTheResultsOfEach()
+        {
+            using (var b = Open())
+            {
+                TwoPorts(b);
+                Run(b, Ac20, "OBVIRO:WLAN:SENSe:ROUTe:PMASk2 1,5", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:INITiate (@1,2)");   // DUT 1 on module 0, DUT 2 on module 1
+                Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin1?"));
+                Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin2?"));
+            }
+        }
+
+        [Fact]
         public void J25_ScalarResults_OneValuePerModuleInPortOrder()
         {
             using (var b = Open())

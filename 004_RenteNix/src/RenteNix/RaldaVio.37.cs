@@ -68,6 +68,9 @@ namespace RenteNix
             latestTxDutIndex = dut_index[dut_index.Count - 1];
 
             bIsSourceListArmed = false;
+            // Results are cleared once before measuring, so a later query sees only data from
+            // this run, for every listed DUT.
+            m_txModResults.Reset();
             foreach (int i in dut_index)
             {
                 if (m_wlanWlanSenseMethod == WlanSenseMethod.NotConfigured)
@@ -191,10 +194,6 @@ namespace RenteNix
                         }
                         k += 1;
                     }
-
-                    // Results are cleared before measuring, so a later query sees only data from
-                    // this run.
-                    m_txModResults.Reset();
 
                     if (m_model == InstrumentModel.PXA)
                     {
