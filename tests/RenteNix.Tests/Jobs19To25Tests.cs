@@ -173,7 +173,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                TwoPorts(b);
+                TwoPorts(b, "5180e6,2437e6");
                 Run(b, Ac20, "OBVIRO:WLAN:SENSe:CONFigure:OBW:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:INITiate");
                 var values = new[] { "EVM:CHAin", "EVM:CHAin:MINimum", "EVM:CHAin:MAXimum", "EAMPlitude", "EPHase", "LEAKage", "RATE",
                     "POWer:AVERage", "POWer:AVERage:MINimum", "POWer:AVERage:MAXimum", "POWer:PEAK", "POWer:PEAK:MINimum", "POWer:PEAK:MAXimum",
@@ -184,8 +184,9 @@ namespace RenteNix.Tests
                     Assert.True(r.Value[2] != r.Value[3], r.Key + " gives module 0's value for both ports");
                 }
                 Func<string, int, double> v = (q, i) => double.Parse(values[q][2 + i], CultureInfo.InvariantCulture);
-                Assert.Equal(v("EFRequency:HZ", 1) / 5180e6 * 1e6, v("EFRequency", 1), 6);
+                Assert.Equal(v("EFRequency:HZ", 0) / 5180e6 * 1e6, v("EFRequency", 0), 6);   // ppm and Hz at each port's own frequency
                 Assert.Equal(v("ECLock", 0) * 5180e6 * 1e-6, v("ECLock:HZ", 0), 3);
+                Assert.Equal(v("EFRequency:HZ", 1) / 2437e6 * 1e6, v("EFRequency", 1), 6);
                 Assert.Matches(@"^0,3(,-?[\d.]+){4}$", b.Send("QCOM:WLAN:CALCulate:EVM:STReam?"));   // EVM and power per module
                 Assert.Matches(@"^0,3(,-?[\d.]+,-?\d+){2}$", b.Send("QCOM:WLAN:CALCulate:SFLatness?"));   // flatness and subcarrier
                 Assert.Matches(@"^0,3,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:OBW?"));

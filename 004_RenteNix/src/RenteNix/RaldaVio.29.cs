@@ -368,20 +368,20 @@ namespace RenteNix
 
                             //freq error
                             m_txModResults.FrequencyErrorHz[i_module] = addNextAverage(m_txModResults.FrequencyErrorHz[i_module], modAccu.FrequencyError, i_avg);
-                            // The ppm value is averaged separately from Hz, using the same
-                            // conversion as the single-capture path.
-                            m_txModResults.FrequencyErrorPpm[i_module] = addNextAverage(m_txModResults.FrequencyErrorPpm[i_module], 1e6 * modAccu.FrequencyError / m_txModResults.InitCenterFreq, i_avg);
+                            // The ppm value is averaged separately from Hz, converted at this
+                            // module's own sense frequency.
+                            m_txModResults.FrequencyErrorPpm[i_module] = addNextAverage(m_txModResults.FrequencyErrorPpm[i_module], 1e6 * modAccu.FrequencyError / inst.SenseSettings.Frequency, i_avg);
 
                             //symbol clock error
                             if (m_txModResults.InitIsOfdm)
                             {
                                 m_txModResults.ClockErrorPpm[i_module] = addNextAverage(m_txModResults.ClockErrorPpm[i_module], modAccu.SymbolClockError, i_avg);
-                                m_txModResults.ClockErrorHz[i_module] = addNextAverage(m_txModResults.ClockErrorHz[i_module], modAccu.SymbolClockError * 1e-6 * m_txModResults.InitCenterFreq, i_avg);
+                                m_txModResults.ClockErrorHz[i_module] = addNextAverage(m_txModResults.ClockErrorHz[i_module], modAccu.SymbolClockError * 1e-6 * inst.SenseSettings.Frequency, i_avg);
                             }
                             else
                             {
                                 m_txModResults.ClockErrorPpm[i_module] = addNextAverage(m_txModResults.ClockErrorPpm[i_module], modAccu.ChipClockError, i_avg);
-                                m_txModResults.ClockErrorHz[i_module] = addNextAverage(m_txModResults.ClockErrorHz[i_module], modAccu.ChipClockError * 1e-6 * m_txModResults.InitCenterFreq, i_avg);
+                                m_txModResults.ClockErrorHz[i_module] = addNextAverage(m_txModResults.ClockErrorHz[i_module], modAccu.ChipClockError * 1e-6 * inst.SenseSettings.Frequency, i_avg);
                             }
 
                             m_txModResults.AmplitudeError[i_module] = addNextLogAverage(m_txModResults.AmplitudeError[i_module], modAccu.IqGainImbalance, i_avg);
