@@ -129,6 +129,8 @@ namespace RenteNix.Tests
                     "QCOM:WLAN:SENSe:RUNit:POWer:TARGet:PMASk 3,4,-10,-10,-10,-10", "QCOM:WLAN:SENSe:INITiate");
                 string csv = Ask(0, "MMEM:LOAD:SET:WLAN?").Trim('\'');
                 Assert.Contains("Vector-MCS Per each user in each RU,7,0,9", File.ReadAllText(csv));
+                b.Send("QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60'");   // one plan for two ports: refused before merging
+                Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
                 Run(b, "QCOM:WLAN:SOURce:RUTPlan:PMASk 3,'60','0F'", "QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:NSS:PMASk 3,7,1,1,1,1,1,1,1", "KS:WLAN:SOURce:RUNit:SID:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,1,2,3,4,5,6,7", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");

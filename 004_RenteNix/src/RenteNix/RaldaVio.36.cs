@@ -408,29 +408,29 @@ namespace RenteNix
          // Slot [cutter] is always read before it is overwritten, because cutter + j never falls
          // below cutter.
          string[] invalueConvert = parms;
-         // This walks every active port rather than dut_port_mask, because pairing depends on the
-         // standard set on each chain in order.
-         foreach (int portNum in m_wlanSensePorts[pmasIndex].DutPortMaskToPortNums(m_wlanSensePorts[pmasIndex].ActiveMask))
-         {
-            if (m_wlanSenseStd[cutter] == "AXOFDMAT80")
-            {
-               parms[cutter + j] = parms[cutter + j].Replace("'", "");
-               parms[cutter + j + 1] = parms[cutter + j + 1].Replace("'", "");
-               invalueConvert[cutter] = "'" + parms[cutter + j] + "-" + parms[cutter + j + 1] + "'";
-               j = j + 1;
-            }
-            else
-            {
-               invalueConvert[cutter] = parms[cutter + j];
-            }
-            cutter = cutter + 1;
-         }
-         parms = invalueConvert;
-
-         // After merging, parms still has its original length, so the count check sees the input
-         // length and not the number of merged values.
+         // The count check comes before merging and sees the input length, not the number of
+         // merged values.
          if (IsMaskAndValuesOk(m_wlanSensePorts[pmasIndex].ActiveMask, dut_port_mask, parms.Length, "QCOM:WLAN:SENSe:RUTPlan[:PMASk]"))
          {
+            // This walks every active port rather than dut_port_mask, because pairing depends on the
+            // standard set on each chain in order.
+            foreach (int portNum in m_wlanSensePorts[pmasIndex].DutPortMaskToPortNums(m_wlanSensePorts[pmasIndex].ActiveMask))
+            {
+               if (m_wlanSenseStd[cutter] == "AXOFDMAT80")
+               {
+                  parms[cutter + j] = parms[cutter + j].Replace("'", "");
+                  parms[cutter + j + 1] = parms[cutter + j + 1].Replace("'", "");
+                  invalueConvert[cutter] = "'" + parms[cutter + j] + "-" + parms[cutter + j + 1] + "'";
+                  j = j + 1;
+               }
+               else
+               {
+                  invalueConvert[cutter] = parms[cutter + j];
+               }
+               cutter = cutter + 1;
+            }
+            parms = invalueConvert;
+
             foreach (int portNum in m_wlanSensePorts[pmasIndex].DutPortMaskToPortNums(dut_port_mask))
             {
                m_senseRUTonePlan[idx] = parms[idx];
