@@ -133,8 +133,9 @@ namespace RenteNix.Tests
                 Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
                 Run(b, "QCOM:WLAN:SOURce:RUTPlan:PMASk 3,'60','0F'", "QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:NSS:PMASk 3,7,1,1,1,1,1,1,1", "KS:WLAN:SOURce:RUNit:SID:PMASk 3,7,1,2,3,4,5,6,7",
-                    "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,1,2,3,4,5,6,7", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");
+                    "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,11,12,13,14,15,16,17", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");
                 Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
+                Assert.Equal(new[] { 3, 4, 5, 6, 7 }, b.Field<int[][]>("m_sourceRUSID")[1]);   // port 2's RUs: the SIDs, apart from the AIDs
                 b.Send("QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,6,1,2,3,4,5,6");   // 2 + 5 RUs need 7 values
                 Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
             }

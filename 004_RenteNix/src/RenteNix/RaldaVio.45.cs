@@ -198,7 +198,7 @@ namespace RenteNix
                     // the next.
                     for(int j=0; j<m_sourceRUCount[i];j++)
                     {
-                        m_sourceRUAID[i][j] = parms[k];
+                        m_sourceRUSID[i][j] = parms[k];
                         k++;
                     }
                     i++;
