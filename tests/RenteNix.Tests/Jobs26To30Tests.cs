@@ -67,7 +67,8 @@ namespace RenteNix.Tests
                 Assert.True(p1.Length == 250 && p1.Max() == 0 && p2.Max() == 0);             // normalised: peak at 0 dB
                 double[] f1 = Numbers(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency? 1"), 2);
                 double[] f2 = Numbers(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency? 2"), 2);
-                Assert.True(f1.Length == 250 && f1[125] == 5180e6 && f1[0] == 0);             // even length: centre at 125, first point unset
+                Assert.True(f1.Length == 250 && f1[125] == 5180e6);                           // even length: centre at 125
+                Assert.Equal(5180e6 - 125 * 68e6 / 249, f1[0], 0);                           // and 125 steps below it
                 Assert.Equal(68e6 / 249, f1[250 - 1] - f1[250 - 2], 0);                       // 11ac 20 MHz span: 68 MHz
                 Assert.Equal(130e6 / 249, f2[250 - 1] - f2[250 - 2], 0);                      // 11ax 40 MHz span: 130 MHz
                 string m1 = b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:MASK? 1"), m2 = b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:MASK? 2");

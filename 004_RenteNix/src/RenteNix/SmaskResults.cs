@@ -381,7 +381,7 @@ namespace RenteNix
 					Freqs[center_index] = SmaskResults.InitCenterFreq;
 					// Points are spread evenly over the span around InitCenterFreq. For example,
 					// with 5 points and a 20 MHz span, the step is 5 MHz, giving offsets of -10,
-					// -5, 0, 5 and 10 MHz. With an even length, index 0 is left unset.
+					// -5, 0, 5 and 10 MHz. With an even length, the lower side has one point more.
 					double step_size = smask_span / (Freqs.Length - 1);
 					int pos_ix = center_index + 1;
 					int neg_ix = center_index - 1;
@@ -391,6 +391,8 @@ namespace RenteNix
 						Freqs[pos_ix++] = SmaskResults.InitCenterFreq + offset;
 						Freqs[neg_ix--] = SmaskResults.InitCenterFreq - offset;
 					}
+					if (neg_ix == 0)
+						Freqs[0] = SmaskResults.InitCenterFreq - step_size * center_index;
 				}
 			}
 		}
