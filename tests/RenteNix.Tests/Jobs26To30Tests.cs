@@ -103,6 +103,17 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J26_IqTrace_ReadsThePortsOfTheQueriedMask()
+        {
+            using (var b = new Bench(2))
+            {
+                b.License("m_wlanIsLicensed");
+                b.Send("OBVIRO:WLAN:SENSe:ROUTe:PMASk 12,1,5");                               // ports 3 and 4 only
+                Assert.StartsWith("0,4096,#44096", b.Send("QCOM:WLAN:CALCulate:IQ:TRACe? 12"));
+            }
+        }
+
         // ---- J27 OFDMA per-RU results ----
 
         private static void Ofdma(Bench b, string ppdu)

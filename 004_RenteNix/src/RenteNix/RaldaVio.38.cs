@@ -423,10 +423,8 @@ namespace RenteNix
         public string WlanGetIQTrace(string fullText, int pmasIndex, int dut_port_mask)
         {
 
-            int index = fullText.IndexOf("?");
-            // The two characters directly after '?' are parsed as the switch number that selects
-            // which instruments in the port mask are read.
-            int switchnumber = Convert.ToInt16(fullText.Substring(index+1, 2));
+            // The port mask selects which instruments are read.
+            int switchnumber = dut_port_mask;
 
             byte[] timed1, timed2;
             foreach (RaldaVio.InstIo x in this.m_wlanSensePorts[pmasIndex].MaskInsts(switchnumber))
