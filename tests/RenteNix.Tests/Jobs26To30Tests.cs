@@ -149,6 +149,22 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J27_PerRuResults_80MHzPlanSkipsEachCentreEntry()
+        {
+            using (var b = TwoModules())
+            {
+                foreach (string line in new[] { "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX_OFDMA','WIFI_11AX_OFDMA'",
+                    "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,80e6,80e6", "QCOM:WLAN:SENSe:LINK:PMASk 3,UP,UP", "QCOM:WLAN:SENSe:PPDU:PMASk 3,MU,MU",
+                    "QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60606060','60606060'", "QCOM:WLAN:SENSe:RUNit:MCS:PMASk 3,16,7,9,7,9,7,9,7,9,7,9,7,9,7,9,7,9",
+                    "QCOM:WLAN:SENSe:INITiate" })
+                    Assert.Null(b.Send(line));
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                // 106-26-106 four times: records 0,2,3,5,6,8,9,11 (DCM is the record's parity)
+                Assert.Equal("0,3,16,0,0,1,1,0,0,1,1,0,0,1,1,0,0,1,1", b.Send("QCOM:WLAN:CALCulate:RUNit:DCM?"));
+            }
+        }
+
+        [Fact]
         public void PerRuResults_AnalyzerReportsFewerUsersThanRus_RestStayWithoutResult()
         {
             using (var b = TwoModules())

@@ -470,7 +470,7 @@ namespace RenteNix
                                     // Pilot user records are skipped entirely. data_count indexes
                                     // only the non-pilot users, so the result slots stay dense.
                                     if ((m_ofdma_pilot_positions[count] != 0) &&
-                                        (m_ofdma_pilot_positions[count] == (j + count)))
+                                        (m_ofdma_pilot_positions[count] == j))
                                     {
                                         count++;
                                         continue;
