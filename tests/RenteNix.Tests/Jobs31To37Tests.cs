@@ -235,6 +235,8 @@ namespace RenteNix.Tests
                 Assert.Equal("9.91E-37,9.91E-37,9.91E-37,-31.5,9.91E-37,9.91E-37", r.Send("KS:WLAN:SENS:CALC:SYMB?"));
                 Assert.Equal("-31.5,9.91E-37,9.91E-37", r.Send("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn1?"));
                 Assert.Equal("-999", r.Send("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn5?"));
+                r.Send("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn:NUMBer 1");
+                Assert.Equal("-31.5", r.Send("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn:INDex0?"));   // symbol 0 of chain 1
                 r.Send("KS:WLAN:SENS:EVM:TIME:PRES");
                 Assert.Equal(32, r.Send("KS:WLAN:SENS:CALC:SYMB?").Split(',').Length);   // 16 symbols per chain after the preset
             }

@@ -488,11 +488,10 @@ public partial class RaldaVio : InterceptorBehavior
             longPktEvmSymbolChainNumber = chainNumber;
         }
 
-        [Intercept("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn:INDex")]
-        public string WlanSenseEvmSymbol1kResultPerIndex(string fullText, int dummy)
+        [Intercept("KS:WLAN:SENSe:CALCulate:SYMBol:CHAIn:INDex?")]
+        public string WlanSenseEvmSymbol1kResultPerIndex(string fullText, int dummyIndex)
         {
-            // The index is the text between "INDex" and "?". If there is no "?", the length is
-            // negative and Substring throws.
+            // The index is the text between "INDex" and "?".
             int indexStart = fullText.IndexOf("INDex");
             int indexEnd = fullText.IndexOf("?");
             int indexPerChain = Convert.ToInt16(fullText.Substring(indexStart + 5, indexEnd - indexStart - 5));
