@@ -129,10 +129,13 @@ namespace RenteNix.Tests
                     "QCOM:WLAN:SENSe:RUNit:POWer:TARGet:PMASk 3,4,-10,-10,-10,-10", "QCOM:WLAN:SENSe:INITiate");
                 string csv = Ask(0, "MMEM:LOAD:SET:WLAN?").Trim('\'');
                 Assert.Contains("Vector-MCS Per each user in each RU,7,0,9", File.ReadAllText(csv));
+                b.Send("QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60'");   // one plan for two ports: refused before merging
+                Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
                 Run(b, "QCOM:WLAN:SOURce:RUTPlan:PMASk 3,'60','0F'", "QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:NSS:PMASk 3,7,1,1,1,1,1,1,1", "KS:WLAN:SOURce:RUNit:SID:PMASk 3,7,1,2,3,4,5,6,7",
-                    "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,1,2,3,4,5,6,7", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");
+                    "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,11,12,13,14,15,16,17", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");
                 Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
+                Assert.Equal(new[] { 3, 4, 5, 6, 7 }, b.Field<int[][]>("m_sourceRUSID")[1]);   // port 2's RUs: the SIDs, apart from the AIDs
                 b.Send("QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,6,1,2,3,4,5,6");   // 2 + 5 RUs need 7 values
                 Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
             }
@@ -170,11 +173,23 @@ namespace RenteNix.Tests
         }
 
         [Fact]
-        public void J25_ScalarResults_OneValuePerModuleInPortOrder()
+        public void J24_InitiateTwoDuts_KeepsTheResultsOfEach()
         {
             using (var b = Open())
             {
                 TwoPorts(b);
+                Run(b, Ac20, "OBVIRO:WLAN:SENSe:ROUTe:PMASk2 1,5", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:INITiate (@1,2)");   // DUT 1 on module 0, DUT 2 on module 1
+                Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin1?"));
+                Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin2?"));
+            }
+        }
+
+        [Fact]
+        public void J25_ScalarResults_OneValuePerModuleInPortOrder()
+        {
+            using (var b = Open())
+            {
+                TwoPorts(b, "5180e6,2437e6");
                 Run(b, Ac20, "OBVIRO:WLAN:SENSe:CONFigure:OBW:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:INITiate");
                 var values = new[] { "EVM:CHAin", "EVM:CHAin:MINimum", "EVM:CHAin:MAXimum", "EAMPlitude", "EPHase", "LEAKage", "RATE",
                     "POWer:AVERage", "POWer:AVERage:MINimum", "POWer:AVERage:MAXimum", "POWer:PEAK", "POWer:PEAK:MINimum", "POWer:PEAK:MAXimum",
@@ -185,8 +200,9 @@ namespace RenteNix.Tests
                     Assert.True(r.Value[2] != r.Value[3], r.Key + " gives module 0's value for both ports");
                 }
                 Func<string, int, double> v = (q, i) => double.Parse(values[q][2 + i], CultureInfo.InvariantCulture);
-                Assert.Equal(v("EFRequency:HZ", 1) / 5180e6 * 1e6, v("EFRequency", 1), 6);
+                Assert.Equal(v("EFRequency:HZ", 0) / 5180e6 * 1e6, v("EFRequency", 0), 6);   // ppm and Hz at each port's own frequency
                 Assert.Equal(v("ECLock", 0) * 5180e6 * 1e-6, v("ECLock:HZ", 0), 3);
+                Assert.Equal(v("EFRequency:HZ", 1) / 2437e6 * 1e6, v("EFRequency", 1), 6);
                 Assert.Matches(@"^0,3(,-?[\d.]+){4}$", b.Send("QCOM:WLAN:CALCulate:EVM:STReam?"));   // EVM and power per module
                 Assert.Matches(@"^0,3(,-?[\d.]+,-?\d+){2}$", b.Send("QCOM:WLAN:CALCulate:SFLatness?"));   // flatness and subcarrier
                 Assert.Matches(@"^0,3,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:OBW?"));

@@ -67,7 +67,8 @@ namespace RenteNix.Tests
                 Assert.True(p1.Length == 250 && p1.Max() == 0 && p2.Max() == 0);             // normalised: peak at 0 dB
                 double[] f1 = Numbers(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency? 1"), 2);
                 double[] f2 = Numbers(b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency? 2"), 2);
-                Assert.True(f1.Length == 250 && f1[125] == 5180e6 && f1[0] == 0);             // even length: centre at 125, first point unset
+                Assert.True(f1.Length == 250 && f1[125] == 5180e6);                           // even length: centre at 125
+                Assert.Equal(5180e6 - 125 * 68e6 / 249, f1[0], 0);                           // and 125 steps below it
                 Assert.Equal(68e6 / 249, f1[250 - 1] - f1[250 - 2], 0);                       // 11ac 20 MHz span: 68 MHz
                 Assert.Equal(130e6 / 249, f2[250 - 1] - f2[250 - 2], 0);                      // 11ax 40 MHz span: 130 MHz
                 string m1 = b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:MASK? 1"), m2 = b.Send("QCOM:WLAN:CALCulate:SMASk:TRACe:MASK? 2");
@@ -102,6 +103,17 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J26_IqTrace_ReadsThePortsOfTheQueriedMask()
+        {
+            using (var b = new Bench(2))
+            {
+                b.License("m_wlanIsLicensed");
+                b.Send("OBVIRO:WLAN:SENSe:ROUTe:PMASk 12,1,5");                               // ports 3 and 4 only
+                Assert.StartsWith("0,4096,#44096", b.Send("QCOM:WLAN:CALCulate:IQ:TRACe? 12"));
+            }
+        }
+
         // ---- J27 OFDMA per-RU results ----
 
         private static void Ofdma(Bench b, string ppdu)
@@ -133,6 +145,22 @@ namespace RenteNix.Tests
                     Assert.Equal(4, Numbers(reply, 3).Distinct().Count());                   // 2 RUs x 2 chains, each its own value
                 }
                 Assert.Equal(b.Send("QCOM:WLAN:CALCulate:RUNit:EVM:CHAin?"), b.Send("QCOM:WLAN:CALCulate:RUNit:EVM:CHAin:MINimum?"));
+            }
+        }
+
+        [Fact]
+        public void J27_PerRuResults_80MHzPlanSkipsEachCentreEntry()
+        {
+            using (var b = TwoModules())
+            {
+                foreach (string line in new[] { "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX_OFDMA','WIFI_11AX_OFDMA'",
+                    "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,80e6,80e6", "QCOM:WLAN:SENSe:LINK:PMASk 3,UP,UP", "QCOM:WLAN:SENSe:PPDU:PMASk 3,MU,MU",
+                    "QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60606060','60606060'", "QCOM:WLAN:SENSe:RUNit:MCS:PMASk 3,16,7,9,7,9,7,9,7,9,7,9,7,9,7,9,7,9",
+                    "QCOM:WLAN:SENSe:INITiate" })
+                    Assert.Null(b.Send(line));
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                // 106-26-106 four times: records 0,2,3,5,6,8,9,11 (DCM is the record's parity)
+                Assert.Equal("0,3,16,0,0,1,1,0,0,1,1,0,0,1,1,0,0,1,1", b.Send("QCOM:WLAN:CALCulate:RUNit:DCM?"));
             }
         }
 
