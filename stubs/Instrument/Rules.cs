@@ -3,7 +3,8 @@
 // ';'-joined headers completed from the previous header's path). A rule of the table answers
 // first; otherwise a command "HEADER value" stores value under HEADER and "HEADER?" returns it;
 // otherwise a default of the table below, else "0". It reports no licences, ever: the licence
-// list is always empty and cannot be set.
+// list is always empty and cannot be set. Status: STAT:OPER:COND? shows a sequence initiated in
+// mode SEQAN as waiting for its trigger (bit 5).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +22,8 @@ namespace Instrument
         private const int IqSamples = 512;                // float32 samples in an I or Q block
         private const double MaxFrequency = 6e9;          // analyzer range: tuned above it, no burst is found
         private const double MaxInputDbm = 30;            // highest peak power (reference level) an acquisition takes
+        private const int TriggerPolls = 2;               // no signal comes in: an initiated sequence is taken to trigger once its
+                                                          // armed state (bit 5) was read twice (by the arm wait and the completion poll)
 
         private sealed class Cmd
         {
@@ -37,13 +40,15 @@ namespace Instrument
             R(@"^\*IDN\?$", (m, c) => "STANDIN," + Model + "," + m.index + "," + Firmware),
             R(@"^\*OPC\?$", (m, c) => "1"),
             R(@"^\*CLS$", (m, c) => { m.errors.Clear(); return null; }),
-            R(@"^\*RST$", (m, c) => { foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:")).ToList()) m.values.Remove(k); return null; }),   // the mode stays
+            R(@"^\*RST$", (m, c) => { m.armedPolls = 0; foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:")).ToList()) m.values.Remove(k); return null; }),   // the mode stays
             R(@"^SYST:(LIC|LKEY)", (m, c) => c.Query ? "" : null),          // no licences
             R(@"^SYST:MOD:IND\?$", (m, c) => m.index.ToString(CultureInfo.InvariantCulture)),
             R(@"^SYST:MOD:MOD\?$", (m, c) => Model),
             R(@"^SYST:ERR.*\?$", (m, c) => m.errors.Count > 0 ? m.errors.Dequeue() : "+0,\"No error\""),
             R(@"^SOUR:LIST:TRIG$", (m, c) => { m.listPlayed = true; return null; }),
-            R(@"^STAT:OPER:COND\?$", (m, c) => { bool p = m.listPlayed; m.listPlayed = false; return p ? "4096" : "0"; }),   // bit 12 once: source list played
+            R(@"^STAT:OPER:COND\?$", (m, c) => m.OperationCondition()),
+            R(@"^INIT(?!:CONT)(:.*)?$", (m, c) => { string n; if (m.values.TryGetValue("INST:NSEL", out n) && n == "123") m.armedPolls = TriggerPolls; return null; }),   // the sequencer waits for its trigger; other measurements end at once
+            R(@"^ABOR$", (m, c) => { m.armedPolls = 0; return null; }),
             R(@"^STAT:.*:(COND|EVEN)\?$", (m, c) => "0"),                    // idle
             R(@"^INST(:SEL|:NSEL)?$", SetMode),
             R(@"^MMEM:DATA$", (m, c) => { m.PutFile(Unquote(c.Args.TrimEnd(',', ' ')), c.Block ?? new byte[0]); return null; }),
@@ -90,6 +95,7 @@ namespace Instrument
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly Queue<string> errors = new Queue<string>();
         private bool listPlayed;                                  // SOUR:LIST:TRIG seen, not yet reported
+        private int armedPolls;                                   // condition reads left that show the initiated measurement armed
         private int users = 1;                                    // users of the loaded RU allocation
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -162,12 +168,24 @@ namespace Instrument
         private static string SetMode(Rules m, Cmd c)
         {
             string mode = Unquote(c.Args).ToUpperInvariant();
+            m.armedPolls = 0;   // a mode change ends the measurement
             bool numeric = c.Header.EndsWith("NSEL");
             m.values[numeric ? "INST:NSEL" : "INST:SEL"] = mode;
             string other = numeric ? Modes.FirstOrDefault(p => p.Value == mode).Key : (Modes.ContainsKey(mode) ? Modes[mode] : null);
             if (other != null) m.values[numeric ? "INST:SEL" : "INST:NSEL"] = other;
             else m.values.Remove(numeric ? "INST:SEL" : "INST:NSEL");
             return null;
+        }
+
+        // ---- status ----
+
+        /// <summary>Bit 12 once after a source list was played; bit 5 while an initiated measurement waits for its trigger.</summary>
+        private string OperationCondition()
+        {
+            int condition = (listPlayed ? 4096 : 0) | (armedPolls > 0 ? 32 : 0);
+            listPlayed = false;
+            if (armedPolls > 0) armedPolls--;
+            return condition.ToString(CultureInfo.InvariantCulture);
         }
 
         // ---- sequence: FETCh:LSEQ? is built from the analyzer part of the loaded sequence file ----

@@ -95,6 +95,24 @@ namespace RenteNix.Tests
             }
         }
 
+        [Theory]
+        [InlineData("OBVIRO:WLAN:SENS:ROUT:PMAS 1,1|QCOM:WLAN:SENS:CW:FREQ:PMAS 1,2.437e9|QCOM:WLAN:SENS:CW:POW:REF:PMAS 1,-10|OBVIRO:WLAN:SENS:CW:INIT",
+            "QCOM:WLAN:SYST:OPC?", "OBVIRO:WLAN:CW:FETC", "OBVIRO:WLAN:CALC:CW:POW:AVER?")]
+        [InlineData("QCOM:BT:SENS:ROUT:PMAS 1,1|QCOM:BT:SENS:CONF:MOD 1,ON|QCOM:BT:SENS:CONF:POW 1,ON|QCOM:BT:SENS:PAR 1,'BT_DH1_X_1'|QCOM:BT:SENS:INIT",
+            "QCOM:BT:SYST:OPC?", "QCOM:BT:FETC", "QCOM:BT:CALC:POW?")]
+        [InlineData("QCOM:ZIGB:SENS:ROUT:PMAS 1,1|QCOM:ZIGB:SENS:CONF:MOD 1,ON|QCOM:ZIGB:SENS:CONF:POW 1,ON|QCOM:ZIGB:SENS:PAR 1,'ZIGBEE_OQPSK_PN9_20'|QCOM:ZIGB:SENS:INIT",
+            "QCOM:ZIGB:SYST:OPC?", "QCOM:ZIGB:FETC", "QCOM:ZIGB:CALC:POW?")]
+        public void J02_OpcAfterArmingInitiate_ReportsArmedAndTheFetchStillReads(string initiate, string opc, string fetch, string result)
+        {
+            using (var b = Open())
+            {
+                Send(b, initiate.Split('|'));
+                Assert.Equal("1", b.Send(opc));   // the sequencer waits for its trigger
+                b.Send(fetch);
+                Assert.StartsWith("0,1,", b.Send(result));
+            }
+        }
+
         [Fact]
         public void ZigbeeOpc_WithSourceListArmed_PollsTheZigbeeSourcePorts()
         {
