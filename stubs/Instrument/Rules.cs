@@ -206,7 +206,7 @@ namespace Instrument
         /// <summary>Settings of a loaded acquisition n that LSEQ:ACQn:SET:&lt;key&gt;? reads back: key, column.</summary>
         private static readonly Dictionary<string, string> AcqSettings = new Dictionary<string, string>
         {
-            { "CNFR", "Freq(MHz)/Chan" }, { "PPOW", "Peak Power (dBm)" },
+            { "CNFR", "Freq(MHz)/Chan" }, { "PPOW", "Peak Power (dBm)" }, { "RAD:STAN", "Radio Standard" },
         };
 
         /// <summary>Acquisition rows have a first column; step rows follow them with it empty.</summary>
@@ -265,7 +265,7 @@ namespace Instrument
                 {
                     block.Append(",0," + bitmap);
                     for (int i = 0; i < 31; i++)
-                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + (over ? string.Join(",", Enumerable.Repeat("-999", ListLength)) : List(ListLength, ++seed + 100 * index)));
+                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + (over ? string.Join(",", Enumerable.Repeat("-999", ListLength)) : Values(1 << i, n, ++seed + 100 * index)));
                 }
                 last = block.ToString();
                 sb.Append(last);
@@ -274,6 +274,16 @@ namespace Instrument
         }
 
         // ---- generated values ----
+
+        /// <summary>The values of one measurement of acquisition n; a Bluetooth ACP (bit 8) has its reference channel (CNFR - 2402 MHz) as value 1.</summary>
+        private string Values(int measurement, int n, int seed)
+        {
+            string[] v = List(ListLength, seed).Split(',');
+            string key = "LSEQ:" + Short("ACQ" + n) + ":SET:", std, cnfr;
+            if (measurement == 256 && values.TryGetValue(key + "RAD:STAN", out std) && std.StartsWith("BLU", StringComparison.OrdinalIgnoreCase) && values.TryGetValue(key + "CNFR", out cnfr))
+                v[1] = Math.Round(double.Parse(cnfr, CultureInfo.InvariantCulture) - 2402).ToString(CultureInfo.InvariantCulture);
+            return string.Join(",", v);
+        }
 
         /// <summary>A result list, or with FREQ:CENT above the range no burst: -999 in field 0.</summary>
         private string Burst(string list)

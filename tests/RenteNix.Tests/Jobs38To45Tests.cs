@@ -118,6 +118,22 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J40_BtSequencerAcp_WindowAroundEachPortsChannel()
+        {
+            using (var b = Open())
+            {
+                Send(b, "QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:CONF:MOD 3,ON,ON", "QCOM:BT:SENS:CONF:POW 3,ON,ON",
+                    "QCOM:BT:SENS:CONF:SPEC 3,ON,ON", "QCOM:BT:SENS:PAR 3,'BT_DH1_X_1','BT_DH1_X_1'",
+                    "QCOM:BT:SENS:FREQ 3,2402e6,2480e6", "QCOM:BT:SENS:INIT", "QCOM:BT:FETC");
+                // 7 channels around channel 0 (port 1) and 78 (port 2); outside 0..78 -999.
+                double[] acp = Nums(b.Send("QCOM:BT:CALC:SPEC:ACP?"));
+                Assert.Equal(new double[] { 0, 3, -999, -999, -999 }, acp.Take(5));
+                Assert.Equal(new double[] { -999, -999, -999 }, acp.Skip(13));
+                Assert.DoesNotContain(-999, acp.Skip(5).Take(8));
+            }
+        }
+
+        [Fact]
         public void BtObmFetch_ReadsTx6FieldsAndAnAcpWindowClippedAtChannels0To78()
         {
             using (var b = Open())
