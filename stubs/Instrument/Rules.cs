@@ -58,6 +58,7 @@ namespace Instrument
             R(@"^MMEM:COPY$", (m, c) => { var a = Split(c.Args); m.PutFile(Unquote(a[1]), m.GetFile(Unquote(a[0])) ?? new byte[0]); return null; }),
             R(@"^MMEM:CAT\?$", (m, c) => m.Catalog(Unquote(c.Args))),
             R(@"^MMEM:LOAD:SEQ:(SAAL|ALIS|SLIS)$", LoadSequence),
+            R(@"^MMEM:STOR:SEQ:ALIS$", (m, c) => { m.PutFile(Unquote(c.Args), Server.Latin1.GetBytes(m.analyzerFile ?? "")); return null; }),
             R(@"^SOUR:RAD:ARB:LOAD$", (m, c) => { string f = Unquote(c.Args); m.PutFile("WFM1\\" + Name(f), m.GetFile(f) ?? new byte[0]); return null; }),
             R(@"^SOUR:RAD:ARB:F?CAT\?$", (m, c) => string.Join(",", m.Children("WFM1").Select(e => "\"" + Name(e) + "\""))),
             R(@"^SOUR:RAD:ARB:CAT:WAV\?$", (m, c) => "0,0," + m.Samples(Name(Unquote(c.Args)))),
@@ -100,6 +101,7 @@ namespace Instrument
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private List<KeyValuePair<string, List<int>>> sequence;   // (integration type, step bitmaps) per acquisition
+        private string analyzerFile;                              // the loaded analyzer sequence, as MMEM:STOR:SEQ:ALIS writes it
 
         public Rules(int index)
         {
@@ -199,8 +201,19 @@ namespace Instrument
                 m.errors.Enqueue("-256,\"File name not found;" + file + "\"");
                 return null;
             }
-            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(Server.Latin1.GetString(data), m.values);
+            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(m.analyzerFile = AnalyzerPart(Server.Latin1.GetString(data)), m.values);
             return null;
+        }
+
+        /// <summary>A sequence file without the rows of its source section.</summary>
+        private static string AnalyzerPart(string text)
+        {
+            bool source = false;
+            return string.Join("\n", text.Split('\n').Where(line =>
+            {
+                if (!line.Contains("\t") && !line.Contains("Version:")) source = line.Contains("Source") || (source && !line.Contains("Analyzer"));   // a section marker
+                return !source || !line.Contains("\t") || line.StartsWith("#");
+            }));
         }
 
         /// <summary>Settings of a loaded acquisition n that LSEQ:ACQn:SET:&lt;key&gt;? reads back: key, column.</summary>
