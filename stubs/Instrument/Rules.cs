@@ -60,6 +60,7 @@ namespace Instrument
             R(@"^MMEM:LOAD:SEQ:(SAAL|ALIS|SLIS)$", LoadSequence),
             R(@"^MMEM:STOR:SEQ:ALIS$", (m, c) => { m.PutFile(Unquote(c.Args), Server.Latin1.GetBytes(m.analyzerFile ?? "")); return null; }),
             R(@"^SOUR:RAD:ARB:LOAD$", (m, c) => { string f = Unquote(c.Args); m.PutFile("WFM1\\" + Name(f), m.GetFile(f) ?? new byte[0]); return null; }),
+            R(@"^SOUR:RAD:ARB:WLAN:GEN$", (m, c) => m.Generate(Unquote(c.Args))),
             R(@"^SOUR:RAD:ARB:F?CAT\?$", (m, c) => string.Join(",", m.Children("WFM1").Select(e => "\"" + Name(e) + "\""))),
             R(@"^SOUR:RAD:ARB:CAT:WAV\?$", (m, c) => "0,0," + m.Samples(Name(Unquote(c.Args)))),
             R(@"^FETC:LSEQ\?$", (m, c) => m.SequenceResults()),
@@ -348,6 +349,21 @@ namespace Instrument
         {
             string len = data.Length.ToString(CultureInfo.InvariantCulture);
             return "#" + len.Length + len + Server.Latin1.GetString(data);
+        }
+
+        /// <summary>
+        /// Firmware waveform generation: writes the configured request (SOUR:RAD:ARB:WLAN:CONF) as
+        /// the file NVARB\WlanARB\name, named after the request's standard when no name is given;
+        /// SOUR:RAD:ARB:WLAN:GEN? reads the name back.
+        /// </summary>
+        private string Generate(string name)
+        {
+            string request = values.TryGetValue("SOUR:RAD:ARB:WLAN:CONF", out request) ? Unquote(request) : "";
+            string std = Regex.Match(request, "\"Std\":\"([^\"]+)\"").Groups[1].Value;
+            if (name.Length == 0) name = (std.Length > 0 ? std : "WLAN") + ".wfm";
+            PutFile(@"D:\NVARB\WlanARB\" + name, Server.Latin1.GetBytes(request));
+            values["SOUR:RAD:ARB:WLAN:GEN"] = "\"" + name + "\"";
+            return null;
         }
 
         // ---- files on the instrument ----
