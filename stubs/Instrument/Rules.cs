@@ -4,7 +4,7 @@
 // first; otherwise a command "HEADER value" stores value under HEADER and "HEADER?" returns it;
 // otherwise a default of the table below, else "0". It reports no licences, ever: the licence
 // list is always empty and cannot be set. Status: STAT:OPER:COND? shows a sequence initiated in
-// mode SEQAN as waiting for its trigger (bit 5).
+// mode SEQAN as waiting for its trigger (bit 5), and keeps the IEEE 488.2 status byte (*STB?).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,8 +39,11 @@ namespace Instrument
         {
             R(@"^\*IDN\?$", (m, c) => "STANDIN," + Model + "," + m.index + "," + Firmware),
             R(@"^\*OPC\?$", (m, c) => "1"),
-            R(@"^\*CLS$", (m, c) => { m.errors.Clear(); return null; }),
-            R(@"^\*RST$", (m, c) => { m.armedPolls = 0; foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:")).ToList()) m.values.Remove(k); return null; }),   // the mode stays
+            R(@"^\*OPC$", (m, c) => { m.esr |= 1; return null; }),                 // operations complete at once
+            R(@"^\*ESR\?$", (m, c) => { int e = m.esr; m.esr = 0; return e.ToString(CultureInfo.InvariantCulture); }),
+            R(@"^\*STB\?$", (m, c) => m.StatusByte().ToString(CultureInfo.InvariantCulture)),
+            R(@"^\*CLS$", (m, c) => { m.errors.Clear(); m.esr = 0; return null; }),
+            R(@"^\*RST$", (m, c) => { m.armedPolls = 0; foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:") && !k.StartsWith("*")).ToList()) m.values.Remove(k); return null; }),   // the mode and status enables stay
             R(@"^SYST:(LIC|LKEY)", (m, c) => c.Query ? "" : null),          // no licences
             R(@"^SYST:MOD:IND\?$", (m, c) => m.index.ToString(CultureInfo.InvariantCulture)),
             R(@"^SYST:MOD:MOD\?$", (m, c) => Model),
@@ -98,6 +101,7 @@ namespace Instrument
         private readonly Queue<string> errors = new Queue<string>();
         private bool listPlayed;                                  // SOUR:LIST:TRIG seen, not yet reported
         private int armedPolls;                                   // condition reads left that show the initiated measurement armed
+        private int esr;                                          // standard event status register (*ESR?)
         private int users = 1;                                    // users of the loaded RU allocation
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -189,6 +193,20 @@ namespace Instrument
             listPlayed = false;
             if (armedPolls > 0) armedPolls--;
             return condition.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>IEEE 488.2 status byte: error queue (bit 2), event summary (bit 5: ESR and *ESE), service request (bit 6: the others and *SRE).</summary>
+        private int StatusByte()
+        {
+            int stb = (errors.Count > 0 ? 4 : 0) | ((esr & Register("*ESE")) != 0 ? 32 : 0);
+            return stb | ((stb & Register("*SRE") & ~64) != 0 ? 64 : 0);
+        }
+
+        /// <summary>An enable register as set (*ESE, *SRE), 0 if never set.</summary>
+        private int Register(string header)
+        {
+            string v;
+            return values.TryGetValue(header, out v) ? (int)double.Parse(v, CultureInfo.InvariantCulture) : 0;
         }
 
         // ---- sequence: FETCh:LSEQ? is built from the analyzer part of the loaded sequence file ----

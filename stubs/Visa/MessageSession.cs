@@ -1,10 +1,13 @@
 // Stand-in (stubs/Visa): a VISA message-based session over a plain TCP socket. It carries
 // newline-terminated SCPI and IEEE 488.2 definite-length blocks; there is no COM and no VISA library.
+// A socket has no SRQ line: while a service-request handler is installed and enabled, the session
+// polls the status byte (*STB?) between exchanges and calls the handler when bit 6 shows a request.
 using System;
 using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace Ivi.Visa.Interop
 {
@@ -13,6 +16,8 @@ namespace Ivi.Visa.Interop
         private readonly TcpClient client;
         private readonly NetworkStream stream;
         private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+        private readonly object io = new object();   // one exchange at a time: the program's or the status poll's
+        private bool awaitingReply;                  // a query was written and its reply not read yet
 
         public MessageSession(string host, int port, int openTimeout)
         {
@@ -40,7 +45,12 @@ namespace Ivi.Visa.Interop
         {
             try
             {
-                stream.Write(data, 0, data.Length);
+                lock (io)
+                {
+                    stream.Write(data, 0, data.Length);
+                    awaitingReply |= Array.IndexOf(data, (byte)'?') >= 0;
+                    requestSeen = false;   // a request still shown after this is delivered again
+                }
                 return data.Length;
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
@@ -52,17 +62,30 @@ namespace Ivi.Visa.Interop
         /// <summary>Reads up to and including the next newline; returns it with the newline.</summary>
         public string ReadLine()
         {
-            var sb = new StringBuilder();
-            while (true)
+            lock (io)
             {
-                int b = ReadByte();
-                sb.Append((char)b);
-                if (b == '\n') return sb.ToString();
+                var sb = new StringBuilder();
+                while (true)
+                {
+                    int b = ReadByte();
+                    sb.Append((char)b);
+                    if (b == '\n') { awaitingReply = false; return sb.ToString(); }
+                }
             }
         }
 
         /// <summary>Reads "#&lt;n&gt;&lt;len&gt;&lt;bytes&gt;" (skipping anything before the '#' when asked) and the terminator.</summary>
         public byte[] ReadBlock(bool seekToBlock, bool flushToEnd)
+        {
+            lock (io)
+            {
+                byte[] data = ReadBlockLocked(seekToBlock, flushToEnd);
+                if (flushToEnd) awaitingReply = false;
+                return data;
+            }
+        }
+
+        private byte[] ReadBlockLocked(bool seekToBlock, bool flushToEnd)
         {
             int b = ReadByte();
             while (b != '#')
@@ -112,36 +135,100 @@ namespace Ivi.Visa.Interop
         /// <summary>Device clear: drops whatever input is still waiting.</summary>
         public void Clear()
         {
-            while (client.Available > 0) stream.ReadByte();
+            lock (io)
+            {
+                while (client.Available > 0) stream.ReadByte();
+                awaitingReply = false;
+            }
         }
 
         /// <summary>Serial poll: the status byte from *STB?.</summary>
         public short ReadSTB()
         {
-            WriteString("*STB?");
-            return short.Parse(ReadLine().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            lock (io)
+            {
+                WriteString("*STB?");
+                return short.Parse(ReadLine().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            }
         }
 
         public void Close()
         {
+            StopPolling();
             client.Close();
         }
 
-        // A raw socket carries no service requests: handlers are kept but never called.
+        // Service requests: the handler installed for EVENT_SERVICE_REQ is called from a timer
+        // thread, once per request seen by the status poll (again after the program wrote anything).
+        private const int PollMs = 100;
         private IEventHandler handler;
+        private int userHandle;
+        private Timer poll;         // runs while the handler mechanism is enabled
+        private bool requestSeen;   // the last poll saw a request and delivered it
 
-        public void EnableEvent(EventType type, EventMechanism mech, int customEventType = 0) { }
+        private sealed class ServiceRequestEvent : IEvent
+        {
+        }
 
-        public void DisableEvent(EventType type = EventType.ALL_ENABLED_EVENTS, EventMechanism mech = EventMechanism.EVENT_ALL_MECH, int customEventType = 0) { }
+        public void EnableEvent(EventType type, EventMechanism mech, int customEventType = 0)
+        {
+            lock (io)
+            {
+                if (type == EventType.EVENT_SERVICE_REQ && (mech & EventMechanism.EVENT_HNDLR) != 0 && poll == null)
+                    poll = new Timer(Poll, null, PollMs, PollMs);
+            }
+        }
+
+        public void DisableEvent(EventType type = EventType.ALL_ENABLED_EVENTS, EventMechanism mech = EventMechanism.EVENT_ALL_MECH, int customEventType = 0)
+        {
+            if ((type == EventType.EVENT_SERVICE_REQ || type == EventType.ALL_ENABLED_EVENTS) && (mech & EventMechanism.EVENT_HNDLR) != 0)
+                StopPolling();
+        }
 
         public void InstallHandler(EventType type, IEventHandler handler, int userHandle = 0, int customEventType = 0)
         {
+            if (type != EventType.EVENT_SERVICE_REQ) return;
             this.handler = handler;
+            this.userHandle = userHandle;
         }
 
         public void UninstallHandler(EventType type, int userHandle = 0, int customEventType = 0)
         {
-            handler = null;
+            if (type == EventType.EVENT_SERVICE_REQ) handler = null;
+        }
+
+        private void StopPolling()
+        {
+            lock (io)
+            {
+                if (poll != null) poll.Dispose();
+                poll = null;
+            }
+        }
+
+        /// <summary>Reads the status byte when no reply is awaited; a new request (bit 6) goes to the handler.</summary>
+        private void Poll(object state)
+        {
+            IEventHandler request;
+            lock (io)
+            {
+                if (poll == null || handler == null || awaitingReply) return;
+                short stb;
+                try
+                {
+                    byte[] query = Latin1.GetBytes("*STB?\n");
+                    stream.Write(query, 0, query.Length);
+                    stb = short.Parse(ReadLine().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException || e is FormatException)
+                {
+                    return;
+                }
+                bool shown = (stb & 64) != 0;
+                request = shown && !requestSeen ? handler : null;
+                requestSeen = shown;
+            }
+            if (request != null) request.HandleEvent(this, new ServiceRequestEvent(), userHandle);
         }
     }
 }

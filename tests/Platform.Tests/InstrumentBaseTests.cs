@@ -105,6 +105,23 @@ namespace Platform.Tests
         }
 
         [Fact]
+        public void WaitForSRQ_EndsOnTheServiceRequestOfOpc()
+        {
+            using (Instrument.Server.Start(5025))   // the instrument stand-in
+            {
+                var inst = new TestInstrument();
+                inst.Open("TCPIP0::127.0.0.1::5025::SOCKET");
+                inst.SetupSRQ();
+                inst.ScpiCommand("*ESE 1;*SRE 32");
+                Assert.False(inst.WaitForSRQ(200));   // no request yet
+                inst.ScpiCommand("*OPC");
+                Assert.True(inst.WaitForSRQ(2000));
+                Assert.Equal("1\n", inst.ScpiQuery("*ESR?"));   // still in step after the status polls
+                inst.Close();
+            }
+        }
+
+        [Fact]
         public void Open_WithNothingListening_ThrowsIOExceptionAndStaysNotConnected()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
