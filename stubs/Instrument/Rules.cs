@@ -3,7 +3,8 @@
 // ';'-joined headers completed from the previous header's path). A rule of the table answers
 // first; otherwise a command "HEADER value" stores value under HEADER and "HEADER?" returns it;
 // otherwise a default of the table below, else "0". It reports no licences, ever: the licence
-// list is always empty and cannot be set.
+// list is always empty and cannot be set. Status: STAT:OPER:COND? shows a sequence initiated in
+// mode SEQAN as waiting for its trigger (bit 5), and keeps the IEEE 488.2 status byte (*STB?).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +22,8 @@ namespace Instrument
         private const int IqSamples = 512;                // float32 samples in an I or Q block
         private const double MaxFrequency = 6e9;          // analyzer range: tuned above it, no burst is found
         private const double MaxInputDbm = 30;            // highest peak power (reference level) an acquisition takes
+        private const int TriggerPolls = 2;               // no signal comes in: an initiated sequence is taken to trigger once its
+                                                          // armed state (bit 5) was read twice (by the arm wait and the completion poll)
 
         private sealed class Cmd
         {
@@ -36,14 +39,19 @@ namespace Instrument
         {
             R(@"^\*IDN\?$", (m, c) => "STANDIN," + Model + "," + m.index + "," + Firmware),
             R(@"^\*OPC\?$", (m, c) => "1"),
-            R(@"^\*CLS$", (m, c) => { m.errors.Clear(); return null; }),
-            R(@"^\*RST$", (m, c) => { foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:")).ToList()) m.values.Remove(k); return null; }),   // the mode stays
+            R(@"^\*OPC$", (m, c) => { m.esr |= 1; return null; }),                 // operations complete at once
+            R(@"^\*ESR\?$", (m, c) => { int e = m.esr; m.esr = 0; return e.ToString(CultureInfo.InvariantCulture); }),
+            R(@"^\*STB\?$", (m, c) => m.StatusByte().ToString(CultureInfo.InvariantCulture)),
+            R(@"^\*CLS$", (m, c) => { m.errors.Clear(); m.esr = 0; return null; }),
+            R(@"^\*RST$", (m, c) => { m.armedPolls = 0; foreach (string k in m.values.Keys.Where(k => !k.StartsWith("INST:") && !k.StartsWith("*")).ToList()) m.values.Remove(k); return null; }),   // the mode and status enables stay
             R(@"^SYST:(LIC|LKEY)", (m, c) => c.Query ? "" : null),          // no licences
             R(@"^SYST:MOD:IND\?$", (m, c) => m.index.ToString(CultureInfo.InvariantCulture)),
             R(@"^SYST:MOD:MOD\?$", (m, c) => Model),
             R(@"^SYST:ERR.*\?$", (m, c) => m.errors.Count > 0 ? m.errors.Dequeue() : "+0,\"No error\""),
             R(@"^SOUR:LIST:TRIG$", (m, c) => { m.listPlayed = true; return null; }),
-            R(@"^STAT:OPER:COND\?$", (m, c) => { bool p = m.listPlayed; m.listPlayed = false; return p ? "4096" : "0"; }),   // bit 12 once: source list played
+            R(@"^STAT:OPER:COND\?$", (m, c) => m.OperationCondition()),
+            R(@"^INIT(?!:CONT)(:.*)?$", (m, c) => { string n; if (m.values.TryGetValue("INST:NSEL", out n) && n == "123") m.armedPolls = TriggerPolls; return null; }),   // the sequencer waits for its trigger; other measurements end at once
+            R(@"^ABOR$", (m, c) => { m.armedPolls = 0; return null; }),
             R(@"^STAT:.*:(COND|EVEN)\?$", (m, c) => "0"),                    // idle
             R(@"^INST(:SEL|:NSEL)?$", SetMode),
             R(@"^MMEM:DATA$", (m, c) => { m.PutFile(Unquote(c.Args.TrimEnd(',', ' ')), c.Block ?? new byte[0]); return null; }),
@@ -53,7 +61,9 @@ namespace Instrument
             R(@"^MMEM:COPY$", (m, c) => { var a = Split(c.Args); m.PutFile(Unquote(a[1]), m.GetFile(Unquote(a[0])) ?? new byte[0]); return null; }),
             R(@"^MMEM:CAT\?$", (m, c) => m.Catalog(Unquote(c.Args))),
             R(@"^MMEM:LOAD:SEQ:(SAAL|ALIS|SLIS)$", LoadSequence),
+            R(@"^MMEM:STOR:SEQ:ALIS$", (m, c) => { m.PutFile(Unquote(c.Args), Server.Latin1.GetBytes(m.analyzerFile ?? "")); return null; }),
             R(@"^SOUR:RAD:ARB:LOAD$", (m, c) => { string f = Unquote(c.Args); m.PutFile("WFM1\\" + Name(f), m.GetFile(f) ?? new byte[0]); return null; }),
+            R(@"^SOUR:RAD:ARB:WLAN:GEN$", (m, c) => m.Generate(Unquote(c.Args))),
             R(@"^SOUR:RAD:ARB:F?CAT\?$", (m, c) => string.Join(",", m.Children("WFM1").Select(e => "\"" + Name(e) + "\""))),
             R(@"^SOUR:RAD:ARB:CAT:WAV\?$", (m, c) => "0,0," + m.Samples(Name(Unquote(c.Args)))),
             R(@"^FETC:LSEQ\?$", (m, c) => m.SequenceResults()),
@@ -90,10 +100,13 @@ namespace Instrument
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private readonly Queue<string> errors = new Queue<string>();
         private bool listPlayed;                                  // SOUR:LIST:TRIG seen, not yet reported
+        private int armedPolls;                                   // condition reads left that show the initiated measurement armed
+        private int esr;                                          // standard event status register (*ESR?)
         private int users = 1;                                    // users of the loaded RU allocation
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> dirs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private List<KeyValuePair<string, List<int>>> sequence;   // (integration type, step bitmaps) per acquisition
+        private string analyzerFile;                              // the loaded analyzer sequence, as MMEM:STOR:SEQ:ALIS writes it
 
         public Rules(int index)
         {
@@ -162,12 +175,38 @@ namespace Instrument
         private static string SetMode(Rules m, Cmd c)
         {
             string mode = Unquote(c.Args).ToUpperInvariant();
+            m.armedPolls = 0;   // a mode change ends the measurement
             bool numeric = c.Header.EndsWith("NSEL");
             m.values[numeric ? "INST:NSEL" : "INST:SEL"] = mode;
             string other = numeric ? Modes.FirstOrDefault(p => p.Value == mode).Key : (Modes.ContainsKey(mode) ? Modes[mode] : null);
             if (other != null) m.values[numeric ? "INST:SEL" : "INST:NSEL"] = other;
             else m.values.Remove(numeric ? "INST:SEL" : "INST:NSEL");
             return null;
+        }
+
+        // ---- status ----
+
+        /// <summary>Bit 12 once after a source list was played; bit 5 while an initiated measurement waits for its trigger.</summary>
+        private string OperationCondition()
+        {
+            int condition = (listPlayed ? 4096 : 0) | (armedPolls > 0 ? 32 : 0);
+            listPlayed = false;
+            if (armedPolls > 0) armedPolls--;
+            return condition.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>IEEE 488.2 status byte: error queue (bit 2), event summary (bit 5: ESR and *ESE), service request (bit 6: the others and *SRE).</summary>
+        private int StatusByte()
+        {
+            int stb = (errors.Count > 0 ? 4 : 0) | ((esr & Register("*ESE")) != 0 ? 32 : 0);
+            return stb | ((stb & Register("*SRE") & ~64) != 0 ? 64 : 0);
+        }
+
+        /// <summary>An enable register as set (*ESE, *SRE), 0 if never set.</summary>
+        private int Register(string header)
+        {
+            string v;
+            return values.TryGetValue(header, out v) ? (int)double.Parse(v, CultureInfo.InvariantCulture) : 0;
         }
 
         // ---- sequence: FETCh:LSEQ? is built from the analyzer part of the loaded sequence file ----
@@ -181,14 +220,25 @@ namespace Instrument
                 m.errors.Enqueue("-256,\"File name not found;" + file + "\"");
                 return null;
             }
-            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(Server.Latin1.GetString(data), m.values);
+            if (c.Match.Groups[1].Value != "SLIS") m.sequence = ParseSequence(m.analyzerFile = AnalyzerPart(Server.Latin1.GetString(data)), m.values);
             return null;
+        }
+
+        /// <summary>A sequence file without the rows of its source section.</summary>
+        private static string AnalyzerPart(string text)
+        {
+            bool source = false;
+            return string.Join("\n", text.Split('\n').Where(line =>
+            {
+                if (!line.Contains("\t") && !line.Contains("Version:")) source = line.Contains("Source") || (source && !line.Contains("Analyzer"));   // a section marker
+                return !source || !line.Contains("\t") || line.StartsWith("#");
+            }));
         }
 
         /// <summary>Settings of a loaded acquisition n that LSEQ:ACQn:SET:&lt;key&gt;? reads back: key, column.</summary>
         private static readonly Dictionary<string, string> AcqSettings = new Dictionary<string, string>
         {
-            { "CNFR", "Freq(MHz)/Chan" }, { "PPOW", "Peak Power (dBm)" },
+            { "CNFR", "Freq(MHz)/Chan" }, { "PPOW", "Peak Power (dBm)" }, { "RAD:STAN", "Radio Standard" },
         };
 
         /// <summary>Acquisition rows have a first column; step rows follow them with it empty.</summary>
@@ -247,7 +297,7 @@ namespace Instrument
                 {
                     block.Append(",0," + bitmap);
                     for (int i = 0; i < 31; i++)
-                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + (over ? string.Join(",", Enumerable.Repeat("-999", ListLength)) : List(ListLength, ++seed + 100 * index)));
+                        if ((bitmap & (1 << i)) != 0) block.Append(",0," + ListLength + "," + (over ? string.Join(",", Enumerable.Repeat("-999", ListLength)) : Values(1 << i, n, ++seed + 100 * index)));
                 }
                 last = block.ToString();
                 sb.Append(last);
@@ -256,6 +306,16 @@ namespace Instrument
         }
 
         // ---- generated values ----
+
+        /// <summary>The values of one measurement of acquisition n; a Bluetooth ACP (bit 8) has its reference channel (CNFR - 2402 MHz) as value 1.</summary>
+        private string Values(int measurement, int n, int seed)
+        {
+            string[] v = List(ListLength, seed).Split(',');
+            string key = "LSEQ:" + Short("ACQ" + n) + ":SET:", std, cnfr;
+            if (measurement == 256 && values.TryGetValue(key + "RAD:STAN", out std) && std.StartsWith("BLU", StringComparison.OrdinalIgnoreCase) && values.TryGetValue(key + "CNFR", out cnfr))
+                v[1] = Math.Round(double.Parse(cnfr, CultureInfo.InvariantCulture) - 2402).ToString(CultureInfo.InvariantCulture);
+            return string.Join(",", v);
+        }
 
         /// <summary>A result list, or with FREQ:CENT above the range no burst: -999 in field 0.</summary>
         private string Burst(string list)
@@ -307,6 +367,21 @@ namespace Instrument
         {
             string len = data.Length.ToString(CultureInfo.InvariantCulture);
             return "#" + len.Length + len + Server.Latin1.GetString(data);
+        }
+
+        /// <summary>
+        /// Firmware waveform generation: writes the configured request (SOUR:RAD:ARB:WLAN:CONF) as
+        /// the file NVARB\WlanARB\name, named after the request's standard when no name is given;
+        /// SOUR:RAD:ARB:WLAN:GEN? reads the name back.
+        /// </summary>
+        private string Generate(string name)
+        {
+            string request = values.TryGetValue("SOUR:RAD:ARB:WLAN:CONF", out request) ? Unquote(request) : "";
+            string std = Regex.Match(request, "\"Std\":\"([^\"]+)\"").Groups[1].Value;
+            if (name.Length == 0) name = (std.Length > 0 ? std : "WLAN") + ".wfm";
+            PutFile(@"D:\NVARB\WlanARB\" + name, Server.Latin1.GetBytes(request));
+            values["SOUR:RAD:ARB:WLAN:GEN"] = "\"" + name + "\"";
+            return null;
         }
 
         // ---- files on the instrument ----
