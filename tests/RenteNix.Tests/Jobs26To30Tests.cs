@@ -179,7 +179,35 @@ namespace RenteNix.Tests
                 change,
                 ":QCOM:WLAN:SENSe:LIST:CONFigure:INITiate",
             };
-            foreach (string line in lines.Where(l => l != null)) Assert.Null(b.Send(line));
+            foreach (string line in lines.Where(l => l != null).SelectMany(l => l.Split('|'))) Assert.Null(b.Send(line));
+        }
+
+        /// <summary>
+        /// A FETC:LSEQ? reply read as the stand-in builds it: per acquisition, its steps' result
+        /// lists by measurement bit (0 power, 9 mask, 11 modulation).
+        /// </summary>
+        internal static List<Dictionary<int, double[]>> LseqAcquisitions(string reply)
+        {
+            var q = new Queue<string>(reply.Split(',').Skip(3));
+            var acqs = new List<Dictionary<int, double[]>>();
+            for (int a = int.Parse(q.Dequeue()); a > 0; a--)
+            {
+                var results = new Dictionary<int, double[]>();
+                q.Dequeue();
+                for (int step = int.Parse(q.Dequeue()); step > 0; step--)
+                {
+                    q.Dequeue();
+                    int bitmap = int.Parse(q.Dequeue());
+                    for (int bit = 0; bit < 31; bit++)
+                        if ((bitmap & (1 << bit)) != 0)
+                        {
+                            q.Dequeue();
+                            results[bit] = new double[int.Parse(q.Dequeue())].Select(v => double.Parse(q.Dequeue(), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                        }
+                }
+                acqs.Add(results);
+            }
+            return acqs;
         }
 
         /// <summary>"status,value" pairs of a list result, one per segment.</summary>
@@ -278,6 +306,45 @@ namespace RenteNix.Tests
                 }
                 Assert.Equal("0", Segments(b.Send("QCOM:WLAN:CALCulate:LIST:SEGMent:SMASk:MARGin:VIOLation?"))[1][0]);
                 Assert.Equal("2000", b.Send("QCOM:WLAN:SENSe:LIST:CONFigure:DURation?"));
+            }
+        }
+
+        /// <summary>
+        /// Ports 1 and 3 (segments on 1, 3, 1), two averages unless changed: each segment reads
+        /// its own count of averages from its own acquisitions, a mask-only segment its mask
+        /// acquisition, and a segment with nothing to measure none. acqs: per segment, the
+        /// modulation acquisitions whose frequency error (field 11) it averages ('-': no value).
+        /// </summary>
+        [Theory]
+        [InlineData(":QCOM:WLAN:SENSe:LIST:SEGMent:AVERage:COUNt 2,1,1", "0 1|2|8", "0,1")]   // seg 2: mod, mask, 4 more mask acqs
+        [InlineData("QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:MODulation 1,0,0|QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:POWer 1,1,0",
+            "0 1|-|-", "0,1")]                                                                    // mask verdict read, not a pass
+        [InlineData("QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:MODulation 1,0,1|QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:POWer 1,0,1|" +
+            "QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:SMASk 0,0,0", "0 1|-|2 3", "0,0")]
+        public void J30_ListFetch_EachSegmentReadsItsOwnAcquisitions(string change, string acqs, string mask2)
+        {
+            using (var b = new Bench(2))
+            {
+                b.License("m_wlanIsLicensed");
+                b.Send("OBVIRO:WLAN:SENSe:ROUTe:PMASk 5,1,2");
+                ConfigureList(b, "QCOM:WLAN:SENSe:LIST:SEGMent:PMASk 1,4,1|" + change);
+                b.Send(":QCOM:WLAN:SENSe:LIST:SEGMent:FETCh");
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                var replies = LseqAcquisitions(b.Send("FETC:LSEQ?"));
+                var seg = Segments(b.Send("QCOM:WLAN:CALCulate:LIST:SEGMent:EFRequency:HZ?"));
+                string[] expected = acqs.Split('|');
+                Assert.Equal(3, seg.Length);
+                for (int i = 0; i < 3; i++)
+                {
+                    if (expected[i] == "-")
+                        Assert.Equal(new[] { "-1", "9.91E37" }, seg[i]);
+                    else
+                    {
+                        Assert.Equal("0", seg[i][0]);
+                        Assert.Equal(expected[i].Split(' ').Average(k => replies[int.Parse(k)][11][11]), double.Parse(seg[i][1], System.Globalization.CultureInfo.InvariantCulture), 6);
+                    }
+                }
+                Assert.Equal(mask2.Split(','), Segments(b.Send("QCOM:WLAN:CALCulate:LIST:SEGMent:SMASk:MARGin:VIOLation?"))[1]);
             }
         }
 

@@ -208,7 +208,7 @@ namespace RenteNix
 
                                 for (int i = 0; i < m_wlanSenseListSegmentCount; i++)
                                 {
-                                    if (m_lastFetchOk == true)
+                                    if (m_lastFetchOk == true && (get_modulation[i] || get_pow[i] || get_sem[i]))
                                     {
                                         int acqs_per_seg = 1;             // assume modulation only
                                         int mask_acq_offset = 0;
@@ -223,8 +223,8 @@ namespace RenteNix
                                                 acqs_per_seg += 1;
                                             }
 
-                                            // offset from the mod acq to the sem acq
-                                            mask_acq_offset = 1;
+                                            // offset from the mod acq to the sem acq, if there is one
+                                            mask_acq_offset = get_modulation[i] ? 1 : 0;
                                         }
 
                                         // CenterFrequency (used for ppm) is the same for all acqs in seg
@@ -232,8 +232,8 @@ namespace RenteNix
                                         // Example: a 160 MHz segment with modulation and mask
                                         // gives 7 + 1 = 8 acqs per segment; with 3 averages that
                                         // is 24, plus 1 when an offset is set.
-                                        int total_acqs = acqs_per_seg * average[jj];
-                                        if (m_wlanSenseListMOffset[jj] > 0)
+                                        int total_acqs = acqs_per_seg * average[i];
+                                        if (m_wlanSenseListMOffset[i] > 0)
                                         {
                                             total_acqs += 1;
                                         }
@@ -242,7 +242,7 @@ namespace RenteNix
                                         // stays switched for the remaining averages of that
                                         // segment; freerun is reset per segment only.
                                         bool freerun = false;
-                                        for (int ij = 1; ij <= average[jj]; ij++)
+                                        for (int ij = 1; ij <= average[i]; ij++)
                                         {
                                             // Acquisitions are 1-based by number, so the segment's
                                             // first acquisition sits at index AcqIndexPerSegment -
@@ -336,8 +336,8 @@ namespace RenteNix
                                             if (get_sem[i])
                                             {
                                                 // The mask acquisition directly follows the
-                                                // modulation acquisition (offset 1); Number is
-                                                // 1-based, hence the -1.
+                                                // modulation acquisition (offset 1), or is acqMod
+                                                // itself without one; Number is 1-based, hence the -1.
                                                 Acquisition acqMask = seqs[jj].Acquisitions[acqMod.Number - 1 + mask_acq_offset];
                                                 int mIntegrity = acqMask.Integrity;
                                                 var mIntegrity1 = acqMask.AnalysisSteps[0].Integrity;

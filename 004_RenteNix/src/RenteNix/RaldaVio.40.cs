@@ -277,6 +277,9 @@ namespace RenteNix
 					double mDurfor1stMeasMode = 0;
 					for (int ports = 0; ports < numPorts; ports++)
 					{
+						// One entry per port pass, measured or not, holding the number of its first
+						// acquisition.
+						this.m_wlanSenseListAcqIndexPerSegment.Add(acqNum);
 						if ((confSeg[ports] || confModulSeg[ports]) || confPowerSeg[ports])
 						{
 							mOffmsSeg = measOffSeg[ports] * 1000.0;
@@ -333,9 +336,6 @@ namespace RenteNix
 									firstOutputTrigger = "INTernal";
 								}
 								refLevelTrigger = tmpRefLevel[ports];
-								// One entry per port pass, holding the number of its first
-								// acquisition.
-								this.m_wlanSenseListAcqIndexPerSegment.Add(acqNum);
 								// A positive measurement offset inserts a 1 ms placeholder
 								// acquisition. Its DelayAfter covers the rest of the offset plus
 								// the extra list-mode offset. For example, 0.003 s becomes 3 ms,
