@@ -142,7 +142,7 @@ namespace RenteNix.Tests
         }
 
         [Fact]
-        public void J41_BtList_SegmentsInitiateOneSequencePerPort()
+        public void J41_BtList_SegmentsInitiateOneSequencePerPortFetchResultsPerSegment()
         {
             using (var b = Open())
             {
@@ -156,12 +156,18 @@ namespace RenteNix.Tests
                     "QCOM:BT:SENS:LIST:SEGM:TRIG:LEV -30,-30,-30", "QCOM:BT:SENS:LIST:SEGM:TRIG:OFFS 0,0,0",
                     "QCOM:BT:SENS:LIST:SEGM:AVER:COUN 1,1,1");
                 Assert.Equal("3", b.Send("OBVIRO:BT:SENS:LIST:SEGM:COUN?"));
-                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON");
+                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON", ":QCOM:BT:SENS:LIST:FETC");
                 // Port 1 on the master and port 2 on module 1 each get their own sequence, one acquisition per segment.
                 Assert.Contains("[0] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p0.txt\"", trace);
                 Assert.Contains("[1] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p1.txt\"", trace);
                 Assert.Contains("[1] LSEQ:ACQ3:CONF", trace);
-                Assert.Equal("3", b.Send("FETC:LSEQ?").Split(',')[3]);
+                Assert.Contains("[1] FETCh:LSEQ?", trace);   // each port's sequence fetched from its module
+                // Results: port 1's sequence, acquisition i for segment i (modulation field 11: frequency error); segment 3 ignored.
+                var acqs = Jobs26To30Tests.LseqAcquisitions(b.Send("FETC:LSEQ?"));
+                Assert.Equal(3, acqs.Count);
+                Assert.Equal(new[] { 0, acqs[0][11][11], 0, acqs[1][11][11] }, Nums(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR:HZ?").Replace(",#,9.91E37", "")));
+                Assert.Equal(acqs[0][11][11] / 2402, double.Parse(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR?").Split(',')[1], CultureInfo.InvariantCulture), 9);   // ppm at 2402 MHz
+                Assert.EndsWith(",#,9.91E37", b.Send("QCOM:BT:CALC:LIST:SEGM:EVM?"));
             }
         }
 

@@ -262,134 +262,7 @@ namespace RenteNix
                                             {
                                                 freerun= false;
                                             }
-                                            if (get_modulation[i])
-                                            {
-
-                                                int mIntegrity = acqMod.Integrity;
-                                                AnalysisStep mStep = acqMod.AnalysisSteps[0];
-                                                var mIntegrity1 = mStep.Integrity;
-                                                ResultModulationAccuracy mRes = mStep.GetSpecificResult<ResultModulationAccuracy>();
-
-                                                sequencesResult[jj].m_txModResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
-                                                // BurstGood is rewritten only on the first average
-                                                // or while still good, so one bad average keeps the
-                                                // segment bad for the rest of the averaging.
-                                                if ((ij == 1) || sequencesResult[jj].m_txModResults.BurstGood[i])
-                                                    sequencesResult[jj].m_txModResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
-                                                if (mIntegrity == 0)
-                                                    if (mRes.Verdict == ResultBase.VerdictResult.Error)
-                                                    {
-                                                        sequencesResult[jj].m_txModResults.BurstGood[i] = false;
-                                                        sequencesResult[jj].m_txModResults.Integrity[i] = ResultBase.IntegrityIndicator.Incomplete;
-                                                    }
-                                                if (sequencesResult[jj].m_txModResults.BurstGood[i] == true)
-                                                {
-
-                                                    // Converts the percent peak EVM to dB: 10% gives
-                                                    // 20*log10(0.1) = -20 dB. A zero reading yields
-                                                    // negative infinity.
-                                                    double dbChainEvmPeak = 20 * Math.Log10(mRes.EvmPeak11b1000Chips / 100.0);
-                                                    // OFDM uses RMS EVM; otherwise the dB peak value is
-                                                    // used for both chain and stream figures.
-                                                    calcMaxMin(m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak, ref sequencesResult[jj].m_txModResults.EvmChainMin[i], ref sequencesResult[jj].m_txModResults.EvmChainMax[i], ij);
-                                                    sequencesResult[jj].m_txModResults.EvmChain[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.EvmChain[i], (m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak), ij);
-                                                    calcMaxMin(m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak, ref sequencesResult[jj].m_txModResults.EvmStreamMin[i], ref sequencesResult[jj].m_txModResults.EvmStreamMax[i], ij);
-                                                    sequencesResult[jj].m_txModResults.EvmStream[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.EvmStream[i], (m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak), ij);
-                                                    sequencesResult[jj].m_txModResults.FrequencyErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.FrequencyErrorHz[i], mRes.FrequencyError, ij);
-                                                    sequencesResult[jj].m_txModResults.FrequencyErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.FrequencyErrorPpm[i],
-                                                        (mRes.FrequencyError * 1.0E6) / sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
-
-                                                    if (sequencesResult[jj].m_txModResults.InitIsOfdm == true)
-                                                    {
-                                                        sequencesResult[jj].m_txModResults.ClockErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorPpm[i], mRes.SymbolClockError, ij);
-                                                        // Clock error in ppm is turned back into Hz at the
-                                                        // centre frequency: 1 ppm at 5 GHz gives 5000 Hz.
-                                                        sequencesResult[jj].m_txModResults.ClockErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorHz[i], mRes.SymbolClockError * 1.0E-6 * sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
-                                                    }
-                                                    else
-                                                    {
-                                                        sequencesResult[jj].m_txModResults.ClockErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorPpm[i], mRes.ChipClockError, ij);
-                                                        sequencesResult[jj].m_txModResults.ClockErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorHz[i], mRes.ChipClockError * 1.0E-6 * sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
-                                                    }
-                                                    sequencesResult[jj].m_txModResults.AmplitudeError[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.AmplitudeError[i], mRes.IqGainImbalance, ij);
-                                                    sequencesResult[jj].m_txModResults.PhaseError[i] = addNextAverage(sequencesResult[jj].m_txModResults.PhaseError[i], mRes.IqQuadratureError, ij);
-                                                    sequencesResult[jj].m_txModResults.IqLeakage[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.IqLeakage[i], mRes.IqOriginOffset, ij);
-                                                    sequencesResult[jj].m_txModResults.DataRate[i] = addNextAverage(sequencesResult[jj].m_txModResults.DataRate[i], mRes.DataRate, ij);
-
-                                                    if (m_wlanDemodHasPower == true)
-                                                    {
-                                                        // Use the burst power results for WLAN modulation accuracy demod
-                                                        sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mRes.BurstPowerAverage, ij);
-                                                        sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerPeak[i], mRes.BurstPowerPeak, ij);
-                                                    }
-                                                    else
-                                                    {
-                                                        // Legacy (pre A.15.10) WLAN modulation accuracy demod doesn't have power results
-                                                        sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mStep.GetSpecificResult<ResultTxPower>().Power, ij);
-                                                        // Peak power without a demod peak value is the
-                                                        // running maximum of the per-average TX power, not
-                                                        // an average.
-                                                        sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = (sequencesResult[jj].m_txModResults.BurstPowerPeak[i] < mStep.GetSpecificResult<ResultTxPower>().Power) ? mStep.GetSpecificResult<ResultTxPower>().Power : sequencesResult[jj].m_txModResults.BurstPowerPeak[i];
-                                                    }
-                                                }
-                                            }
-                                            if (get_sem[i])
-                                            {
-                                                // The mask acquisition directly follows the
-                                                // modulation acquisition (offset 1), or is acqMod
-                                                // itself without one; Number is 1-based, hence the -1.
-                                                Acquisition acqMask = seqs[jj].Acquisitions[acqMod.Number - 1 + mask_acq_offset];
-                                                int mIntegrity = acqMask.Integrity;
-                                                var mIntegrity1 = acqMask.AnalysisSteps[0].Integrity;
-                                                AnalysisStep mStep = acqMask.AnalysisSteps[0];
-                                                ResultSEM mRes = mStep.GetSpecificResult<ResultSEM>();
-
-                                                sequencesResult[jj].m_smaskResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
-                                                if (mIntegrity == 0)
-                                                {
-                                                    if (mRes.Verdict == ResultBase.VerdictResult.Error)
-                                                    {
-                                                        sequencesResult[jj].m_smaskResults.Integrity[i] = ResultBase.IntegrityIndicator.Incomplete;
-                                                        if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
-                                                            sequencesResult[jj].m_smaskResults.BurstGood[i] = false;
-                                                    }
-                                                    else if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
-                                                        sequencesResult[jj].m_smaskResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
-
-                                                    // Error also counts as pass here (0); only a real
-                                                    // fail verdict gives 1.
-                                                    if (mRes.Verdict == ResultBase.VerdictResult.Pass) sequencesResult[jj].m_smaskResults.overallPass[i] = 0;
-                                                    else if (mRes.Verdict == ResultBase.VerdictResult.Error) sequencesResult[jj].m_smaskResults.overallPass[i] = 0; // if segment is Ignore or any acq in segment is Incomplete, we see Error
-                                                    else sequencesResult[jj].m_smaskResults.overallPass[i] = 1;
-                                                }
-                                                else
-                                                {
-                                                    if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
-                                                        sequencesResult[jj].m_smaskResults.BurstGood[i] = false;
-                                                    sequencesResult[jj].m_smaskResults.overallPass[i] = 0;
-                                                }
-                                                if (sequencesResult[jj].m_smaskResults.BurstGood[i] == true)
-                                                {
-                                                    if (ij == 1)
-                                                        sequencesResult[jj].m_smaskResults.Margins[i].NumMeas = m_smaskResults.NumRanges;
-                                                    sequencesResult[jj].m_smaskResults.Margins[i].AssignMaxPowersAndFreqs(ij, mRes.NegOffsetMinimumMarginLimitLine, mRes.PosOffsetMinimumMarginLimitLine, mRes.NegOffsetPeakOffsetFrequencyFromCentreFrequency, mRes.PosOffsetPeakOffsetFrequencyFromCentreFrequency);
-                                                }
-
-                                            }
-                                            // Power-only segments read TX power from the
-                                            // modulation acquisition since no separate mask or
-                                            // demod acquisition exists.
-                                            if (get_pow[i] && !get_modulation[i]  && !get_sem[i] )
-                                            {
-                                                int mIntegrity = acqMod.Integrity;
-                                                AnalysisStep mStep = acqMod.AnalysisSteps[0];
-                                                var mIntegrity1 = acqMod.AnalysisSteps[0].Integrity;
-                                                sequencesResult[jj].m_txModResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
-                                                if (ij == 1)
-                                                    sequencesResult[jj].m_txModResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
-                                                sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mStep.GetSpecificResult<ResultTxPower>().Power, ij);
-                                                sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = (sequencesResult[jj].m_txModResults.BurstPowerPeak[i] < mStep.GetSpecificResult<ResultTxPower>().Power) ? mStep.GetSpecificResult<ResultTxPower>().Power : sequencesResult[jj].m_txModResults.BurstPowerPeak[i];
-                                            }
+                                            ReadListSegment(get_modulation[i], get_sem[i], get_pow[i], i, jj, ij, acqMod, mask_acq_offset);
 
                                         }
                                     }
@@ -400,6 +273,179 @@ namespace RenteNix
                         // The source list sequencer is switched off after each instrument's
                         // results are read.
                         inst.SetSourceListSequencer(false);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads average ij of segment i into sequencesResult[jj]: modulation and power from
+        /// acqMod, the mask from the acquisition mask_acq_offset after it in seqs[jj].
+        /// </summary>
+        void ReadListSegment(bool get_modulation, bool get_sem, bool get_pow, int i, int jj, int ij, Acquisition acqMod, int mask_acq_offset)
+        {
+            if (get_modulation)
+            {
+
+                int mIntegrity = acqMod.Integrity;
+                AnalysisStep mStep = acqMod.AnalysisSteps[0];
+                var mIntegrity1 = mStep.Integrity;
+                ResultModulationAccuracy mRes = mStep.GetSpecificResult<ResultModulationAccuracy>();
+
+                sequencesResult[jj].m_txModResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
+                // BurstGood is rewritten only on the first average
+                // or while still good, so one bad average keeps the
+                // segment bad for the rest of the averaging.
+                if ((ij == 1) || sequencesResult[jj].m_txModResults.BurstGood[i])
+                    sequencesResult[jj].m_txModResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
+                if (mIntegrity == 0)
+                    if (mRes.Verdict == ResultBase.VerdictResult.Error)
+                    {
+                        sequencesResult[jj].m_txModResults.BurstGood[i] = false;
+                        sequencesResult[jj].m_txModResults.Integrity[i] = ResultBase.IntegrityIndicator.Incomplete;
+                    }
+                if (sequencesResult[jj].m_txModResults.BurstGood[i] == true)
+                {
+
+                    // Converts the percent peak EVM to dB: 10% gives
+                    // 20*log10(0.1) = -20 dB. A zero reading yields
+                    // negative infinity.
+                    double dbChainEvmPeak = 20 * Math.Log10(mRes.EvmPeak11b1000Chips / 100.0);
+                    // OFDM uses RMS EVM; otherwise the dB peak value is
+                    // used for both chain and stream figures.
+                    calcMaxMin(m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak, ref sequencesResult[jj].m_txModResults.EvmChainMin[i], ref sequencesResult[jj].m_txModResults.EvmChainMax[i], ij);
+                    sequencesResult[jj].m_txModResults.EvmChain[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.EvmChain[i], (m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak), ij);
+                    calcMaxMin(m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak, ref sequencesResult[jj].m_txModResults.EvmStreamMin[i], ref sequencesResult[jj].m_txModResults.EvmStreamMax[i], ij);
+                    sequencesResult[jj].m_txModResults.EvmStream[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.EvmStream[i], (m_txModResults.InitIsOfdm == true ? mRes.EvmRms : dbChainEvmPeak), ij);
+                    sequencesResult[jj].m_txModResults.FrequencyErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.FrequencyErrorHz[i], mRes.FrequencyError, ij);
+                    sequencesResult[jj].m_txModResults.FrequencyErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.FrequencyErrorPpm[i],
+                        (mRes.FrequencyError * 1.0E6) / sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
+
+                    if (sequencesResult[jj].m_txModResults.InitIsOfdm == true)
+                    {
+                        sequencesResult[jj].m_txModResults.ClockErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorPpm[i], mRes.SymbolClockError, ij);
+                        // Clock error in ppm is turned back into Hz at the
+                        // centre frequency: 1 ppm at 5 GHz gives 5000 Hz.
+                        sequencesResult[jj].m_txModResults.ClockErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorHz[i], mRes.SymbolClockError * 1.0E-6 * sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
+                    }
+                    else
+                    {
+                        sequencesResult[jj].m_txModResults.ClockErrorPpm[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorPpm[i], mRes.ChipClockError, ij);
+                        sequencesResult[jj].m_txModResults.ClockErrorHz[i] = addNextAverage(sequencesResult[jj].m_txModResults.ClockErrorHz[i], mRes.ChipClockError * 1.0E-6 * sequencesResult[jj].m_txModResults.InitCenterFreq, ij);
+                    }
+                    sequencesResult[jj].m_txModResults.AmplitudeError[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.AmplitudeError[i], mRes.IqGainImbalance, ij);
+                    sequencesResult[jj].m_txModResults.PhaseError[i] = addNextAverage(sequencesResult[jj].m_txModResults.PhaseError[i], mRes.IqQuadratureError, ij);
+                    sequencesResult[jj].m_txModResults.IqLeakage[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.IqLeakage[i], mRes.IqOriginOffset, ij);
+                    sequencesResult[jj].m_txModResults.DataRate[i] = addNextAverage(sequencesResult[jj].m_txModResults.DataRate[i], mRes.DataRate, ij);
+
+                    if (m_wlanDemodHasPower == true)
+                    {
+                        // Use the burst power results for WLAN modulation accuracy demod
+                        sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mRes.BurstPowerAverage, ij);
+                        sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerPeak[i], mRes.BurstPowerPeak, ij);
+                    }
+                    else
+                    {
+                        // Legacy (pre A.15.10) WLAN modulation accuracy demod doesn't have power results
+                        sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mStep.GetSpecificResult<ResultTxPower>().Power, ij);
+                        // Peak power without a demod peak value is the
+                        // running maximum of the per-average TX power, not
+                        // an average.
+                        sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = (sequencesResult[jj].m_txModResults.BurstPowerPeak[i] < mStep.GetSpecificResult<ResultTxPower>().Power) ? mStep.GetSpecificResult<ResultTxPower>().Power : sequencesResult[jj].m_txModResults.BurstPowerPeak[i];
+                    }
+                }
+            }
+            if (get_sem)
+            {
+                // The mask acquisition directly follows the
+                // modulation acquisition (offset 1), or is acqMod
+                // itself without one; Number is 1-based, hence the -1.
+                Acquisition acqMask = seqs[jj].Acquisitions[acqMod.Number - 1 + mask_acq_offset];
+                int mIntegrity = acqMask.Integrity;
+                var mIntegrity1 = acqMask.AnalysisSteps[0].Integrity;
+                AnalysisStep mStep = acqMask.AnalysisSteps[0];
+                ResultSEM mRes = mStep.GetSpecificResult<ResultSEM>();
+
+                sequencesResult[jj].m_smaskResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
+                if (mIntegrity == 0)
+                {
+                    if (mRes.Verdict == ResultBase.VerdictResult.Error)
+                    {
+                        sequencesResult[jj].m_smaskResults.Integrity[i] = ResultBase.IntegrityIndicator.Incomplete;
+                        if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
+                            sequencesResult[jj].m_smaskResults.BurstGood[i] = false;
+                    }
+                    else if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
+                        sequencesResult[jj].m_smaskResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
+
+                    // Error also counts as pass here (0); only a real
+                    // fail verdict gives 1.
+                    if (mRes.Verdict == ResultBase.VerdictResult.Pass) sequencesResult[jj].m_smaskResults.overallPass[i] = 0;
+                    else if (mRes.Verdict == ResultBase.VerdictResult.Error) sequencesResult[jj].m_smaskResults.overallPass[i] = 0; // if segment is Ignore or any acq in segment is Incomplete, we see Error
+                    else sequencesResult[jj].m_smaskResults.overallPass[i] = 1;
+                }
+                else
+                {
+                    if ((ij == 1) || sequencesResult[jj].m_smaskResults.BurstGood[i])
+                        sequencesResult[jj].m_smaskResults.BurstGood[i] = false;
+                    sequencesResult[jj].m_smaskResults.overallPass[i] = 0;
+                }
+                if (sequencesResult[jj].m_smaskResults.BurstGood[i] == true)
+                {
+                    if (ij == 1)
+                        sequencesResult[jj].m_smaskResults.Margins[i].NumMeas = m_smaskResults.NumRanges;
+                    sequencesResult[jj].m_smaskResults.Margins[i].AssignMaxPowersAndFreqs(ij, mRes.NegOffsetMinimumMarginLimitLine, mRes.PosOffsetMinimumMarginLimitLine, mRes.NegOffsetPeakOffsetFrequencyFromCentreFrequency, mRes.PosOffsetPeakOffsetFrequencyFromCentreFrequency);
+                }
+
+            }
+            // Power-only segments read TX power from the
+            // modulation acquisition since no separate mask or
+            // demod acquisition exists.
+            if (get_pow && !get_modulation  && !get_sem )
+            {
+                int mIntegrity = acqMod.Integrity;
+                AnalysisStep mStep = acqMod.AnalysisSteps[0];
+                var mIntegrity1 = acqMod.AnalysisSteps[0].Integrity;
+                sequencesResult[jj].m_txModResults.Integrity[i] = (ResultBase.IntegrityIndicator)mIntegrity;
+                if (ij == 1)
+                    sequencesResult[jj].m_txModResults.BurstGood[i] = (0 == mIntegrity) ? true : false;
+                sequencesResult[jj].m_txModResults.BurstPowerAvg[i] = addNextLogAverage(sequencesResult[jj].m_txModResults.BurstPowerAvg[i], mStep.GetSpecificResult<ResultTxPower>().Power, ij);
+                sequencesResult[jj].m_txModResults.BurstPowerPeak[i] = (sequencesResult[jj].m_txModResults.BurstPowerPeak[i] < mStep.GetSpecificResult<ResultTxPower>().Power) ? mStep.GetSpecificResult<ResultTxPower>().Power : sequencesResult[jj].m_txModResults.BurstPowerPeak[i];
+            }
+        }
+
+        /// <summary>
+        /// The BT list's fetch: each BT sense port's sequence that the list initiate loaded
+        /// (seqs[jj] on the instrument of DUT port jj + 1) is fetched and its segments read into
+        /// sequencesResult[jj] as WlanFetchList reads them. Acquisition i is segment i, averaged
+        /// by the instrument; its one step measures what the initiate set for the port (power
+        /// always, modulation 0x0800, mask 0x0200). A segment without a step (operation 0) is
+        /// not read.
+        /// </summary>
+        void BtFetchList()
+        {
+            sequencesResult = new SeqsResult[seqs.Length];
+            for (int jj = 0; jj < seqs.Length; jj++)
+            {
+                sequencesResult[jj] = new SeqsResult();
+                sequencesResult[jj].SeqsResults(m_btSenseListSegmentCount);
+                // a port no segment uses has no sequence
+                if (seqs[jj].Acquisitions.Count == 0)
+                    continue;
+                string message = "";
+                m_lastFetchOk = m_btSensePorts[1].Inst(jj + 1).PlatformInst.GetListSequencerResultsForListMode(seqs[jj], ref message, m_wlanListModetriggertimeoutlen);
+                if (message != "")
+                {
+                    m_wlanScpiErrors.PushError(message);
+                }
+                for (int i = 0; m_lastFetchOk && i < m_btSenseListSegmentCount; i++)
+                {
+                    Acquisition acq = seqs[jj].Acquisitions[i];
+                    if (acq.AnalysisSteps.Count > 0)
+                    {
+                        int bitmap = acq.AnalysisSteps[0].MeasurementBitmap;
+                        sequencesResult[jj].m_txModResults.InitCenterFreq = double.Parse(acq.FreqChan) * 1e6;
+                        ReadListSegment((bitmap & 0x0800) != 0, (bitmap & 0x0200) != 0, true, i, jj, 1, acq, 0);
                     }
                 }
             }
@@ -503,11 +549,12 @@ namespace RenteNix
         }
 
         /// <summary>
-        /// Builds "status,value" pairs per segment. Ignored segments give "#", a discarded first
+        /// Builds "status,value" pairs per segment. Ignored segments (operation 0 in the list's
+        /// operations, the WLAN list's if none are given) give "#", a discarded first
         /// segment gives 0 with the 9.91E37 placeholder, Incomplete 1, Timeout 2, any other
         /// integrity -1.
         /// </summary>
-        private string ActiveResultList(int count, bool[] meas_active, ResultBase.IntegrityIndicator[] integrity, double[] result)
+        private string ActiveResultList(int count, bool[] meas_active, ResultBase.IntegrityIndicator[] integrity, double[] result, int[] operation = null)
         {
             string return_str = "";
 
@@ -515,7 +562,7 @@ namespace RenteNix
             {
                 if (i != 0)
                     return_str += ",";
-                if (m_wlanSenseListSegmentOperation[i] == 0)
+                if ((operation ?? m_wlanSenseListSegmentOperation)[i] == 0)
                 { // segment is IGNORE
                     return_str += "#,9.91E37";
                 }

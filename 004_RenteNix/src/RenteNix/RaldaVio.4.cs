@@ -378,7 +378,7 @@ namespace RenteNix
         [Intercept(":QCOM:BT:SENSe:LIST:FETCh")]
         public void BtSenseListFetch(string[] parms)
         {
-            WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+            BtFetchList();
             // Marks the results as current, so the result queries below do not fetch them a second
             // time.
             bFetchDone = true;
@@ -401,7 +401,7 @@ namespace RenteNix
             // fetch.
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
 
@@ -411,7 +411,7 @@ namespace RenteNix
             // passed with each value.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.EvmChain);
+                sequencesResult[consider_seg].m_txModResults.EvmChain, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:RATE?")]
@@ -420,14 +420,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
 
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.DataRate);
+                sequencesResult[consider_seg].m_txModResults.DataRate, m_btSenseListSegmentOperation);
 
         }
 
@@ -437,13 +437,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.AmplitudeError);
+                sequencesResult[consider_seg].m_txModResults.AmplitudeError, m_btSenseListSegmentOperation);
 
         }
 
@@ -453,13 +453,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.PhaseError);
+                sequencesResult[consider_seg].m_txModResults.PhaseError, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:EFRequency:HZ?")]
@@ -468,13 +468,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.FrequencyErrorHz);
+                sequencesResult[consider_seg].m_txModResults.FrequencyErrorHz, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:EFRequency[:PPM]?")]
@@ -484,13 +484,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.FrequencyErrorPpm);
+                sequencesResult[consider_seg].m_txModResults.FrequencyErrorPpm, m_btSenseListSegmentOperation);
 
         }
 
@@ -502,13 +502,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.ClockErrorHz);
+                sequencesResult[consider_seg].m_txModResults.ClockErrorHz, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:ECLock[:PPM]?")]
@@ -518,13 +518,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.ClockErrorPpm);
+                sequencesResult[consider_seg].m_txModResults.ClockErrorPpm, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:LEAKage?")]
@@ -534,13 +534,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.IqLeakage);
+                sequencesResult[consider_seg].m_txModResults.IqLeakage, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:POWer:AVERage?")]
@@ -550,14 +550,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             // Power results are filtered by the power configuration, not the modulation one.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfPower,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.BurstPowerAvg);
+                sequencesResult[consider_seg].m_txModResults.BurstPowerAvg, m_btSenseListSegmentOperation);
         }
 
 
@@ -568,14 +568,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             // Spectrum-mask pass is filtered by the mask configuration.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfSmask,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_smaskResults.overallPass);
+                sequencesResult[consider_seg].m_smaskResults.overallPass, m_btSenseListSegmentOperation);
         }
 
         #endregion
