@@ -171,6 +171,33 @@ namespace RenteNix.Tests
             }
         }
 
+        /// <summary>
+        /// A segment on two ports (mask 3), or one on port 3 (ports 1 and 3 routed): each port's
+        /// sequence is loaded on its module and the results come per segment. Lists hold one
+        /// entry per port of each segment.
+        /// </summary>
+        [Theory]
+        [InlineData("3,1,5", "1,3,1", "p1")]
+        [InlineData("5,1,5", "1,4,1", "p2")]
+        public void J41_BtList_SegmentOnTwoPortsOrPort3_LoadsEachPortsSequence(string route, string masks, string second)
+        {
+            using (var b = Open())
+            {
+                Send(b, "QCOM:BT:SENS:ROUT:PMAS " + route, "QCOM:BT:SENS:LIST:SEGM:COUN 3", "QCOM:BT:SENS:LIST:SEGM:OPER 1,1,1",
+                    "QCOM:BT:SENS:LIST:SEGM:PMAS " + masks, "QCOM:BT:SENS:LIST:SEGM:CONF:MOD ON,ON,ON,ON",
+                    "QCOM:BT:SENS:LIST:SEGM:CONF:POW ON,ON,ON,ON", "QCOM:BT:SENS:LIST:SEGM:CONF:SMAS OFF,OFF,OFF,OFF",
+                    "QCOM:BT:SENS:LIST:SEGM:PAR 'BT_DH1_X_1',1,'BT_DH1_X_1',1,'BT_DH1_X_1',1,'BT_DH1_X_1',1",
+                    "QCOM:BT:SENS:LIST:SEGM:DUR 2,2,2,2,2,2,2", "QCOM:BT:SENS:LIST:SEGM:MOFF 0,0,0,0", "QCOM:BT:SENS:LIST:SEGM:MDUR 1,1,1,1",
+                    "QCOM:BT:SENS:LIST:SEGM:FREQ 2402e6,2440e6,2480e6,2450e6", "QCOM:BT:SENS:LIST:SEGM:POW:REF 10,10,10,5",
+                    "QCOM:BT:SENS:LIST:SEGM:AVER:COUN 1,1,1,1");
+                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON", ":QCOM:BT:SENS:LIST:FETC");
+                Assert.Contains("[0] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p0.txt\"", trace);
+                Assert.Contains("[1] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1" + second + ".txt\"", trace);
+                var acqs = Jobs26To30Tests.LseqAcquisitions(b.Send("FETC:LSEQ?"));
+                Assert.Equal(new[] { 0, acqs[0][11][11], 0, acqs[1][11][11], 0, acqs[2][11][11] }, Nums(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR:HZ?")));
+            }
+        }
+
         [Theory]
         [InlineData(":QCOM:BT:SENS:LIST:SEGM:PAR 'BT_DH1_X_1',1,'BT_DH1_X_1'", "\"-151,Invalid string data;:QCOM:BT:SENSe:LIST:SEGMent:PARameters at index 0\"")]
         [InlineData(":QCOM:BT:SENS:LIST:SEGM:DUR 2,x,2", "\"-151,Invalid string data;:QCOM:BT:SENSe:LIST:SEGMent:DURation at index 1\"")]

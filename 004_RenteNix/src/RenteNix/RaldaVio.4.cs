@@ -308,20 +308,20 @@ namespace RenteNix
 
                 int inst_no = 0;
                 string[] seqNames = new string[m_btSenseListSegmentCount];
-                // Walks the port union bit by bit, and inst_no counts only the ports that are set.
-                for (; allSegsPortMask > 0; allSegsPortMask >>= 1)
+                // Walks the port union bit by bit; inst_no is the port index of the bit.
+                for (; allSegsPortMask > 0; allSegsPortMask >>= 1, ++inst_no)
                 {
                     if ((allSegsPortMask & 1) == 1)
                     {
-                        // Instrument indices are 1-based, so the first used port goes to Inst(1).
+                        // Inst takes the DUT port number, so port index 0 goes to Inst(1).
                         InstIo tmp_xsa = m_btSensePorts[1].Inst(inst_no + 1);
                         for (int segment = 0; segment < m_btSenseListSegmentCount; segment++)
                         {
                             int segmentPortMask = m_btSenseListSegmentPortMask[segment];
                             GetValuesBasedOnPortMask(ref m_Parameter, m_btSenseListParameter, segment, segmentPortMask);
-                            // The element at segmentPortMask - 1 is used. For example, mask 1
-                            // reads element 0.
-                            WlanEnumNameToStdListMode(m_Parameter[segmentPortMask - 1], ref seqNames[segment]);
+                            // The element of the segment's (highest) port is used. For example,
+                            // mask 3 reads element 1.
+                            WlanEnumNameToStdListMode(m_Parameter[highestPortInPortMask(segmentPortMask) - 1], ref seqNames[segment]);
                             tmp_xsa.Write("LSEQ:BT:RAD:STAN:WLAN " + seqNames[segment]);
                             // Each segment's WLAN configuration has to exist before the sequence
                             // is loaded, because the acquisitions refer to it by name.
@@ -361,7 +361,6 @@ namespace RenteNix
                         // 5000 timeout.
                         Thread.Sleep(1500);
                         tmp_xsa.PlatformInst.ArmTrigger(ref taskId, false, 5000, null);
-                        ++inst_no;
                     }
                 }
             }
