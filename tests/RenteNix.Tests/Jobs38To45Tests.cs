@@ -98,6 +98,16 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J39_BtSenseParameters_SetA5MsDwell()
+        {
+            using (var b = Open())
+            {
+                Send(b, "QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:PAR 3,'BT_DH1_X_1','BT_DH1_X_1'", "QCOM:BT:SENS:INIT");
+                Assert.Equal(5 + 0.1, b.Field<ListSequence>("seq").Acquisitions[0].Duration, 6);   // the dwell and a 0.1 ms trigger lead
+            }
+        }
+
+        [Fact]
         public void J40_BtTx_InitiateFetchAndResultsPerPort()
         {
             using (var b = Open())

@@ -822,7 +822,7 @@ namespace RenteNix
                     {
                         m_btSenseParameters = strParam;
 
-                        double dwell = 5.0; // in mS
+                        double dwell = 5.0e-3; // 5 ms, in s
                         // Dwell is reset to 5 ms whenever valid parameters are set, overriding any
                         // earlier DWELl setting for that instrument.
                         m_btSensePorts[pmasIndex].ActiveInsts[parms_index].SenseSettings.DwellTime = dwell;
