@@ -297,6 +297,9 @@ namespace RenteNix.Tests
                 Assert.Equal(new[] { 0, 3, f[13], g[13] }, Nums(b.Send("QCOM:ZIGB:CALC:POW?")));
                 Assert.Equal(new[] { 0, 3, f[20], g[20] }, Nums(b.Send("QCOM:ZIGB:CALC:MOD:EVM:ALL?")));
                 Assert.Equal(new[] { 0, 3, f[17], g[17] }, Nums(b.Send("QCOM:ZIGB:CALC:MOD:EFR:PPM?")));
+                double[] hz = Nums(b.Send("QCOM:ZIGB:CALC:MOD:EFR:HZ?")).Concat(Nums(b.Send("QCOM:ZIGB:CALC:MOD:ECL:HZ?"))).ToArray();
+                double[] expected = { 0, 3, f[17] * 2405, g[17] * 2480, 0, 3, f[18] * 2405, g[18] * 2480 };   // ppm at each port's own frequency
+                Assert.Equal(expected.Select(v => Math.Round(v, 6)), hz.Select(v => Math.Round(v, 6)));
                 Assert.Equal(new[] { 0, 3, f[28], f[33], g[28], g[33] }, Nums(b.Send("QCOM:ZIGB:CALC:SMAS:MARG?")));
                 // The flag the Zigbee initiate leaves must still let the next sequencer fetch build its result map.
                 Assert.Equal(typeof(ResultModulationAccuracy), ResultBase.ResultTypes[1 << 11]);

@@ -73,15 +73,15 @@ namespace RenteNix
                         m_zigbeeTxAnalysisResults.EvmAll[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.EvmAll[ModuleNum], io_results[20], avgCount);
                         m_zigbeeTxAnalysisResults.EvmOffsetAll[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.EvmOffsetAll[ModuleNum],
                             io_results[21], avgCount);
-                        // Converts ppm to Hz as ppm * center / 1e6. For example, 2 ppm at 2405e6
-                        // Hz gives 4810 Hz.
+                        // Converts ppm to Hz as ppm * the module's center / 1e6. For example, 2 ppm
+                        // at 2405e6 Hz gives 4810 Hz.
                         m_zigbeeTxAnalysisResults.FrequencyErrorHz[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.FrequencyErrorHz[ModuleNum],
-                            (io_results[17] * m_zigbeeTxAnalysisResults.InitCenterFreq / 1e6), avgCount);
+                            (io_results[17] * settings.Frequency / 1e6), avgCount);
                         m_zigbeeTxAnalysisResults.FrequencyErrorPpm[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.FrequencyErrorPpm[ModuleNum],
                             io_results[17], avgCount);
 
                         m_zigbeeTxAnalysisResults.SymbolClockErrorHz[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.SymbolClockErrorHz[ModuleNum],
-                            (m_zigbeeTxAnalysisResults.InitCenterFreq / 1e6) * io_results[18], avgCount);
+                            (settings.Frequency / 1e6) * io_results[18], avgCount);
                         m_zigbeeTxAnalysisResults.SymbolClockErrorPpm[ModuleNum] = addNextLogAverage(m_zigbeeTxAnalysisResults.SymbolClockErrorPpm[ModuleNum],
                             io_results[18], avgCount);
 
