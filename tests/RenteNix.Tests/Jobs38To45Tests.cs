@@ -98,6 +98,16 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J39_BtSenseParameters_SetA5MsDwell()
+        {
+            using (var b = Open())
+            {
+                Send(b, "QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:PAR 3,'BT_DH1_X_1','BT_DH1_X_1'", "QCOM:BT:SENS:INIT");
+                Assert.Equal(5 + 0.1, b.Field<ListSequence>("seq").Acquisitions[0].Duration, 6);   // the dwell and a 0.1 ms trigger lead
+            }
+        }
+
+        [Fact]
         public void J40_BtTx_InitiateFetchAndResultsPerPort()
         {
             using (var b = Open())
@@ -158,7 +168,7 @@ namespace RenteNix.Tests
         }
 
         [Fact]
-        public void J41_BtList_SegmentsInitiateOneSequencePerPort()
+        public void J41_BtList_SegmentsInitiateOneSequencePerPortFetchResultsPerSegment()
         {
             using (var b = Open())
             {
@@ -172,12 +182,45 @@ namespace RenteNix.Tests
                     "QCOM:BT:SENS:LIST:SEGM:TRIG:LEV -30,-30,-30", "QCOM:BT:SENS:LIST:SEGM:TRIG:OFFS 0,0,0",
                     "QCOM:BT:SENS:LIST:SEGM:AVER:COUN 1,1,1");
                 Assert.Equal("3", b.Send("OBVIRO:BT:SENS:LIST:SEGM:COUN?"));
-                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON");
+                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON", ":QCOM:BT:SENS:LIST:FETC");
                 // Port 1 on the master and port 2 on module 1 each get their own sequence, one acquisition per segment.
                 Assert.Contains("[0] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p0.txt\"", trace);
                 Assert.Contains("[1] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p1.txt\"", trace);
                 Assert.Contains("[1] LSEQ:ACQ3:CONF", trace);
-                Assert.Equal("3", b.Send("FETC:LSEQ?").Split(',')[3]);
+                Assert.Contains("[1] FETCh:LSEQ?", trace);   // each port's sequence fetched from its module
+                // Results: port 1's sequence, acquisition i for segment i (modulation field 11: frequency error); segment 3 ignored.
+                var acqs = Jobs26To30Tests.LseqAcquisitions(b.Send("FETC:LSEQ?"));
+                Assert.Equal(3, acqs.Count);
+                Assert.Equal(new[] { 0, acqs[0][11][11], 0, acqs[1][11][11] }, Nums(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR:HZ?").Replace(",#,9.91E37", "")));
+                Assert.Equal(acqs[0][11][11] / 2402, double.Parse(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR?").Split(',')[1], CultureInfo.InvariantCulture), 9);   // ppm at 2402 MHz
+                Assert.EndsWith(",#,9.91E37", b.Send("QCOM:BT:CALC:LIST:SEGM:EVM?"));
+            }
+        }
+
+        /// <summary>
+        /// A segment on two ports (mask 3), or one on port 3 (ports 1 and 3 routed): each port's
+        /// sequence is loaded on its module and the results come per segment. Lists hold one
+        /// entry per port of each segment.
+        /// </summary>
+        [Theory]
+        [InlineData("3,1,5", "1,3,1", "p1")]
+        [InlineData("5,1,5", "1,4,1", "p2")]
+        public void J41_BtList_SegmentOnTwoPortsOrPort3_LoadsEachPortsSequence(string route, string masks, string second)
+        {
+            using (var b = Open())
+            {
+                Send(b, "QCOM:BT:SENS:ROUT:PMAS " + route, "QCOM:BT:SENS:LIST:SEGM:COUN 3", "QCOM:BT:SENS:LIST:SEGM:OPER 1,1,1",
+                    "QCOM:BT:SENS:LIST:SEGM:PMAS " + masks, "QCOM:BT:SENS:LIST:SEGM:CONF:MOD ON,ON,ON,ON",
+                    "QCOM:BT:SENS:LIST:SEGM:CONF:POW ON,ON,ON,ON", "QCOM:BT:SENS:LIST:SEGM:CONF:SMAS OFF,OFF,OFF,OFF",
+                    "QCOM:BT:SENS:LIST:SEGM:PAR 'BT_DH1_X_1',1,'BT_DH1_X_1',1,'BT_DH1_X_1',1,'BT_DH1_X_1',1",
+                    "QCOM:BT:SENS:LIST:SEGM:DUR 2,2,2,2,2,2,2", "QCOM:BT:SENS:LIST:SEGM:MOFF 0,0,0,0", "QCOM:BT:SENS:LIST:SEGM:MDUR 1,1,1,1",
+                    "QCOM:BT:SENS:LIST:SEGM:FREQ 2402e6,2440e6,2480e6,2450e6", "QCOM:BT:SENS:LIST:SEGM:POW:REF 10,10,10,5",
+                    "QCOM:BT:SENS:LIST:SEGM:AVER:COUN 1,1,1,1");
+                string trace = Traced(b, "QCOM:BT:SENS:LIST:INIT ON,ON,ON", ":QCOM:BT:SENS:LIST:FETC");
+                Assert.Contains("[0] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p0.txt\"", trace);
+                Assert.Contains("[1] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1" + second + ".txt\"", trace);
+                var acqs = Jobs26To30Tests.LseqAcquisitions(b.Send("FETC:LSEQ?"));
+                Assert.Equal(new[] { 0, acqs[0][11][11], 0, acqs[1][11][11], 0, acqs[2][11][11] }, Nums(b.Send("QCOM:BT:CALC:LIST:SEGM:EFR:HZ?")));
             }
         }
 
@@ -270,6 +313,9 @@ namespace RenteNix.Tests
                 Assert.Equal(new[] { 0, 3, f[13], g[13] }, Nums(b.Send("QCOM:ZIGB:CALC:POW?")));
                 Assert.Equal(new[] { 0, 3, f[20], g[20] }, Nums(b.Send("QCOM:ZIGB:CALC:MOD:EVM:ALL?")));
                 Assert.Equal(new[] { 0, 3, f[17], g[17] }, Nums(b.Send("QCOM:ZIGB:CALC:MOD:EFR:PPM?")));
+                double[] hz = Nums(b.Send("QCOM:ZIGB:CALC:MOD:EFR:HZ?")).Concat(Nums(b.Send("QCOM:ZIGB:CALC:MOD:ECL:HZ?"))).ToArray();
+                double[] expected = { 0, 3, f[17] * 2405, g[17] * 2480, 0, 3, f[18] * 2405, g[18] * 2480 };   // ppm at each port's own frequency
+                Assert.Equal(expected.Select(v => Math.Round(v, 6)), hz.Select(v => Math.Round(v, 6)));
                 Assert.Equal(new[] { 0, 3, f[28], f[33], g[28], g[33] }, Nums(b.Send("QCOM:ZIGB:CALC:SMAS:MARG?")));
                 // The flag the Zigbee initiate leaves must still let the next sequencer fetch build its result map.
                 Assert.Equal(typeof(ResultModulationAccuracy), ResultBase.ResultTypes[1 << 11]);

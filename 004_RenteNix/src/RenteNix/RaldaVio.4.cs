@@ -308,20 +308,20 @@ namespace RenteNix
 
                 int inst_no = 0;
                 string[] seqNames = new string[m_btSenseListSegmentCount];
-                // Walks the port union bit by bit, and inst_no counts only the ports that are set.
-                for (; allSegsPortMask > 0; allSegsPortMask >>= 1)
+                // Walks the port union bit by bit; inst_no is the port index of the bit.
+                for (; allSegsPortMask > 0; allSegsPortMask >>= 1, ++inst_no)
                 {
                     if ((allSegsPortMask & 1) == 1)
                     {
-                        // Instrument indices are 1-based, so the first used port goes to Inst(1).
+                        // Inst takes the DUT port number, so port index 0 goes to Inst(1).
                         InstIo tmp_xsa = m_btSensePorts[1].Inst(inst_no + 1);
                         for (int segment = 0; segment < m_btSenseListSegmentCount; segment++)
                         {
                             int segmentPortMask = m_btSenseListSegmentPortMask[segment];
                             GetValuesBasedOnPortMask(ref m_Parameter, m_btSenseListParameter, segment, segmentPortMask);
-                            // The element at segmentPortMask - 1 is used. For example, mask 1
-                            // reads element 0.
-                            WlanEnumNameToStdListMode(m_Parameter[segmentPortMask - 1], ref seqNames[segment]);
+                            // The element of the segment's (highest) port is used. For example,
+                            // mask 3 reads element 1.
+                            WlanEnumNameToStdListMode(m_Parameter[highestPortInPortMask(segmentPortMask) - 1], ref seqNames[segment]);
                             tmp_xsa.Write("LSEQ:BT:RAD:STAN:WLAN " + seqNames[segment]);
                             // Each segment's WLAN configuration has to exist before the sequence
                             // is loaded, because the acquisitions refer to it by name.
@@ -361,7 +361,6 @@ namespace RenteNix
                         // 5000 timeout.
                         Thread.Sleep(1500);
                         tmp_xsa.PlatformInst.ArmTrigger(ref taskId, false, 5000, null);
-                        ++inst_no;
                     }
                 }
             }
@@ -378,7 +377,7 @@ namespace RenteNix
         [Intercept(":QCOM:BT:SENSe:LIST:FETCh")]
         public void BtSenseListFetch(string[] parms)
         {
-            WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+            BtFetchList();
             // Marks the results as current, so the result queries below do not fetch them a second
             // time.
             bFetchDone = true;
@@ -401,7 +400,7 @@ namespace RenteNix
             // fetch.
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
 
@@ -411,7 +410,7 @@ namespace RenteNix
             // passed with each value.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.EvmChain);
+                sequencesResult[consider_seg].m_txModResults.EvmChain, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:RATE?")]
@@ -420,14 +419,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
 
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.DataRate);
+                sequencesResult[consider_seg].m_txModResults.DataRate, m_btSenseListSegmentOperation);
 
         }
 
@@ -437,13 +436,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.AmplitudeError);
+                sequencesResult[consider_seg].m_txModResults.AmplitudeError, m_btSenseListSegmentOperation);
 
         }
 
@@ -453,13 +452,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.PhaseError);
+                sequencesResult[consider_seg].m_txModResults.PhaseError, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:EFRequency:HZ?")]
@@ -468,13 +467,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.FrequencyErrorHz);
+                sequencesResult[consider_seg].m_txModResults.FrequencyErrorHz, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:EFRequency[:PPM]?")]
@@ -484,13 +483,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.FrequencyErrorPpm);
+                sequencesResult[consider_seg].m_txModResults.FrequencyErrorPpm, m_btSenseListSegmentOperation);
 
         }
 
@@ -502,13 +501,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.ClockErrorHz);
+                sequencesResult[consider_seg].m_txModResults.ClockErrorHz, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:ECLock[:PPM]?")]
@@ -518,13 +517,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.ClockErrorPpm);
+                sequencesResult[consider_seg].m_txModResults.ClockErrorPpm, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:LEAKage?")]
@@ -534,13 +533,13 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfModulation,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.IqLeakage);
+                sequencesResult[consider_seg].m_txModResults.IqLeakage, m_btSenseListSegmentOperation);
         }
 
         [Intercept("QCOM:BT:CALCulate:LIST:SEGMent:POWer:AVERage?")]
@@ -550,14 +549,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             // Power results are filtered by the power configuration, not the modulation one.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfPower,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_txModResults.BurstPowerAvg);
+                sequencesResult[consider_seg].m_txModResults.BurstPowerAvg, m_btSenseListSegmentOperation);
         }
 
 
@@ -568,14 +567,14 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!bFetchDone)
             {
-                WlanFetchList(m_btSenseListConfModulation, m_btSenseListConfSmask, m_btSenseListConfPower, m_btSenseListAverageCount);
+                BtFetchList();
                 bFetchDone = true;
             }
             int consider_seg = 0;
             // Spectrum-mask pass is filtered by the mask configuration.
             return ActiveResultList(m_btSenseListSegmentCount, m_btSenseListConfSmask,
                 sequencesResult[consider_seg].m_txModResults.Integrity,
-                sequencesResult[consider_seg].m_smaskResults.overallPass);
+                sequencesResult[consider_seg].m_smaskResults.overallPass, m_btSenseListSegmentOperation);
         }
 
         #endregion
