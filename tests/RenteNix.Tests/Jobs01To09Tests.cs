@@ -1,9 +1,8 @@
 using System;
 using System.Globalization;
-using System.IO;
-using System.Threading;
-using Instrument;
 using Xunit;
+
+using static RenteNix.Tests.Bench;
 
 namespace RenteNix.Tests
 {
@@ -11,37 +10,6 @@ namespace RenteNix.Tests
     /// correction tables and DUT-port routing, sent through the host's dispatch.</summary>
     public class Jobs01To09Tests
     {
-        private const string NoError = "0,\"No Error\"";
-
-        /// <summary>A session with extra option lines (';'-separated) and, unless told, the WLAN licence flag.</summary>
-        private static Bench Open(string options = null, bool wlan = true)
-        {
-            var b = new Bench(1, (options ?? "").Split(';'));
-            if (wlan) b.License("m_wlanIsLicensed");
-            b.Send("*RST");   // settings other tests left on the shared stand-in
-            return b;
-        }
-
-        private static void Send(Bench b, params string[] lines)
-        {
-            foreach (string line in lines) b.Send(line);
-        }
-
-        /// <summary>What reached the instruments while act ran (waits for the text wanted, if any).</summary>
-        private static string Traced(Bench b, string wanted, Action act)
-        {
-            var log = new StringWriter();
-            Rules.Trace = TextWriter.Synchronized(log);
-            try
-            {
-                act();
-                b.Send("*OPC?");
-                for (int i = 0; i < 40 && wanted != null && !log.ToString().Contains(wanted); i++) Thread.Sleep(50);
-                return log.ToString();
-            }
-            finally { Rules.Trace = null; }
-        }
-
         private static double Number(string s)
         {
             return double.Parse(s.Split(',')[0], CultureInfo.InvariantCulture);
@@ -56,7 +24,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "OBVIRO:WLAN:SENS:ROUT 3,1,2", "QCOM:WLAN:SOUR:ROUT 3,1,9", "QCOM:UNIT:TIME US", "QCOM:UNIT:FREQ MHZ", "INST:SEL SA");
+                b.Run("OBVIRO:WLAN:SENS:ROUT 3,1,2", "QCOM:WLAN:SOUR:ROUT 3,1,9", "QCOM:UNIT:TIME US", "QCOM:UNIT:FREQ MHZ", "INST:SEL SA");
                 b.Send(preset);
                 Assert.Equal("SEQAN", b.Send("INST:SEL?"));
                 Assert.Equal("MS", b.Send("QCOM:UNIT:TIME?"));
@@ -72,7 +40,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                string trace = Traced(b, null, () => b.Send("QCOM:WLAN:SYST:PRES"));
+                string trace = b.Traced(null, () => b.Send("QCOM:WLAN:SYST:PRES"));
                 Assert.Contains("-300,QCOM:WLAN:SYSTem:PRESet - WLAN not licensed", b.Send("QCOM:WLAN:ERR?"));
                 Assert.DoesNotContain("INST:SEL WLAN", trace);
             }
@@ -83,7 +51,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "QCOM:WLAN:SOUR:ROUT 3,1,2", "QCOM:BT:SOUR:ROUT 1,1");
+                b.Run("QCOM:WLAN:SOUR:ROUT 3,1,2", "QCOM:BT:SOUR:ROUT 1,1");
                 foreach (string opc in new[] { "QCOM:SYST:OPC?", "QCOM:WLAN:SYST:OPC?", "QCOM:BT:SYST:OPC?", "QCOM:ZIGB:SYST:OPC?" })
                     Assert.Equal("1", b.Send(opc));
                 b.Send("SOUR:LIST:PLAY:COMP 0");   // the list still plays
@@ -106,7 +74,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, initiate.Split('|'));
+                b.Run(initiate.Split('|'));
                 Assert.Equal("1", b.Send(opc));   // the sequencer waits for its trigger
                 b.Send(fetch);
                 Assert.StartsWith("0,1,", b.Send(result));
@@ -118,8 +86,8 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "QCOM:ZIGB:SOUR:ROUT 1,1", "QCOM:ZIGB:SOUR:INIT");
-                string trace = Traced(b, null, () => Assert.Equal("1", b.Send("QCOM:ZIGB:SYST:OPC?")));
+                b.Run("QCOM:ZIGB:SOUR:ROUT 1,1", "QCOM:ZIGB:SOUR:INIT");
+                string trace = b.Traced(null, () => Assert.Equal("1", b.Send("QCOM:ZIGB:SYST:OPC?")));
                 Assert.Contains("STAT:OPER:COND?", trace);
             }
         }
@@ -135,7 +103,7 @@ namespace RenteNix.Tests
                 Assert.Equal(0.01, Math.Abs(Number(b.Send("SOUR:POW?")) + 20), 6);
                 b.Send("*IDN?");
                 Assert.Equal(-20, Number(b.Send("SOUR:POW?")), 6);
-                Assert.DoesNotContain("RCH", Traced(b, null, () => b.Send("QCOM:RCH 0")));
+                Assert.DoesNotContain("RCH", b.Traced(null, () => b.Send("QCOM:RCH 0")));
             }
         }
 
@@ -164,7 +132,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "QCOM:WLAN:SOUR:ROUT 1,1", "MMEM:LOAD:SEQ:SAAL 'D:\\none.txt'");
+                b.Run("QCOM:WLAN:SOUR:ROUT 1,1", "MMEM:LOAD:SEQ:SAAL 'D:\\none.txt'");
                 Assert.StartsWith(expected, b.Send(query));
                 Assert.StartsWith("0,\"No ", b.Send(query));
             }
@@ -180,10 +148,10 @@ namespace RenteNix.Tests
             using (var b = Open())
             {
                 b.Send("QCOM:WLAN:SOUR:ROUT 1,1");
-                Assert.Contains("CAL:NPEN", Traced(b, "CAL:NPEN", () => b.Send(cal)));
-                string trace = Traced(b, null, () => Assert.Equal("1", b.Send(opc)));
+                Assert.Contains("CAL:NPEN", b.Traced("CAL:NPEN", () => b.Send(cal)));
+                string trace = b.Traced(null, () => Assert.Equal("1", b.Send(opc)));
                 Assert.Contains("STAT:OPER:COND?", trace);   // the alignment bit is polled
-                Assert.DoesNotContain("STAT:OPER:COND?", Traced(b, null, () => b.Send(opc)));   // and then no more
+                Assert.DoesNotContain("STAT:OPER:COND?", b.Traced(null, () => b.Send(opc)));   // and then no more
             }
         }
 
@@ -196,7 +164,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                Send(b, prefix + ":UNIT:TIME US", prefix + ":UNIT:FREQ MHZ", prefix + ":UNIT:POW:REL DBC", prefix + ":UNIT:POW:ABS DBM");
+                b.Run(prefix + ":UNIT:TIME US", prefix + ":UNIT:FREQ MHZ", prefix + ":UNIT:POW:REL DBC", prefix + ":UNIT:POW:ABS DBM");
                 b.Send(prefix + ":UNIT:TIME KS");   // unknown: ignored
                 Assert.Equal("US", b.Send(prefix + ":UNIT:TIME?"));
                 Assert.Equal("MHZ", b.Send(prefix + ":UNIT:FREQ?"));
@@ -211,7 +179,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                Send(b, "QCOM:UNIT:FREQ MHZ", "QCOM:SOUR:FREQ 2412");
+                b.Run("QCOM:UNIT:FREQ MHZ", "QCOM:SOUR:FREQ 2412");
                 Assert.Equal(2.412e9, Number(b.Send("SOUR:FREQ?")));
             }
         }
@@ -226,7 +194,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                Send(b, prefix + ":STOR:CORR 'T1'", prefix + ":STOR:CORR 'T2'", prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9,2.5");
+                b.Run(prefix + ":STOR:CORR 'T1'", prefix + ":STOR:CORR 'T2'", prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9,2.5");
                 Assert.Equal("YES", b.Send(prefix + ":DIR:CORR? 'T1'"));
                 Assert.Equal("NO", b.Send(prefix + ":DIR:CORR? 'T3'"));
                 b.Send(prefix + ":DEL:CORR 'T1'");
@@ -238,7 +206,7 @@ namespace RenteNix.Tests
         [Fact]
         public void AuxAsDownlink_EveryTableCommandUsesTheSwappedName()
         {
-            using (var b = Open("setauxasdownlink=1", wlan: false))
+            using (var b = Open(1, false, "setauxasdownlink=1"))
             {
                 b.Send("QCOM:MMEM:STOR:CORR 'AuxLosses'");   // kept as 'DownlinkLosses', Downlink names as 'AuxDownlinkLosses'
                 Assert.Equal("YES", b.Send("QCOM:MMEM:DIR:CORR? 'AuxLosses'"));
@@ -257,7 +225,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                Send(b, prefix + ":STOR:CORR 'T1'", prefix + ":ADD:CORR 'T1',2.4e9,1.5");
+                b.Run(prefix + ":STOR:CORR 'T1'", prefix + ":ADD:CORR 'T1',2.4e9,1.5");
                 Assert.Throws<ArgumentException>(() => b.Send(prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9"));
             }
         }
@@ -267,7 +235,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                Send(b, "QCOM:SENS:ROUT:PORT:CLOS (@3)", "QCOM:MMEM:STOR:CORR 'UplinkLosses'", "QCOM:SENS:CORR 'UplinkLosses',1,2",
+                b.Run("QCOM:SENS:ROUT:PORT:CLOS (@3)", "QCOM:MMEM:STOR:CORR 'UplinkLosses'", "QCOM:SENS:CORR 'UplinkLosses',1,2",
                     "QCOM:MMEM:ADD:CORR 'UplinkLosses',2.4e9,1.5", "QCOM:MMEM:ADD:CORR 'UplinkLosses',2.5e9,2.5");
                 Assert.Equal("2400000000,1.5,2500000000,2.5", b.Send("CORR:CSET1:DATA?"));
                 Assert.Equal("2400000000,1.5,2500000000,2.5", b.Send("CORR:CSET3:DATA?"));
@@ -283,7 +251,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "OBVIRO:WLAN:SENS:ROUT 3,1,2", "QCOM:WLAN:SOUR:ROUT 3,1,2",
+                b.Run("OBVIRO:WLAN:SENS:ROUT 3,1,2", "QCOM:WLAN:SOUR:ROUT 3,1,2",
                     "QCOM:WLAN:MMEM:STOR:CORR 'W1'", "QCOM:WLAN:MMEM:ADD:CORR 'W1',2.4e9,1,5.8e9,3",
                     "QCOM:WLAN:MMEM:STOR:CORR 'W2'", "QCOM:WLAN:MMEM:ADD:CORR 'W2',2.4e9,2,5.8e9,4",
                     "QCOM:WLAN:SENS:CORR 'W1',1,1,'W2',1,2", "QCOM:WLAN:SOUR:CORR 'W2',1,1,'W1',1,2,'W9',1,1");
@@ -294,10 +262,10 @@ namespace RenteNix.Tests
                 Assert.Equal("RFIO1", b.Send("CORR:CSET2:RF:PORT?"));
                 foreach (string ignore in new[] { "QCOM:WLAN", "QCOM", "QCOM:BT", "KS:BT", "QCOM:ZIGB" })
                 {
-                    Send(b, ignore + ":MMEM:CORR:IGN TRUE", "CORR:CSET3:RF:PORT NONE", "QCOM:WLAN:SENS:CORR 'W1',1,2");
+                    b.Run(ignore + ":MMEM:CORR:IGN TRUE", "CORR:CSET3:RF:PORT NONE", "QCOM:WLAN:SENS:CORR 'W1',1,2");
                     Assert.Equal("2400000000,1,5800000000,3", b.Send("CORR:CSET3:DATA?"));
                     Assert.Equal("NONE", b.Send("CORR:CSET3:RF:PORT?"));   // the port binding is kept
-                    Send(b, ignore + ":MMEM:CORR:IGN 0", "QCOM:WLAN:SENS:CORR 'W2',1,2");
+                    b.Run(ignore + ":MMEM:CORR:IGN 0", "QCOM:WLAN:SENS:CORR 'W2',1,2");
                     Assert.Equal("RFIO2", b.Send("CORR:CSET3:RF:PORT?"));
                 }
                 b.Send("KS:WLAN:SENS:CORR:ALL OFF");
@@ -323,10 +291,10 @@ namespace RenteNix.Tests
             {
                 string f = freq.ToString("R", CultureInfo.InvariantCulture), p = tech.StartsWith("KS") ? tech : "QCOM:" + tech;
                 if (tech != "ZIGB")
-                    Send(b, "QCOM:BT:SOUR:ROUT 1,1", "OBVIRO:BT:SOUR:FREQ 1," + f, "OBVIRO:BT:SOUR:POW 1,-30", "OBVIRO:BT:SOUR:TRIG:TYPE 1,CONT");
+                    b.Run("QCOM:BT:SOUR:ROUT 1,1", "OBVIRO:BT:SOUR:FREQ 1," + f, "OBVIRO:BT:SOUR:POW 1,-30", "OBVIRO:BT:SOUR:TRIG:TYPE 1,CONT");
                 else
-                    Send(b, "QCOM:ZIGB:SOUR:ROUT 1,1", "QCOM:ZIGB:SOUR:FREQ 1," + f, "QCOM:ZIGB:SOUR:POW 1,-30");
-                Send(b, p + ":MMEM:STOR:CORR 'T'", p + ":MMEM:ADD:CORR 'T'," + table, p + ":SOUR:CORR 'T',1,1",
+                    b.Run("QCOM:ZIGB:SOUR:ROUT 1,1", "QCOM:ZIGB:SOUR:FREQ 1," + f, "QCOM:ZIGB:SOUR:POW 1,-30");
+                b.Run(p + ":MMEM:STOR:CORR 'T'", p + ":MMEM:ADD:CORR 'T'," + table, p + ":SOUR:CORR 'T',1,1",
                     (tech == "ZIGB" ? "QCOM:ZIGB" : "OBVIRO:BT") + ":SOUR:INIT");
                 Assert.Equal(level, Number(b.Send("SOUR:LIST:SET:AMPL?")), 9);
             }
@@ -337,7 +305,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open())
             {
-                Send(b, "QCOM:BT:SOUR:ROUT 1,1", "OBVIRO:BT:SOUR:FREQ 1,2.44e9", "OBVIRO:BT:SOUR:POW 1,-30", "OBVIRO:BT:SOUR:TRIG:TYPE 1,CONT",
+                b.Run("QCOM:BT:SOUR:ROUT 1,1", "OBVIRO:BT:SOUR:FREQ 1,2.44e9", "OBVIRO:BT:SOUR:POW 1,-30", "OBVIRO:BT:SOUR:TRIG:TYPE 1,CONT",
                     "QCOM:BT:MMEM:STOR:CORR 'B'", "QCOM:BT:MMEM:ADD:CORR 'B',2.40e9,1,2.44e9,5,2.48e9,3", "QCOM:BT:SOUR:CORR 'B',1,1",
                     "QCOM:ZIGB:SOUR:ROUT 1,2", "QCOM:ZIGB:MMEM:STOR:CORR 'Z'", "QCOM:ZIGB:MMEM:ADD:CORR 'Z',2.44e9,9", "QCOM:ZIGB:SOUR:CORR 'Z',1,1",
                     "OBVIRO:BT:SOUR:INIT");
@@ -373,9 +341,9 @@ namespace RenteNix.Tests
         [Fact]
         public void PortMask_ValidationErrorsQueueInOrderAndKeepTheMask()
         {
-            using (var b = Open("commandscheck=1"))
+            using (var b = Open(1, true, "commandscheck=1"))
             {
-                Send(b, "QCOM:WLAN:SOUR:ROUT 3,1,2", "QCOM:WLAN:SOUR:PMAS 4", "QCOM:WLAN:SOUR:PMAS 0", "QCOM:WLAN:SOUR:PBON 3,3");
+                b.Run("QCOM:WLAN:SOUR:ROUT 3,1,2", "QCOM:WLAN:SOUR:PMAS 4", "QCOM:WLAN:SOUR:PMAS 0", "QCOM:WLAN:SOUR:PBON 3,3");
                 Assert.EndsWith("port mask 4 not subset or equal to 3\"", b.Send("QCOM:WLAN:ERR?"));
                 Assert.EndsWith("invalid port mask: 0\"", b.Send("QCOM:WLAN:ERR?"));
                 Assert.EndsWith("#paramters 1 > #1's in port mask 3\"", b.Send("QCOM:WLAN:ERR?"));
@@ -387,13 +355,13 @@ namespace RenteNix.Tests
         [Fact]
         public void PortMask_BitsSelectDutPortsOnTheirModules()
         {
-            using (var b = Open("numtrxmaxlimit=4"))
+            using (var b = Open(1, true, "numtrxmaxlimit=4"))
             {
                 b.Send("QCOM:BT:SOUR:ROUT 5,1,5");   // DUT port 1 on module 0, DUT port 3 on module 1
-                string trace = Traced(b, "[1] SOUR:FREQ", () => b.Send("OBVIRO:BT:SOUR:FREQ 5,2.41e9,2.45e9"));
+                string trace = b.Traced("[1] SOUR:FREQ", () => b.Send("OBVIRO:BT:SOUR:FREQ 5,2.41e9,2.45e9"));
                 Assert.Contains("[0] SOUR:FREQ 2410000000", trace);
                 Assert.Contains("[1] SOUR:FREQ 2450000000", trace);
-                trace = Traced(b, "[1] :SOUR:PRES", () => b.Send("QCOM:BT:SOUR:RES 4"));
+                trace = b.Traced("[1] :SOUR:PRES", () => b.Send("QCOM:BT:SOUR:RES 4"));
                 Assert.Contains("[1] :SOUR:PRES", trace);
                 Assert.DoesNotContain("[0] :SOUR:PRES", trace);
             }

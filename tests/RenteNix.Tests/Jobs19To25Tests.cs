@@ -5,19 +5,13 @@ using System.Linq;
 using System.Net.Sockets;
 using Xunit;
 
+using static RenteNix.Tests.Bench;
+
 namespace RenteNix.Tests
 {
     /// <summary>WLAN sense jobs J19-J25: settings per DUT port, standards, masks, RUs, initiate/fetch, results.</summary>
     public class Jobs19To25Tests
     {
-        /// <summary>A licensed bench on n modules, with the module's own command checks on (commandscheck=1).</summary>
-        private static Bench Open(int modules = 2)
-        {
-            var b = new Bench(modules, "commandscheck=1");
-            b.License("m_wlanIsLicensed");
-            return b;
-        }
-
         /// <summary>A query straight to module n of the instrument stand-in (what the module set there).</summary>
         private static string Ask(int module, string query)
         {
@@ -31,15 +25,10 @@ namespace RenteNix.Tests
             }
         }
 
-        private static void Run(Bench b, params string[] lines)
-        {
-            foreach (string line in lines) b.Send(line);
-        }
-
         /// <summary>Preset, DUT ports 1 and 2 on modules 0 and 1 (RFIO1 each), modulation measured.</summary>
         private static void TwoPorts(Bench b, string freqs = "5180e6,5180e6")
         {
-            Run(b, "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5",
+            b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5",
                 "QCOM:WLAN:SENSe:FREQuency:PMASk 3," + freqs, "QCOM:WLAN:SENSe:POWer:REFerence:PMASk 3,10,10",
                 "QCOM:WLAN:SENSe:EVM:OCEM:PMASk 3,PRE,PRE", "QCOM:WLAN:SENSe:CFO:OEM:PMASk 3,PRE,PRE",
                 "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 3,ON,ON");
@@ -50,10 +39,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J19_SenseRfSettings_LandInEachPortsAcquisitions()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5745e6,5500e6", "QCOM:WLAN:SENSe:POWer:REFerence:PMASk 3,12,-6",
+                b.Run("QCOM:WLAN:SENSe:FREQuency:PMASk 3,5745e6,5500e6", "QCOM:WLAN:SENSe:POWer:REFerence:PMASk 3,12,-6",
                     "QCOM:WLAN:SENSe:TRIGger:LEVel:PMASk 3,-20,-30", "QCOM:WLAN:SENSe:DWELl:PMASk 3,1,2",
                     "QCOM:WLAN:SENSe:AVERage:COUNt:PMASk 3,2,2", "QCOM:WLAN:SENSe:LINK:PMASk 3,UP,UP", Ac20,
                     "QCOM:WLAN:SENSe:FREQuency:PMASk 3,2412e6", "QCOM:WLAN:SENSe:INITiate");
@@ -66,16 +55,16 @@ namespace RenteNix.Tests
         [Fact]
         public void J20_DemodMethods_ReachEachPortsModule()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX','WIFI_11AX'", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,20e6,20e6",
+                b.Run("OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX','WIFI_11AX'", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,20e6,20e6",
                     "QCOM:WLAN:SENSe:NSS:PMASk 3,1,1", "QCOM:WLAN:SENSe:MCS:PMASk 3,7,9", "QCOM:WLAN:SENSe:FEC:PMASk 3,LDPC,LDPC",
                     "QCOM:WLAN:SENSe:GINTerval:PMASk 3,0.8,1.6", "QCOM:WLAN:SENSe:LTFType:PMASk 3,2,4", "QCOM:WLAN:SENSe:DCM:PMASk 3,0,1",
                     "QCOM:WLAN:SENSe:EVM:OCEM:PMASk 3,PRE,FULL", "QCOM:WLAN:SENSe:CFO:OEM:PMASk 3,FULL,PREAMBLE", "QCOM:WLAN:SENSe:INITiate");
                 Assert.Equal(new[] { "PPD", "SEQ" }, new[] { Ask(0, "LSEQ:WLAN:EVM:FREQ:SYNC?"), Ask(0, "CALC:LSEQ:WLAN:EVM:EQU:TMOD?") });
                 Assert.Equal(new[] { "PRE", "SDAT" }, new[] { Ask(1, "LSEQ:WLAN:EVM:FREQ:SYNC?"), Ask(1, "CALC:LSEQ:WLAN:EVM:EQU:TMOD?") });
-                Run(b, "QCOM:WLAN:SENSe:CFO:OEM:PMASk 3,PRE,BEST", "QCOM:WLAN:SENSe:EVM:DMM:PMASk 1,STD42");
+                b.Run("QCOM:WLAN:SENSe:CFO:OEM:PMASk 3,PRE,BEST", "QCOM:WLAN:SENSe:EVM:DMM:PMASk 1,STD42");
                 string errors = b.Send("QCOM:WLAN:ERRor?") + b.Send("QCOM:WLAN:ERRor?");
                 Assert.True(errors.Contains("-1,701 ") && errors.Contains("-1,\"-141,"), errors);
             }
@@ -84,10 +73,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J21_StandardAndMaskClass_SelectEachPortsMask()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b, "5900e6,5910e6");
-                Run(b, "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11P','WIFI_11P'", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,10e6,10e6",
+                b.Run("OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11P','WIFI_11P'", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,10e6,10e6",
                     "QCOM:WLAN:SENSe:SMASk:CLASs:PMASk 3,C,D", "OBVIRO:WLAN:SENSe:CONFigure:SMASk:PMASk 3,ON,ON",
                     "OBVIRO:WLAN:SENSe:CONFigure:POWer:PMASk 3,ON,ON", "OBVIRO:WLAN:SENSe:CONFigure:OBW:PMASk 3,OFF,MAYBE", "QCOM:WLAN:SENSe:INITiate");
                 Assert.Equal("0,0,-26,-32,-40,-50", Ask(0, "LSEQ:WLAN:SEM:OFFS:LIST:STAR:RCAR?"));
@@ -99,10 +88,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J22_CustomMaskTable_StoredAndAssignedToItsPort()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, "OBVIRO:WLAN:SENSe:CONFigure:SMASk:PMASk 3,ON,ON", Ac20,
+                b.Run("OBVIRO:WLAN:SENSe:CONFigure:SMASk:PMASk 3,ON,ON", Ac20,
                     "OBVIRO:WLAN:MEMory:STORe:SMASk:LIMit 'EDGE',-31e6,-47,-21e6,-33,-10e6,-21,0,0,10e6,-21,21e6,-33,31e6,-47",
                     "OBVIRO:WLAN:SENSe:CONFigure:SMASk:TABLe:PMASk 3,NONE,'LOST'",
                     "OBVIRO:WLAN:SENSe:CONFigure:SMASk:TABLe:PMASk 3,none,'EDGE'", "QCOM:WLAN:SENSe:INITiate");
@@ -117,10 +106,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J23_ResourceUnits_SenseAllocationFileAndSourceCounts()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, "QCOM:WLAN:SOURce:ROUTe:PMASk 3,1,5",
+                b.Run("QCOM:WLAN:SOURce:ROUTe:PMASk 3,1,5",
                     "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX_OFDMA','WIFI_11AX_OFDMA'", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,20e6,20e6",
                     "QCOM:WLAN:SENSe:LINK:PMASk 3,UP,UP", "QCOM:WLAN:SENSe:PPDU:PMASk 3,MU,MU", "QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60','60'",
                     "QCOM:WLAN:SENSe:RUNit:MCS:PMASk 3,4,7,9,7,9", "QCOM:WLAN:SENSe:RUNit:NSS:PMASk 3,4,1,1,1,1",
@@ -131,7 +120,7 @@ namespace RenteNix.Tests
                 Assert.Contains("Vector-MCS Per each user in each RU,7,0,9", File.ReadAllText(csv));
                 b.Send("QCOM:WLAN:SENSe:RUTPlan:PMASk 3,'60'");   // one plan for two ports: refused before merging
                 Assert.StartsWith("-1,\"-222,", b.Send("QCOM:WLAN:ERRor?"));
-                Run(b, "QCOM:WLAN:SOURce:RUTPlan:PMASk 3,'60','0F'", "QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,7,1,2,3,4,5,6,7",
+                b.Run("QCOM:WLAN:SOURce:RUTPlan:PMASk 3,'60','0F'", "QCOM:WLAN:SOURce:RUNit:MCS:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:NSS:PMASk 3,7,1,1,1,1,1,1,1", "KS:WLAN:SOURce:RUNit:SID:PMASk 3,7,1,2,3,4,5,6,7",
                     "QCOM:WLAN:SOURce:RUNit:AID:PMASk 3,7,11,12,13,14,15,16,17", "QCOM:WLAN:SOURce:RUNit:PLLength:PMASk 3,7,100,100,100,100,100,100,100");
                 Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
@@ -144,16 +133,16 @@ namespace RenteNix.Tests
         [Fact]
         public void J24_Initiate_LoadsSequencesFetchesResults_LoopbackKeepsSources()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b, "5260e6,5280e6");
-                Run(b, "QCOM:WLAN:SOURce:ROUTe:PMASk 1,1", Ac20, "QCOM:WLAN:SENSe:INITiate (@1)", "QCOM:WLAN:FETCh (@1)");
+                b.Run("QCOM:WLAN:SOURce:ROUTe:PMASk 1,1", Ac20, "QCOM:WLAN:SENSe:INITiate (@1)", "QCOM:WLAN:FETCh (@1)");
                 Assert.Equal(new[] { "5260", "5280" }, new[] { Ask(0, "LSEQ:ACQ:SET:CNFR?"), Ask(1, "LSEQ:ACQ:SET:CNFR?") });
                 Assert.Equal("123", Ask(1, "INST:NSEL?"));
                 Assert.Matches(@"^0,3,-?[\d.]+,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin?"));
-                Run(b, "QCOM:WLAN:RX:STARt", "QCOM:WLAN:SOURce:INITiate", "QCOM:WLAN:RX:STOP", "OUTP 1", "KS:WLAN:SENSe:LOOPback 1", "QCOM:WLAN:SENSe:INITiate");
+                b.Run("QCOM:WLAN:RX:STARt", "QCOM:WLAN:SOURce:INITiate", "QCOM:WLAN:RX:STOP", "OUTP 1", "KS:WLAN:SENSe:LOOPback 1", "QCOM:WLAN:SENSe:INITiate");
                 Assert.Equal("1", b.Send("OUTP?"));   // loopback: the Rx DUT's source stays on
-                Run(b, "QCOM:WLAN:SOURce:INITiate", "KS:WLAN:SENSe:LOOPback 0", "QCOM:WLAN:SENSe:INITiate (@1");   // unreadable list: DUT 1
+                b.Run("QCOM:WLAN:SOURce:INITiate", "KS:WLAN:SENSe:LOOPback 0", "QCOM:WLAN:SENSe:INITiate (@1");   // unreadable list: DUT 1
                 Assert.Equal("0", b.Send("OUTP?"));
                 Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
             }
@@ -162,9 +151,9 @@ namespace RenteNix.Tests
         [Fact]
         public void J24_Initiate_WithoutOcemOrCfoSent_Runs()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
-                Run(b, "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5", "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6",
+                b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5", "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6",
                     "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 3,20e6,20e6",
                     "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 3,'WIFI_11AX','WIFI_11AC'", "QCOM:WLAN:SENSe:INITiate");   // CFO for 11ax, OCEM for 11ac
                 Assert.Matches(@"^0,3,-?[\d.]+,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin?"));
@@ -175,10 +164,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J24_InitiateTwoDuts_KeepsTheResultsOfEach()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, Ac20, "OBVIRO:WLAN:SENSe:ROUTe:PMASk2 1,5", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:INITiate (@1,2)");   // DUT 1 on module 0, DUT 2 on module 1
+                b.Run(Ac20, "OBVIRO:WLAN:SENSe:ROUTe:PMASk2 1,5", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:INITiate (@1,2)");   // DUT 1 on module 0, DUT 2 on module 1
                 Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin1?"));
                 Assert.Matches(@"^0,1,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin2?"));
             }
@@ -187,10 +176,10 @@ namespace RenteNix.Tests
         [Fact]
         public void J25_ScalarResults_OneValuePerModuleInPortOrder()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b, "5180e6,2437e6");
-                Run(b, Ac20, "OBVIRO:WLAN:SENSe:CONFigure:OBW:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:INITiate");
+                b.Run(Ac20, "OBVIRO:WLAN:SENSe:CONFigure:OBW:PMASk 3,ON,ON", "QCOM:WLAN:SENSe:INITiate");
                 var values = new[] { "EVM:CHAin", "EVM:CHAin:MINimum", "EVM:CHAin:MAXimum", "EAMPlitude", "EPHase", "LEAKage", "RATE",
                     "POWer:AVERage", "POWer:AVERage:MINimum", "POWer:AVERage:MAXimum", "POWer:PEAK", "POWer:PEAK:MINimum", "POWer:PEAK:MAXimum",
                     "ECLock:HZ", "ECLock", "EFRequency:HZ", "EFRequency" }.ToDictionary(q => q, q => b.Send("QCOM:WLAN:CALCulate:" + q + "?").Split(','));
@@ -222,9 +211,9 @@ namespace RenteNix.Tests
         [InlineData("WLAN_11N_HT20_MCS7", null)]
         public void StandardNames_DecodeToTheAnalyzerStandard(string name, string std)
         {
-            using (var b = Open(1))
+            using (var b = Open(1, true, "commandscheck=1"))
             {
-                Run(b, "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "LSEQ:WLAN:RAD:STAN NONE",
+                b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "LSEQ:WLAN:RAD:STAN NONE",
                     "OBVIRO:WLAN:SENSe:PARameters:PMASk 1,'" + name + "',1");
                 Assert.Equal(std ?? "NONE", b.Send("LSEQ:WLAN:RAD:STAN?"));
                 Assert.Equal(std == null ? "" : name, b.Send("QCOM:WLAN:SENSe:PARameters?"));
@@ -240,10 +229,10 @@ namespace RenteNix.Tests
         [InlineData(5955e6, "WIFI_11AX", 20e6, -40)]
         public void SpectralMask_FollowsBandAndBandwidth(double freq, string std, double bw, double outer)
         {
-            using (var b = Open(1))
+            using (var b = Open(1, true, "commandscheck=1"))
             {
                 string f = freq.ToString("R", CultureInfo.InvariantCulture), w = bw.ToString("R", CultureInfo.InvariantCulture);
-                Run(b, "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:FREQuency:PMASk 1," + f,
+                b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:FREQuency:PMASk 1," + f,
                     "QCOM:WLAN:SENSe:EVM:OCEM:PMASk 1,PRE", "QCOM:WLAN:SENSe:CFO:OEM:PMASk 1,PRE", "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 1,ON",
                     "OBVIRO:WLAN:SENSe:CONFigure:SMASk:PMASk 1,ON", "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 1,'" + std + "'",
                     "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 1," + w, "QCOM:WLAN:SENSe:INITiate");
@@ -269,10 +258,10 @@ namespace RenteNix.Tests
         [Fact]
         public void EvmSymbolTrace_TooFewFields_PaddedWithMinus999()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 TwoPorts(b);
-                Run(b, Ac20, "KS:WLAN:SENSe:EVM:TIME:INTerval 16", "KS:WLAN:SENSe:EVM:TIME:OFFSet 240", "QCOM:WLAN:SENSe:INITiate");
+                b.Run(Ac20, "KS:WLAN:SENSe:EVM:TIME:INTerval 16", "KS:WLAN:SENSe:EVM:TIME:OFFSet 240", "QCOM:WLAN:SENSe:INITiate");
                 string[] symbols = b.Send("KS:WLAN:SENSe:CALCulate:SYMBol?").Split(',');   // 16 per port from a 250-value trace at offset 240
                 Assert.Equal(32, symbols.Length);
                 Assert.Equal(new[] { 10, 6, 10, 6 }, new[] { symbols.Take(10).Count(x => x != "-999"), symbols.Skip(10).Take(6).Count(x => x == "-999"),
@@ -283,15 +272,15 @@ namespace RenteNix.Tests
         [Fact]
         public void BadBurst_Minus999MakesTheResultsInvalid()
         {
-            using (var b = Open())
+            using (var b = Open(2, true, "commandscheck=1"))
             {
                 try
                 {
                     TwoPorts(b, "6500e6,6500e6");   // above the analyzer's range: no burst, -999 in the first field
-                    Run(b, Ac20, "QCOM:WLAN:SENSe:NSS:PMASk 3,2,2", "QCOM:WLAN:SENSe:INITiate");
+                    b.Run(Ac20, "QCOM:WLAN:SENSe:NSS:PMASk 3,2,2", "QCOM:WLAN:SENSe:INITiate");
                     Assert.StartsWith("-1,3,", b.Send("QCOM:WLAN:CALCulate:EVM:CHAin?"));
                     Assert.Equal("-1,3,9.91E+37,9.91E+37", b.Send("QCOM:WLAN:CALCulate:RATE?"));
-                    Run(b, "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6", "QCOM:WLAN:SENSe:NSS:PMASk 3,2,2", "QCOM:WLAN:SENSe:INITiate");
+                    b.Run("QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6", "QCOM:WLAN:SENSe:NSS:PMASk 3,2,2", "QCOM:WLAN:SENSe:INITiate");
                     Assert.Matches(@"^0,3,-?[\d.]+,-?[\d.]+$", b.Send("QCOM:WLAN:CALCulate:RATE?"));
                 }
                 finally

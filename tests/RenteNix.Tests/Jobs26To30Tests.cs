@@ -6,18 +6,17 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
+using static RenteNix.Tests.Bench;
+
 namespace RenteNix.Tests
 {
     /// <summary>J26-J30: WLAN mask/IQ readback, OFDMA per-RU results, CW measurement, analyzer list mode.</summary>
     public class Jobs26To30Tests
     {
-        private const string NoError = "0,\"No Error\"";
-
         /// <summary>Licence, routes DUT ports 1 and 2 to RFIO 1 and 2 of module 0.</summary>
         private static Bench Routed()
         {
-            var b = new Bench();
-            b.License("m_wlanIsLicensed");
+            var b = Open();
             b.Send("OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,2");
             return b;
         }
@@ -28,19 +27,12 @@ namespace RenteNix.Tests
         /// </summary>
         private static Bench TwoModules()
         {
-            var b = new Bench(2, "commandscheck=1");
-            b.License("m_wlanIsLicensed");
-            foreach (string line in new[] { "QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5",
+            var b = Open(2, true, "commandscheck=1");
+            b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,5",
                 "QCOM:WLAN:SENSe:FREQuency:PMASk 3,5180e6,5180e6", "QCOM:WLAN:SENSe:POWer:REFerence:PMASk 3,10,12",
                 "QCOM:WLAN:SENSe:EVM:OCEM:PMASk 3,PRE,PRE", "QCOM:WLAN:SENSe:CFO:OEM:PMASk 3,PRE,PRE",
-                "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 3,ON,ON" })
-                Assert.Null(b.Send(line));
+                "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 3,ON,ON");
             return b;
-        }
-
-        private static double[] Numbers(string reply, int skip)
-        {
-            return reply.Split(',').Skip(skip).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         }
 
         // ---- J26 spectral-mask readback and IQ trace ----

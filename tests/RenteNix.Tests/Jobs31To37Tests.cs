@@ -7,13 +7,14 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
 
+using static RenteNix.Tests.Bench;
+
 namespace RenteNix.Tests
 {
     /// <summary>WLAN source jobs J31-J37: RF/ARB per port, PHY parameters, waveform generation, list mode, trigger routing, KS tuning.</summary>
     public class Jobs31To37Tests
     {
         private const string OnTheFly = "QC_WLAN_GENERAL_WAVEFORM_ON_THE_FLY";
-        private const string NoError = "0,\"No Error\"";
 
         /// <summary>
         /// A session on 1-3 modules with extra options; the WLAN licence passed by the test, what
