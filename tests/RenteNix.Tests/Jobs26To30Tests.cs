@@ -323,6 +323,7 @@ namespace RenteNix.Tests
         {
             using (var b = Routed())
             {
+                b.Run("QCOM:BT:SENS:ROUT:PMAS 1,1", "QCOM:BT:SENS:PAR 1,'BT_DH1_X_1'", "QCOM:BT:SENS:INIT", "QCOM:BT:FETC");   // a BT measurement first
                 ConfigureList(b, "QCOM:WLAN:SENSe:LIST:SEGMent:OPERation 1,1,0");
                 b.Send(":QCOM:WLAN:SENSe:LIST:SEGMent:INITiate");
                 b.Send(":QCOM:WLAN:SENSe:LIST:SEGMent:FETCh");
@@ -352,6 +353,8 @@ namespace RenteNix.Tests
             "0 1|-|-", "0,1")]                                                                    // mask verdict read, not a pass
         [InlineData("QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:MODulation 1,0,1|QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:POWer 1,0,1|" +
             "QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:SMASk 0,0,0", "0 1|-|2 3", "0,0")]
+        [InlineData("QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:MODulation 0,1,1|QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:POWer 0,1,1",
+            "-|0 6|12 13", "0,1")]                                                                // the sequence is fetched for segments 2 and 3
         public void J30_ListFetch_EachSegmentReadsItsOwnAcquisitions(string change, string acqs, string mask2)
         {
             using (var b = new Bench(2))

@@ -139,11 +139,19 @@ namespace RenteNix.Tests
             }
         }
 
-        [Fact]
-        public void J41_BtList_SegmentsInitiateOneSequencePerPortFetchResultsPerSegment()
+        /// <summary>
+        /// Alone, after a BT single measurement (which leaves BT results selected) and after a
+        /// WLAN list's segment masks (another count of list values).
+        /// </summary>
+        [Theory]
+        [InlineData("")]
+        [InlineData("QCOM:BT:SENS:ROUT:PMAS 3,1,5|QCOM:BT:SENS:PAR 3,'BT_DH1_X_1','BT_DH1_X_1'|QCOM:BT:SENS:INIT|QCOM:BT:FETC")]
+        [InlineData("OBVIRO:WLAN:SENS:ROUT:PMAS 3,1,5|QCOM:WLAN:SENS:LIST:SEGM:COUN 4|QCOM:WLAN:SENS:LIST:SEGM:PMAS 1,2,1,1")]
+        public void J41_BtList_SegmentsInitiateOneSequencePerPortFetchResultsPerSegment(string before)
         {
             using (var b = Open(4, true, "commandscheck=1"))
             {
+                b.Run(before.Split('|').Where(l => l != "").ToArray());
                 b.Run("QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:LIST:SEGM:COUN 3", "QCOM:BT:SENS:LIST:SEGM:OPER 1,1,0",
                     "QCOM:BT:SENS:LIST:SEGM:PMAS 1,2,1", "QCOM:BT:SENS:LIST:SEGM:CONF:MOD ON,ON,OFF",
                     "QCOM:BT:SENS:LIST:SEGM:CONF:POW ON,ON,ON", "QCOM:BT:SENS:LIST:SEGM:CONF:SMAS OFF,OFF,OFF",
@@ -160,6 +168,8 @@ namespace RenteNix.Tests
                 Assert.Contains("[1] MMEMory:LOAD:SEQ:SAAL \"C:\\ProgramData\\Keysight\\sequence_for_recall_TRX1p1.txt\"", trace);
                 Assert.Contains("[1] LSEQ:ACQ3:CONF", trace);
                 Assert.Contains("[1] FETCh:LSEQ?", trace);   // each port's sequence fetched from its module
+                var seg3 = b.Field<ListSequence[]>("seqs")[0].Acquisitions[2];
+                Assert.Equal(new[] { 2480, 5 + 4.0 }, new[] { double.Parse(seg3.FreqChan), seg3.Power });   // its own frequency and level
                 // Results: port 1's sequence, acquisition i for segment i (modulation field 11: frequency error); segment 3 ignored.
                 var acqs = Jobs26To30Tests.LseqAcquisitions(b.Send("FETC:LSEQ?"));
                 Assert.Equal(3, acqs.Count);

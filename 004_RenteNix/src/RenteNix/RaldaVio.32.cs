@@ -178,7 +178,7 @@ namespace RenteNix
 
                         for (int jj = 0; jj < port_index; jj++)
                         {
-                            if (get_modulation[jj] || get_pow[jj] || get_sem[jj])
+                            if (Enumerable.Range(0, m_wlanSenseListSegmentCount).Any(s => get_modulation[s] || get_pow[s] || get_sem[s]))
                             {
                                 message = "";
                                 if (m_wlanlistmodesimulation == 0)

@@ -14,9 +14,10 @@ namespace RenteNix
         /// Spreads values over the ports set in portMask: each set bit, counted from bit 0, takes
         /// the next value in order, and slots for clear bits are left untouched. For example, mask
         /// 0b0101 with values {a, b} gives subs[0] = a and subs[2] = b. subs must be at least as
-        /// long as the highest set bit position plus one.
+        /// long as the highest set bit position plus one. fullCount is the list's count of ports
+        /// over all segments (the WLAN list's unless given).
         /// </summary>
-        private void GetValuesBasedOnPortMask<T>(ref T[] subs, T[] valArray, int j, int portMask)
+        private void GetValuesBasedOnPortMask<T>(ref T[] subs, T[] valArray, int j, int portMask, int? fullCount = null)
         {
             // One value is needed per set bit in the mask, so this count decides how many values
             // are taken from valArray.
@@ -24,7 +25,7 @@ namespace RenteNix
             T[] valsWithThePorts = new T[0];
 
             // When valArray value is a single value.
-            if ((valArray.Length >= 0) && (valArray.Length < m_wlanSenseListFullCount))
+            if ((valArray.Length >= 0) && (valArray.Length < (fullCount ?? m_wlanSenseListFullCount)))
             {
                 // A short list that has enough entries supplies the ports in order, starting at
                 // index 0.

@@ -21,6 +21,8 @@ namespace RenteNix
             // reusing results from the previous list.
             bFetchDone = false;
             bTrigArmedOnLastCommand = false;
+            // The segments are WLAN configurations, read as WLAN modulation results.
+            ResultBase.resultTechTypeFlag = ResultBase.ResultTechType.None;
             int i = 0;
             int cnt = parms.Length;
             bool[] bArms = new bool[cnt];
@@ -88,7 +90,7 @@ namespace RenteNix
                 int PortCountArray = 0;
                 for (int segment = 0; segment < m_btSenseListSegmentCount; segment++)
                 {
-                    GetValuesBasedOnPortMask(ref m_Reflevel, m_btSenseListRefLevel, PortCountArray, m_btSenseListSegmentPortMask[segment]);
+                    GetValuesBasedOnPortMask(ref m_Reflevel, m_btSenseListRefLevel, PortCountArray, m_btSenseListSegmentPortMask[segment], m_btSenseListFullCount);
                     // The first segment seeds the per-port maximum, and later segments keep the
                     // larger reference level per port.
                     if (segment == 0)
@@ -107,7 +109,7 @@ namespace RenteNix
                     // A mask with every port bit set, so durations are read for all ports. For
                     // example, highestPort 3 gives 2^3 - 1 = 7.
                     int sumAllPorts = (int)(Math.Pow(2, highestPort) - 1);
-                    GetValuesBasedOnPortMask(ref m_SegmentDuration, m_btSenseListDuration, PortCountArray, sumAllPorts);
+                    GetValuesBasedOnPortMask(ref m_SegmentDuration, m_btSenseListDuration, PortCountArray, sumAllPorts, m_btSenseListFullCount);
                     if (segment == 0)
                     { Array.Copy(m_SegmentDuration, m_Duration_sum, highestPort); }
                     else
@@ -152,15 +154,15 @@ namespace RenteNix
                     int segmentPortCount = m_btSenseListSegmentPortCount[segment];
                     int segmentPortMask = m_btSenseListSegmentPortMask[segment];
 
-                    GetValuesBasedOnPortMask(ref m_Reflevel, m_btSenseListRefLevel, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_SegmentDuration, m_btSenseListDuration, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_MeasOffset, m_btSenseListMOffset, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_MeasDuration, m_btSenseListMDuration, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_Frequency, m_btSenseListFrequency, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_ConfModulation, m_btSenseListConfModulation, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_ConfPower, m_btSenseListConfPower, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_ConfSmask, m_btSenseListConfSmask, PortCountArray, segmentPortMask);
-                    GetValuesBasedOnPortMask(ref m_AverageCount, m_btSenseListAverageCount, PortCountArray, segmentPortMask);
+                    GetValuesBasedOnPortMask(ref m_Reflevel, m_btSenseListRefLevel, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_SegmentDuration, m_btSenseListDuration, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_MeasOffset, m_btSenseListMOffset, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_MeasDuration, m_btSenseListMDuration, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_Frequency, m_btSenseListFrequency, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_ConfModulation, m_btSenseListConfModulation, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_ConfPower, m_btSenseListConfPower, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_ConfSmask, m_btSenseListConfSmask, PortCountArray, segmentPortMask, m_btSenseListFullCount);
+                    GetValuesBasedOnPortMask(ref m_AverageCount, m_btSenseListAverageCount, PortCountArray, segmentPortMask, m_btSenseListFullCount);
 
 
                     // If fewer operations than segments were given, the first operation applies to
@@ -318,7 +320,7 @@ namespace RenteNix
                         for (int segment = 0; segment < m_btSenseListSegmentCount; segment++)
                         {
                             int segmentPortMask = m_btSenseListSegmentPortMask[segment];
-                            GetValuesBasedOnPortMask(ref m_Parameter, m_btSenseListParameter, segment, segmentPortMask);
+                            GetValuesBasedOnPortMask(ref m_Parameter, m_btSenseListParameter, segment, segmentPortMask, m_btSenseListFullCount);
                             // The element of the segment's (highest) port is used. For example,
                             // mask 3 reads element 1.
                             WlanEnumNameToStdListMode(m_Parameter[highestPortInPortMask(segmentPortMask) - 1], ref seqNames[segment]);

@@ -13,6 +13,8 @@ namespace RenteNix
 			// of returning those from the previous run.
 			this.bTrigArmedOnLastCommand = false;
 			this.bFetchDone = false;
+			// The list is read as WLAN results, whatever a BT measurement left set.
+			Platform.Ext.ResultBase.resultTechTypeFlag = Platform.Ext.ResultBase.ResultTechType.None;
 			try
 			{
 				int elemCount = USER_INFO_ELEMENT_COUNT;
