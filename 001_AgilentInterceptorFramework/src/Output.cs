@@ -25,10 +25,12 @@ namespace Agilent.Interceptor.Framework
         
         public static void Log(string source, string description, string message, string comment = "")
         {
-            // Calling this with no subscriber throws NullReferenceException, because the event is
-            // raised without a null check.
-            MessageLogged("Module",
-                new LogEventArgs(source, description, message, comment));
+            // Calling this with no subscriber does nothing, because the event is
+            // raised only when a handler is attached.
+            LogOutputDelegate handler = MessageLogged;
+            if (handler != null)
+                handler("Module",
+                    new LogEventArgs(source, description, message, comment));
         }
     }
 }
