@@ -274,9 +274,9 @@ namespace Platform
 
         public static T GetCurrent<T>() where T : ComponentSettings
         {
-            // Lookup and insert happen under a per-type lock, so two threads asking for the same
+            // Lookup and insert happen under the cache lock, so two threads asking for the same
             // type get one instance.
-            lock(typeof(T))
+            lock(settingsCache)
             {
                 if (settingsCache.ContainsKey(typeof(T)))
                     return (T) settingsCache[typeof(T)];
@@ -289,7 +289,7 @@ namespace Platform
 
         public static ComponentSettings GetCurrent(Type settingsType)
         {
-            lock(settingsType)
+            lock(settingsCache)
             {
                 if (settingsCache.ContainsKey(settingsType))
                     return settingsCache[settingsType];
