@@ -152,6 +152,7 @@ namespace Platform
                     State = StatusState.NotConnected;
                     throw new IOException("Connection lost");
                 }
+                throw;
             }
 
         }
@@ -369,8 +370,8 @@ namespace Platform
         {
             // Reset first, so an SRQ from before this call cannot satisfy the next wait.
             GotSRQ.Reset();
-            // The wrapper is installed only once per object. Later calls only re-arm the event.
-            if (!HasHandler)
+            // The wrapper is installed once, and again after its handler was removed. Later calls only re-arm the event.
+            if (!HasHandler || !HasSRQHandler)
             {
                 SetSRQHandler(SRQHandler);
             }
