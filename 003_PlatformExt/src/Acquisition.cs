@@ -132,6 +132,8 @@ namespace Platform.Ext {
 
 					if (fromObj == null) {
 						if (fromThis != null) return false;
+					} else if (fromObj is System.Collections.IEnumerable && !(fromObj is string)) {
+						if (!(fromThis is System.Collections.IEnumerable) || !((System.Collections.IEnumerable)fromObj).Cast<object>().SequenceEqual(((System.Collections.IEnumerable)fromThis).Cast<object>())) return false;
 					} else if (!fromObj.Equals(fromThis)) {
 						return false;
 					}

@@ -123,7 +123,7 @@ namespace Platform.Ext {
 
 					if (fromObj == null) {
 						if (fromThis != null) return false;
-					} else if (!fromObj.Equals(fromThis) && (fromThis == null || !fromObj.ToString().Equals(fromThis.ToString()))) {
+					} else if ((fromThis == null || !fromObj.ToString().Equals(fromThis.ToString())) && !fromObj.Equals(fromThis)) {
 						return false;
 					}
 				}
