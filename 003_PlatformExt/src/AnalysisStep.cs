@@ -66,7 +66,7 @@ namespace Platform.Ext {
 		public T GetSpecificResult<T>() where T : ResultBase {
 			if (MeasurementResults != null) {
 				// Matches the exact runtime type, so subclasses of T are not returned.
-				return (T)(MeasurementResults.Where(res => res.GetType() == typeof(T))).First();
+				return (T)(MeasurementResults.Where(res => res.GetType() == typeof(T))).FirstOrDefault();
 			}
 			return default(T);
 		}
