@@ -110,7 +110,7 @@ namespace Platform.Ext
             this.fileName = filename;
             if (File.Exists(filename))
             {
-                ValidFile = LoadStream(new FileStream(filename, FileMode.Open));
+                ValidFile = LoadStream(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             }
             else
             {
@@ -126,7 +126,7 @@ namespace Platform.Ext
             this.fileName = filename;
             if (File.Exists(filename))
             {
-                LoadStream(new FileStream(filename, FileMode.Open));
+                LoadStream(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             }
             else
             {
