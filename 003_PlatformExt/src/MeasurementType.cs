@@ -79,12 +79,12 @@ namespace Platform.Ext
         /// <summary>
         /// ZigBee EVM Measurement
         /// </summary>
-        [SupportedInStandard( "WCDMA" )]
+        [SupportedInStandard( "ZIGBEE" )]
         ZigbeeEvm = 524288,
         /// <summary>
         /// ZigBee PSD Measurement
         /// </summary>
-        [SupportedInStandard( "WCDMA" )]
+        [SupportedInStandard( "ZIGBEE" )]
         ZigbeePsd = 1048576,
     };
 }
