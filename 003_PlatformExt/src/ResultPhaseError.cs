@@ -10,12 +10,12 @@ namespace Platform.Ext
         public double PhaseError { get; private set; }
         public double FreqError { get; private set; }
         /// <summary>
-        /// Verdict is not read, so it stays at the -1 preset by CreateResult, and ToString then
-        /// reports Fail.
+        /// Verdict is read from position 0, replacing the -1 preset by CreateResult.
         /// </summary>
         internal override void Fill(double[] results)
         {
-            // Position 0 is skipped: frequency error is at 1 and phase error at 2.
+            // Verdict is at 0, frequency error is at 1 and phase error at 2.
+            Verdict = (int)results[0];
             FreqError = results[1];
             PhaseError = results[2];
         }
