@@ -123,7 +123,7 @@ namespace Platform.Ext {
         }
 
         [DisplayName("Basic phase error\\Digital IF BW [MHz]")]
-        [ScpiAttribute(":LSEQuencer:BFERor:DIF:BWIDth %")]
+        [ScpiAttribute(":LSEQuencer:BPERor:DIF:BWIDth %")]
         public double PhaseDigitalIFBW {
             get { return _PhaseDigitalIFBW; }
             set {
