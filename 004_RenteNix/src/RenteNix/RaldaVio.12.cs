@@ -7,6 +7,7 @@ using System.Threading;
 using System.Security.Principal;
 using System.ComponentModel;
 using System.Security;
+using System.Globalization;
 
 using Agilent.Interceptor.Framework;
 
@@ -26,15 +27,15 @@ namespace RenteNix
             xSA.Write("CAL:AUTO OFF");
 
             xSA.Write("CAL:TEMP:CURR?");
-            // double.Parse uses the current culture; a decimal comma locale would misread a
-            // response like "31.5".
-            double currTemp = double.Parse(xSA.Read());
+            // Replies are parsed with the invariant culture, so a response like "31.5" reads the
+            // same in any locale.
+            double currTemp = double.Parse(xSA.Read(), CultureInfo.InvariantCulture);
 
             xSA.Write("CAL:TEMP:LALL?");
-            double lastAllTemp = double.Parse(xSA.Read());
+            double lastAllTemp = double.Parse(xSA.Read(), CultureInfo.InvariantCulture);
 
             xSA.Write("CAL:TIME:LALL?");
-            double timeLastAll = double.Parse(xSA.Read());
+            double timeLastAll = double.Parse(xSA.Read(), CultureInfo.InvariantCulture);
 
             // Time limit is in seconds: 24 h for EXM, 8 h for every other model. Temperature limit
             // is 5 degrees for EXM, 3 otherwise. m_model is set in SessionOpen, so calling this
@@ -164,7 +165,7 @@ namespace RenteNix
                 fw = fw.Replace("R", "");
                 fw = fw.Replace("P", "");
 
-                g_fwVersion = (int)double.Parse(fw);
+                g_fwVersion = (int)double.Parse(fw, CultureInfo.InvariantCulture);
 
                 instrument.CheckSequenceDirectory();
             }
@@ -335,7 +336,7 @@ namespace RenteNix
                 fw = fw.Replace("P", "");
                 fw = fw.Replace("M", "");
 
-                g_fwVersion = (int)double.Parse(fw);
+                g_fwVersion = (int)double.Parse(fw, CultureInfo.InvariantCulture);
 
                 xSA.Write("SYST:LIC:EXT:LIST?");
                 m_licenses = xSA.Read();
@@ -391,7 +392,7 @@ namespace RenteNix
                 fw = fw.Replace("M", "");
                 fw = fw.Replace("T", "");
 
-                g_fwVersion = (int)double.Parse(fw);
+                g_fwVersion = (int)double.Parse(fw, CultureInfo.InvariantCulture);
 
                 xSA.Write("SYST:LIC:EXT:LIST?");
                 m_licenses = xSA.Read();
