@@ -318,8 +318,8 @@ namespace RenteNix
                 }
                 else // Multiple Meas Intervals
                 {
-                    // Runs numElements-1 times, so the last list element is never read here.
-                    for (int i = 0; i < numElements-1; i++)
+                    // Runs once per list element, so the gap before the last interval is included.
+                    for (int i = 0; i < numElements; i++)
                     {
                         // Any list shorter than the segment count is treated as a single value
                         // shared by all segments, so element 0 is used. The Length >= 0 test
