@@ -157,7 +157,7 @@ namespace RenteNix
                 config.Std = "A";
                 config.DataRate = wfmRadioStd.Split('_')[2];
             }
-            else if ((wfmRadioStd.ToLower().Contains("ag")) || (wfmRadioStd.ToLower().Contains("g_")))
+            else if ((wfmRadioStd.ToLower().Contains("ag")) || (wfmRadioStd.ToLower().Contains("g_") && !wfmRadioStd.ToLower().Contains("long_")))
             {
                 config.Std = "G";
                 config.DataRate = wfmRadioStd.Split('_')[2];
