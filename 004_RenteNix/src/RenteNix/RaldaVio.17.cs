@@ -218,7 +218,7 @@ namespace RenteNix
                                 b_wfmGenOnFW = true;
                             }
                         }
-                        else if (m_sourcePPDU[excelItr] != "MU" && m_sourcePPDU[excelItr] != "TRIGGER")
+                        else if (m_sourcePPDU[excelItr] == "MU" || m_sourcePPDU[excelItr] == "TRIGGER")
                         {
                             Output.Log("INFO", "", "4. Do SS Wfm Gen for OFDMA", "");
                             if (!ConfigureMuOFDMAWaveformOnFW(excelItr, session)) { m_wlanScpiErrors.PushError("Error!Waveform gen on FW for AX MU OFDMA!"); return; }
