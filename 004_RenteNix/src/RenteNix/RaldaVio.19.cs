@@ -239,8 +239,8 @@ namespace RenteNix
                             io.Write("SOUR:LIST 0");
                             waveformModule.Add(io.ModuleIndex);
                             // Playback repeats at least 3 times, even if a smaller positive count
-                            // was configured. m advances only when a waveform is actually loaded
-                            // for this port.
+                            // was configured. m advances when a waveform is loaded for this port,
+                            // and also for a port that is played continuously.
                             int repeatCount = Math.Max(3, m_wlanRepeatCount[m++]);
 
                             // The current waveform name has to be read before ARB and output are
@@ -288,6 +288,7 @@ namespace RenteNix
                     }
                     else
                     {
+                        m++;
                         string wvfmName = io.Query("SOUR:RAD:ARB:WAV?");
                         dummyWaveformName = wvfmName;
                         ConfigWaveformContinuously(initIndex, io, wvfmName, sourcesWereSynced);
