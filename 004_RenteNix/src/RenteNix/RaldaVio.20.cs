@@ -218,7 +218,7 @@ namespace RenteNix
                 // restores it for both the burst and continuous paths.
                 WlanSourcesSyncStop ( ) ;
 
-                if ( m_wlanRepeatCount [ i ] > 0 )
+                if ( m_wlanTrigTypes [ i ] == 0 && m_wlanRepeatCount [ i ] > 0 )
                 {
                     foreach ( InstIo instMod in m_wlanSourcePorts [ initIndex ].ActiveInsts )
                     {
