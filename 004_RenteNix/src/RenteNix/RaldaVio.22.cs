@@ -560,9 +560,8 @@ namespace RenteNix
             bool EnableHTMF = false;
             if ("BG" == wlanSenseStd) EnableHTMF = true;
 
-            // The prefix here depends on the stream count of the first DUT only, not on
-            // WlanSenseUseWlanMode(dut_index) as in the centre path.
-            string prefix = (m_SenseStreamCounts[0] > 1) ? "" : "LSEQ:WLAN:";
+            // The prefix here depends on WlanSenseUseWlanMode(dut_index), as in the centre path.
+            string prefix = WlanSenseUseWlanMode(dut_index) ? "" : "LSEQ:WLAN:";
 
             // All six lists come from the named table. The indexer throws if customMaskTables has
             // no entry for the table. The arrays are expected to line up element for element, as
