@@ -197,28 +197,28 @@ namespace RenteNix
                 else
                 {
                     // Here the method must be exactly PRE or PREAMBLE, ignoring case, to select
-                    // PRE; any other text, empty included, selects PPD. These writes use the EVMM
+                    // PRE; any other text, empty included, selects PPD. These writes use the EVM
                     // command prefix.
                     if (std.Contains("11AX"))
                     {
                         if (m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PRE" || m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PREAMBLE")
                         {
-                            inst.Write("EVMM:FREQ:SYNC PRE");
+                            inst.Write("EVM:FREQ:SYNC PRE");
                         }
                         else
                         {
-                            inst.Write("EVMM:FREQ:SYNC PPD");
+                            inst.Write("EVM:FREQ:SYNC PPD");
                         }
                     }
                     else
                     {
                         if (m_wlanEvmChanEstMethod[inst.ModuleIndex].ToUpper() == "PRE" || m_wlanEvmChanEstMethod[inst.ModuleIndex].ToUpper() == "PREAMBLE")
                         {
-                            inst.Write("EVMM:FREQ:SYNC PRE");
+                            inst.Write("EVM:FREQ:SYNC PRE");
                         }
                         else
                         {
-                            inst.Write("EVMM:FREQ:SYNC PPD");
+                            inst.Write("EVM:FREQ:SYNC PPD");
                         }
                     }                    
                 }
