@@ -27,8 +27,8 @@ namespace RenteNix
             int stdindex = 0;
             string ret;
             string wlanStdSeqan;
-            // Once set, it also decides the TPC branch in the fetch loop below. That loop reads
-            // the value left by the last instrument configured.
+            // It also decides the TPC branch in the fetch loop below, which works it out again
+            // for each instrument.
             bool RefLevelTpc = false;   //This flag is used to indicate that the reference level is in TPC range, if so we will override the trigger type to be video
             // Default analysis bandwidth in Hz. It is replaced by m_senseFreqBw only when the
             // sense method is ParamStd.
@@ -400,6 +400,7 @@ namespace RenteNix
                             break;
                     }
                 }
+                string ModTriggerType = triggerType;
                 for (average_ind = 0; average_ind < average_count; average_ind++)
                 {
                     if (do_sem[stdindex])
@@ -422,7 +423,7 @@ namespace RenteNix
                         FreqChan = freqString,
                         DelayAfter = VideoDelay,
                         Duration = (RefLevelTpc == true || m_wlanSeqAcqTime_us <= 0) ? atrdur : m_wlanSeqAcqTime_us * 0.001,//convert from us to ms, which is the designated value of measdur
-                        InputTriggerType = ((do_OFDMA[stdindex] == false) ? triggerType : InputTriggerType),
+                        InputTriggerType = ((do_OFDMA[stdindex] == false) ? ModTriggerType : InputTriggerType),
                         InputTriggerLevel = (do_OFDMA[stdindex] == false) ? triggerLevel : (senset.ReferenceLevel + m_wlan11axOfdmaSisoTriggerLevelOffset),
                         OutputTrigger = "NONe",
                         InputTriggerDelay = trigholdlen
@@ -636,6 +637,7 @@ namespace RenteNix
             {
                 ret = "";
                 average_count = m_senseAverageCount[stdindex];
+                RefLevelTpc = ((inst.SenseSettings.ReferenceLevel - inst.SenseSettings.TriggerLevel) == 35) && (0 != m_wlanTpcSpeedup) && !do_sem[stdindex];
                 // Waits up to 20000 ms for this instrument's trigger.
                 inst.PlatformInst.WaitTrigger(ref ret, false, 20000, null);
                 if (RefLevelTpc == true)
@@ -837,7 +839,7 @@ namespace RenteNix
                     }
                     else
                     {
-                        if (wlanStdSeqan.Contains("11AX"))
+                        if (wlanStdSeqan.Contains("AX"))
                         {
 
                             if (m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PRE" || m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PREAMBLE")
