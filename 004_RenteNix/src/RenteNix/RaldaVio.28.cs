@@ -96,7 +96,7 @@ namespace RenteNix
                             instIo.Write(":EVMM:FREQ:SYNC PRE");
                         }
                     }
-                    else if (senseStd.Contains("11AX"))
+                    else if (senseStd.Contains("AX"))
                     {
                         if ((this.m_wlanCFOMethod[index].ToUpper() == "PRE") || (this.m_wlanCFOMethod[index].ToUpper() == "PREAMBLE"))
                         {
@@ -561,7 +561,7 @@ namespace RenteNix
             InstIo.SenseSettings_t senseSettings = this.m_wlanSensePorts[dut_index].ActiveInsts[0].SenseSettings;
             double num = -1E-05;
             this.m_wlanSensePorts[dut_index].WriteAllActiveInst("INST:SEL WLAN", new object[0]);
-            this.m_wlanSensePorts[dut_index].WriteAllActiveInst("RAD:STAN " + this.m_wlanSenseStd, new object[0]);
+            this.m_wlanSensePorts[dut_index].WriteAllActiveInst("RAD:STAN " + ((this.m_wlanWlanSenseMethod == WlanSenseMethod.ParamStd) ? this.m_wlanSenseStd[0] : this.m_wlanSenseStdOld), new object[0]);
             this.m_txModResults.InitIsOfdm = true;
             this.m_txModResults.InitCenterFreq = senseSettings.Frequency;
             // As in the MIMO path, a -10 us delay starts the capture before the video trigger.
@@ -850,7 +850,7 @@ namespace RenteNix
                 }
                 else
                 {
-                    senseStd = this.m_wlanSenseStd[num5];
+                    senseStd = this.m_wlanSenseStd[Math.Max(num5 - 1, 0)];
                 }
             }
             else
