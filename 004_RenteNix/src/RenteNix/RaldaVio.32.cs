@@ -876,13 +876,16 @@ namespace RenteNix
             if (!IsValidScpiStringParm(qpath))
             {
                 m_wlanScpiErrors.PushErrorInvalidStringData(scpi_command + " - invalid path: " + qpath);
+                module_index = -1;
+                rfio_num = -1;
+                return false;
             }
-            // Runs even after an invalid-string error is pushed; quotes are stripped and
-            // "module|rfio" is split, so a path without "|" makes the second element missing.
+            // Quotes are stripped and "module|rfio" is split, so a path without "|" gives an
+            // invalid RFIO.
             string path = qpath.Substring(1, qpath.Length - 2);
             string[] module_and_rfio = path.Split('|');
             module_index = WlanRouteModuleStringToIndex(module_and_rfio[0]);
-            rfio_num = WlanRouteRfioStringToNumber(module_and_rfio[1]);
+            rfio_num = module_and_rfio.Length > 1 ? WlanRouteRfioStringToNumber(module_and_rfio[1]) : -1;
             // Both parts must be in range and the module must be present.
             result = (0 <= module_index) && (module_index <= 3) && (1 <= rfio_num) && (rfio_num <= 4) && m_exmInsts.IsPresent(module_index);
             if (!result)
