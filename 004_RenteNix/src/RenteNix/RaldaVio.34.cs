@@ -695,17 +695,15 @@ namespace RenteNix
 
                         //NativePort is port number on that instrument
                         var modnum = m_wlanSensePorts[portByMask[j]].DutPortToModuleNum(dutPortNums[j]) + 1;
-                        var corrnum = wlanCorrectTablesForFW[modnum].FindNextAvailableCorrectionTableIndex(portByMask[j], dutPortNums[j], rfioNums[j], CorrDirection.SENSE); ;
+                        var corrnum = wlanCorrectTablesForFW[0].FindNextAvailableCorrectionTableIndex(portByMask[j], dutPortNums[j], rfioNums[j], CorrDirection.SENSE); ;
                         xcsetnum = corrnum.ToString();
 
-                        // The CSet and direction are written onto the table found by the
-                        // per-module count, which is the current triplet's table only when the
-                        // counts line up with the triplet order.
-                        wlanPathLossTables[modNames[nummaskcorrections[modnum]]].CSet = corrnum;
-                        wlanPathLossTables[modNames[nummaskcorrections[modnum]]].Direction = CorrDirection.SENSE;
+                        // The CSet and direction are written onto the current triplet's table.
+                        wlanPathLossTables[mod].CSet = corrnum;
+                        wlanPathLossTables[mod].Direction = CorrDirection.SENSE;
 
-                        // On PXA the firmware correction entry is kept in slot 0, while the index
-                        // was taken from the module slot.
+                        // On PXA the firmware correction entry is kept in slot 0, and the index
+                        // is taken from the same slot.
                         wlanCorrectTablesForFW[0].Add(corrnum, wlanPathLossTables[mod], CorrDirection.SENSE, portByMask[j], dutPortNums[j], rfioNums[j], mod);
 
                         direction = " ANAL";
@@ -1008,8 +1006,8 @@ namespace RenteNix
                         var corrnum = wlanCorrectTablesForFW[modnum].FindNextAvailableCorrectionTableIndex(portByMask[j], dutPortNums[j], rfioNums[j], CorrDirection.SOURCE); ;
                         xcsetnum = corrnum.ToString();
 
-                        wlanPathLossTables[modNames[nummaskcorrections[modnum]]].CSet = corrnum;
-                        wlanPathLossTables[modNames[nummaskcorrections[modnum]]].Direction = CorrDirection.SOURCE;
+                        wlanPathLossTables[mod].CSet = corrnum;
+                        wlanPathLossTables[mod].Direction = CorrDirection.SOURCE;
 
                         // Unlike the PXA sense path, the source entry is stored in its own module
                         // slot.
@@ -1192,9 +1190,9 @@ namespace RenteNix
                         // reports it as out of range after earlier ports are already set.
                         m_FreqErrorFreqs[j] = double.Parse(parms[j]);
 
-                        // The instrument list is taken from the remaining, shifted mask each pass,
-                        // so later bits select a different instrument set than the original mask.
-                        foreach (InstIo inst in m_wlanSensePorts[1].MaskInsts(dut_port_mask))
+                        // The instrument list is taken from the bit of the original mask that
+                        // matches the current port.
+                        foreach (InstIo inst in m_wlanSensePorts[1].MaskInsts(1 << dutCount))
                         {
                             inst.SenseSettings.Frequency = double.Parse(parms[j]);
                         }
