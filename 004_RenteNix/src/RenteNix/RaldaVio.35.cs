@@ -61,8 +61,8 @@ namespace RenteNix
             
             // Each active instrument appends its power followed by a comma, and the last comma is
             // trimmed here. The reply is "status,activeMask,p1,p2,...". If no fetch succeeded,
-            // respMeasPower is still null, so this line depends on at least one good fetch.
-            sb.AppendFormat("{0},{1},{2}", status, m_wlanSensePorts[powIndex].ActiveMask, (respMeasPower.Substring(0, respMeasPower.Length - 1)));
+            // respMeasPower is still null, and the power field is left empty.
+            sb.AppendFormat("{0},{1},{2}", status, m_wlanSensePorts[powIndex].ActiveMask, (respMeasPower == null ? "" : respMeasPower.Substring(0, respMeasPower.Length - 1)));
             return (sb.ToString());
         }
 
