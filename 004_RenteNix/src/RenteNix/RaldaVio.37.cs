@@ -151,7 +151,7 @@ namespace RenteNix
                             // The WLAN application is needed when WLAN mode is selected or for AX
                             // with more than one stream. Otherwise the sequence analyzer is used.
                             // The *OPC? query blocks until the mode switch completes.
-                            if (m_wlanSenseUsedWlanMode || (m_wlanSenseStd.Contains("AX") && m_wlan11axsteamcount > 1))
+                            if (m_wlanSenseUsedWlanMode || (m_wlanSenseStd[0] != null && m_wlanSenseStd[0].Contains("AX") && m_wlan11axsteamcount > 1))
                             {
                                 inst.Write("INST:SEL WLAN");
                                 inst.Query("*OPC?");
@@ -530,7 +530,14 @@ namespace RenteNix
         public string WlanCalculatePowerAverageMax(string fullText, Int32 powIndex)
         {
             bTrigArmedOnLastCommand = false;
-            return ActivePortResultTxMod(powIndex, m_txModResults.BurstPowerAvgMax, false);
+            if (m_wlanSenseStdOld != "CW")
+            {
+                return ActivePortResultTxMod(powIndex, m_txModResults.BurstPowerAvgMax, false);
+            }
+            else
+            {
+                return "0,1," + g_cwPower.ToString();
+            }
         }
 
         [Intercept("QCOM:WLAN:CALCulate:POWer:PEAK?")]
