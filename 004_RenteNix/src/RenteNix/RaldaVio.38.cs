@@ -404,6 +404,10 @@ namespace RenteNix
                     }
                 }
 
+                if (testMask == null)
+                {
+                    return string.Format("-1,0");
+                }
                 StringBuilder sb = new StringBuilder();
                 // Each mask is built with ptscnt points, so the mask list lines up point by point
                 // with the power trace.
@@ -620,7 +624,7 @@ namespace RenteNix
             return ActivePortResultOFDMAPeakPower(peakPowerIndex);
         }
 
-        [Intercept("QCOM:WLAN:CALCulate:RUNit:POWer:PEAK:MINimum??")]
+        [Intercept("QCOM:WLAN:CALCulate:RUNit:POWer:PEAK:MINimum?")]
         public string WlanCalculateOFDMAPowerPeakMin(string fullText, int peakPowerIndex)
         {
             bTrigArmedOnLastCommand = false;
