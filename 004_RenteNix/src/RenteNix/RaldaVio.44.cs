@@ -18,8 +18,8 @@ public partial class RaldaVio : InterceptorBehavior
         #region QCOM:WLAN:SOURce:LIST
         /// <summary>
         /// Rebuilds the source sequence from the configured list segments and loads it into each
-        /// active instrument on source port 1. Every exception is swallowed, so any failure part
-        /// way through leaves only a partly loaded sequence and no error reply.
+        /// active instrument on source port 1. Any exception is pushed as an error, though a
+        /// failure part way through still leaves only a partly loaded sequence.
         /// </summary>
         [Intercept("QCOM:WLAN:SOURce:LIST:CONFigure:INITiate")]
         [Intercept("QCOM:WLAN:SOURce:LIST:CONFiguration:INITiate")]
@@ -44,7 +44,7 @@ public partial class RaldaVio : InterceptorBehavior
 
                 // A length mismatch is only reported as an error and does not stop the build. A
                 // short array will still throw an index exception in the loops below, and the
-                // catch at the end swallows it.
+                // catch at the end pushes it as an error.
                 if (m_wlanSourceListSegmentCount > m_wlanSourceListPowLevel.Length)
                 { m_wlanScpiErrors.PushError("ERROR 901 - Power level segments configured are shorter than total segment count configured"); }
                 else if (m_wlanSourceListSegmentCount > m_wlanSourceListFrequency.Length)
@@ -328,7 +328,10 @@ public partial class RaldaVio : InterceptorBehavior
 
                 Output.Log("INFO", "", "WlanSourceListConfigInitiate ARMed", "");  
             }
-            catch { }
+            catch (Exception ex)
+            {
+                m_wlanScpiErrors.PushError(ex.Message);
+            }
         }
 
         /// <summary>
