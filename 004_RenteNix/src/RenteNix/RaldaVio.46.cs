@@ -923,7 +923,7 @@ using Agilent.SignalStudio.N7617;
                     m_zigbeeTxAnalysisResults.FrequencyErrorHz[i] = ddmodRes[15];
                     // Frequency error in ppm is 1e6 * Hz / centre frequency, e.g. 50 kHz at 2.45
                     // GHz gives about 20.4 ppm.
-                    m_zigbeeTxAnalysisResults.FrequencyErrorPpm[i] = (1e6 * m_zigbeeTxAnalysisResults.FrequencyErrorHz[i]) / m_txModResults.InitCenterFreq;
+                    m_zigbeeTxAnalysisResults.FrequencyErrorPpm[i] = (1e6 * m_zigbeeTxAnalysisResults.FrequencyErrorHz[i]) / m_zigbeeTxAnalysisResults.InitCenterFreq;
                     m_zigbeeTxAnalysisResults.LOLeakage[i] = ddmodRes[21];
                 }
             }
