@@ -770,6 +770,7 @@ namespace RenteNix
                         bIsSourceListArmed = true;
                         bTrigArmedOnLastCommand = true;
                     }
+                    m++;
                 }
             }
         }
