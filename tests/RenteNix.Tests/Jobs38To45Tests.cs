@@ -44,6 +44,11 @@ namespace RenteNix.Tests
                 Assert.Contains("[1] SOUR:LIST:SET:DUR:TYPE CONT", trace);
                 Assert.Contains("[1] SOUR:LIST:TRIG", trace);
                 Assert.StartsWith("-1,\"-222,Data out of range;OBVIRO:BT:SOURce:POWer", b.Send("QCOM:WLAN:ERR?"));
+                string arb = b.Traced("OBVIRO:BT:SOUR:ARB:STAT 3,ON,OFF", "OBVIRO:BT:SOUR:TRIG:TYPE 3,SING,CONT").Replace("\r", "");
+                Assert.Contains("[0] SOUR:RAD:ARB 1\n", arb);                       // ON switches port 1's ARB on, OFF port 2's off
+                Assert.Contains("[1] SOUR:RAD:ARB 0\n", arb);
+                Assert.Contains("[0] SOUR:RAD:ARB:TRIG:TYPE SING\n", arb);          // SINGle plays once, CONTinuous free-runs
+                Assert.Contains("[1] SOUR:RAD:ARB:TRIG:TYPE CONT\n", arb);
             }
         }
 

@@ -107,7 +107,7 @@ namespace RenteNix
                       // loop moves on to the other ports.
                       if (Str2Bool(parm, ref enabled))
                       {
-                          var state = enabled ? "0" : "0";
+                          var state = enabled ? "1" : "0";
                           inst.Write("SOUR:RAD:ARB {0}", state);
                           inst.Write("OUTP:MOD {0}", state);
                       }
@@ -516,7 +516,7 @@ namespace RenteNix
                             {
                                 m_btTrigTypes[index] = TrigType.SING;
                                 m_exmInsts.Write(m_inst, "SOUR:RAD:ARB:TRIG:TYPE:CONT FREE");
-                                m_exmInsts.Write(m_inst, "SOUR:RAD:ARB:TRIG:TYPE CONT");
+                                m_exmInsts.Write(m_inst, "SOUR:RAD:ARB:TRIG:TYPE SING");
 
                                 break;
                             }
@@ -722,7 +722,7 @@ namespace RenteNix
             }
 
             // Convert the input list to x number of table loss arrays.
-            var paramCount = 4;
+            var paramCount = parms.Length / 3;
             var tableNames = new string[paramCount];           // name of the table
             var instNums = new int[paramCount];                // selected instrument 
             var dutPortNums = new int[paramCount];             // selected dut port
