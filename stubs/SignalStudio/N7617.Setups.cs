@@ -9,7 +9,7 @@ namespace Agilent.SignalStudio.N7617
 
     public enum DsssPreambleType { Long, Short }
 
-    public enum Format { VHTPacket, DSSSPacket }
+    public enum Format { OFDMPacket, DSSSPacket }
 
     public enum GreenfieldMixed { GreenField }
 

@@ -176,7 +176,7 @@ namespace RenteNix
                 //as DateTime returns method ToString may be called on it to return string
 
                 _wlamWaveform.Comment = DateTime.Now.ToString();
-                _wlamCarrier.Format = Format.VHTPacket;
+                _wlamCarrier.Format = Format.OFDMPacket;
                 // A fixed 2 us head idle ahead of each burst.
                 _wlamCarrier.HeadIdleInterval = System.Convert.ToDouble(2) * 1e-6;
                 if (inst.SourceSettings.useDutCycleFlag)
