@@ -1711,7 +1711,7 @@ namespace RenteNix
             {
                 // VISA errors are recognised by the status name at the start of the message. Only
                 // a lost connection reaches the caller, as IOException after the state is set to
-                // Disconnected; other errors end the call without an exception.
+                // Disconnected; other errors are logged and passed on to the caller.
                 if (within.Message.StartsWith("VI_ERROR_CONN_LOST"))
                 {
                     log.Error("Connection lost");
@@ -1719,6 +1719,9 @@ namespace RenteNix
                     throw new IOException("Connection lost");
                 }
 
+                log.Error("SCPI block write failed ({0})", prefix);
+                log.Error(within);
+                throw;
             }
         }
 
