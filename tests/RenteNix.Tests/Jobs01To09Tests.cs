@@ -194,7 +194,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                b.Run(prefix + ":STOR:CORR 'T1'", prefix + ":STOR:CORR 'T2'", prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9,2.5");
+                b.Run("QCOM:SENS:ROUT:PORT:CLOS (@1)", prefix + ":STOR:CORR 'T1'", prefix + ":STOR:CORR 'T2'", prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9,2.5");
                 Assert.Equal("YES", b.Send(prefix + ":DIR:CORR? 'T1'"));
                 Assert.Equal("NO", b.Send(prefix + ":DIR:CORR? 'T3'"));
                 b.Send(prefix + ":DEL:CORR 'T1'");
@@ -217,6 +217,7 @@ namespace RenteNix.Tests
         }
 
         [Theory]
+        [InlineData("QCOM:MMEMory")]
         [InlineData("QCOM:WLAN:MMEMory")]
         [InlineData("QCOM:BT:MMEMory")]
         [InlineData("KS:BT:MMEMory")]
@@ -225,7 +226,7 @@ namespace RenteNix.Tests
         {
             using (var b = Open(wlan: false))
             {
-                b.Run(prefix + ":STOR:CORR 'T1'", prefix + ":ADD:CORR 'T1',2.4e9,1.5");
+                b.Run("QCOM:SENS:ROUT:PORT:CLOS (@1)", prefix + ":STOR:CORR 'T1'", prefix + ":ADD:CORR 'T1',2.4e9,1.5");
                 Assert.Throws<ArgumentException>(() => b.Send(prefix + ":ADD:CORR 'T1',2.4e9,1.5,5.8e9"));
             }
         }

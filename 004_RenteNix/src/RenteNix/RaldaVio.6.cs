@@ -825,7 +825,7 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
 
             // The list holds alternating frequency and loss values, so an odd count means one pair
-            // is incomplete. The exception is caught below, so the command fails silently.
+            // is incomplete, and the command fails with an exception.
             if (offsetAndLosslist.Length % 2 != 0)
             {
                 throw new ArgumentException("Number of offsets does not match number of frequencies.");
@@ -954,7 +954,7 @@ namespace RenteNix
             }
             catch(Exception e)
             {
-
+                throw;
             }
         }
 
