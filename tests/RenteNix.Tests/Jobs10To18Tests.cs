@@ -184,6 +184,8 @@ namespace RenteNix.Tests
                 b.Send("OBVIRO:SENSe:TRIGger:TYPE FREE RUN");
                 b.Send("OBVIRO:SENSe:TRIGger:TYPE bogus");
                 Assert.Equal("TDScdma", b.Send("QCOM:CDMA:SENSe:FILTer:TYPE?"));
+                b.Send("QCOM:SENSe:FILTer:TYPE GAUSSIAN_100KHZ");
+                Assert.Equal("100e3", b.Send("LSEQ:BTXP:DIF:FILT:BAND?"));
                 Assert.Equal("FREE", b.Send("OBVIRO:SENSe:TRIGger:TYPE?"));
                 b.Send("QCOM:UNIT:FREQuency MHZ");
                 b.Send("QCOM:SENSe:BANDwidth 2");

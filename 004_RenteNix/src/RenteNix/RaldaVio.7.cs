@@ -133,9 +133,8 @@ namespace RenteNix
                     if (m_exmInsts.IsPresent(i))
                     {
                         string sloc = "TRX" + (i + 1).ToString();
-                        // UXM emits eight labels per instrument, but the leading count still uses
-                        // four per instrument.
-                        for (int j = 0; j < 8; j++)
+                        // UXM emits four labels per instrument, matching the leading count.
+                        for (int j = 0; j < 4; j++)
                         {
                             retMsg = retMsg + ",'" + sname + " " + sloc + " RFIO" + (j + 1).ToString() + "'";
                         }
@@ -268,8 +267,8 @@ namespace RenteNix
                 {
                     if (m_exmInsts.IsPresent(i))
                     {
-                        // UXM is listed with four directions per instrument here, whereas its
-                        // label list has eight per instrument.
+                        // UXM is listed with four directions per instrument here, matching its
+                        // label list.
                         for (int j = 0; j < 4; j++)
                         {
                             if (j == 1)
@@ -614,11 +613,11 @@ namespace RenteNix
 
             if (filter.ToUpper() == "GAUSSIAN_100KHZ")
             {
-                // Both Gaussian presets acquire 4 MHz. The 100 kHz preset sends a 300e3 filter
+                // Both Gaussian presets acquire 4 MHz. The 100 kHz preset sends a 100e3 filter
                 // bandwidth.
                 xSA.Write("LSEQ:BTXP:DIF:BAND 4e6");
                 xSA.Write("LSEQ:BTXP:DIF:FILT:TYPE GAUS");
-                xSA.Write("LSEQ:BTXP:DIF:FILT:BAND 300e3");
+                xSA.Write("LSEQ:BTXP:DIF:FILT:BAND 100e3");
                 xSA.Write("LSEQ:BTXP:DIF:FILT:ALPH 0.1");
                 filterType = "GAUSSIAN_100KHZ";
                 return;
