@@ -284,6 +284,17 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J14_ListStartingWithABlueBar_MeasuresTheOtherSegments()
+        {
+            using (var b = new Bench())
+            {
+                b.Run("QCOM:SENSe:LIST:SEGMent:COUNT 3", "QCOM:SENSe:LIST:SEGMent:FREQuency:CENTer 1950e6",
+                    "QCOM:SENSe:LIST:SEGMent:RLEVl -5", "QCOM:SENSe:LIST:SEGMent:OPERation 0,1,1", "QCOM:POWer:LIST:INITiate");
+                Assert.Equal(2, b.Field<ListSequence>("seq").Acquisitions.Single().AnalysisSteps.Count);
+            }
+        }
+
         // ---- J15 IQ capture ----
 
         [Theory]

@@ -505,7 +505,7 @@ namespace RenteNix
                         blueBarCount = 0;
                     }
                     //Add new ana
-                    double thisLevelErrorCompenstion = Math.Min(acq.Power, segmentRlevel + levelErrorCompenstion);
+                    double thisLevelErrorCompenstion = acq != null ? Math.Min(acq.Power, segmentRlevel + levelErrorCompenstion) : segmentRlevel + levelErrorCompenstion;
 
                     // Operation type 0 is a blue bar. It adds no analysis step, but its time
                     // counts toward the gap that may follow the acquisition.
@@ -638,8 +638,9 @@ namespace RenteNix
                 bTrigArmedOnLastCommand = true;
                 
             }
-            catch
+            catch (Exception ex)
             {
+                m_wlanScpiErrors.PushError(ex.Message);
             }
         }
 
