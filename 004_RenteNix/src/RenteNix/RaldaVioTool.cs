@@ -113,7 +113,7 @@ public partial class RaldaVio:InterceptorBehavior
                     #endregion Set coding value.
 
                     // generate the header length
-                    if (numMpdu[j] > 1)
+                    if (numMpdu[i] > 1)
                     {
                         _n7617_ax_ofdma.WaveformSetup.OfdmaCarrierConfig.RUSetups[i].UserSetups[j].AggregatedMpdu = true;
                         // Set DataType
@@ -123,7 +123,7 @@ public partial class RaldaVio:InterceptorBehavior
                         // alternate random, fixed_pattern, random and so on, starting from this
                         // cleared flag.
                         firstAMPDUfield = false;
-                        for (int k = 1; k < numMpdu[j]; k++)
+                        for (int k = 1; k < numMpdu[i]; k++)
                         {
                             _n7617_ax_ofdma.WaveformSetup.OfdmaCarrierConfig.RUSetups[i].UserSetups[j].AddMpdu();
                             _n7617_ax_ofdma.WaveformSetup.OfdmaCarrierConfig.RUSetups[i].UserSetups[j].MpduSetups[k].DataLength = datalength[i];
