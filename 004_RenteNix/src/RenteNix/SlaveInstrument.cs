@@ -39,14 +39,17 @@ namespace RenteNix
             }
             catch (Exception e)
             {
-                // Only a lost connection is turned into an exception here; any other write failure
-                // is swallowed and the method returns normally.
+                // Only a lost connection is turned into an IOException here; any other write failure
+                // is logged and rethrown.
                 if (e.Message.StartsWith("VI_ERROR_CONN_LOST"))
                 {
                     log.Error("Connection lost");
                     State = StatusState.Disconnected;
                     throw new System.IO.IOException("Connection lost");
                 }
+                log.Error("SCPI block write failed ({0})", prefix);
+                log.Error(e);
+                throw;
             }
         }
 
