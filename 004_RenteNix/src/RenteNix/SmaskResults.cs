@@ -267,10 +267,10 @@ namespace RenteNix
 						ReplaceIfSmaller(curAvg, 0, 2, ref neg_powers, ref neg_freqs);
 						ReplaceIfSmaller(curAvg, 1, 1, ref neg_powers, ref neg_freqs);
 						maxPower = Math.Max(neg_powers[0],pos_powers[0]);
-						// This case adds maxPower here, while AssignPowers subtracts it and the
-						// 12-segment case computes maxPower minus power.
-						Margins[2] = maxPower + neg_powers[0];
-						Margins[3] = maxPower + pos_powers[0];
+						// This case subtracts maxPower here, as AssignPowers and the
+						// 12-segment case do.
+						Margins[2] = neg_powers[0] - maxPower;
+						Margins[3] = pos_powers[0] - maxPower;
 						ReplaceIfSmaller(curAvg, 4, 1, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 5, 2, ref pos_powers, ref pos_freqs);
 						Margins[6]	= 0.0;
@@ -285,8 +285,8 @@ namespace RenteNix
 						ReplaceIfSmaller(curAvg, 1, 2, ref neg_powers, ref neg_freqs);
 						ReplaceIfSmaller(curAvg, 2, 1, ref neg_powers, ref neg_freqs);
 						maxPower = Math.Max(neg_powers[0], pos_powers[0]);
-						Margins[3] = maxPower + neg_powers[0];
-						Margins[4] = maxPower + pos_powers[0];
+						Margins[3] = neg_powers[0] - maxPower;
+						Margins[4] = pos_powers[0] - maxPower;
 						ReplaceIfSmaller(curAvg, 5, 1, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 6, 2, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 7, 3, ref pos_powers, ref pos_freqs);
@@ -301,8 +301,8 @@ namespace RenteNix
 						ReplaceIfSmaller(curAvg, 2, 2, ref neg_powers, ref neg_freqs);
 						ReplaceIfSmaller(curAvg, 3, 1, ref neg_powers, ref neg_freqs);
 						maxPower = Math.Max(neg_powers[0], pos_powers[0]);
-						Margins[4] = maxPower + neg_powers[0];
-						Margins[5] = maxPower + pos_powers[0];
+						Margins[4] = neg_powers[0] - maxPower;
+						Margins[5] = pos_powers[0] - maxPower;
 						ReplaceIfSmaller(curAvg, 6, 1, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 7, 2, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 8, 3, ref pos_powers, ref pos_freqs);
@@ -317,8 +317,8 @@ namespace RenteNix
 						ReplaceIfSmaller(curAvg, 3, 2, ref neg_powers, ref neg_freqs);
 						ReplaceIfSmaller(curAvg, 4, 1, ref neg_powers, ref neg_freqs);
 						maxPower = Math.Max(neg_powers[0], pos_powers[0]);
-						Margins[5] = maxPower-neg_powers[0];
-						Margins[6] = maxPower-pos_powers[0];
+						Margins[5] = neg_powers[0]-maxPower;
+						Margins[6] = pos_powers[0]-maxPower;
 						ReplaceIfSmaller(curAvg, 7, 1, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 8, 2, ref pos_powers, ref pos_freqs);
 						ReplaceIfSmaller(curAvg, 9, 3, ref pos_powers, ref pos_freqs);
