@@ -337,8 +337,12 @@ namespace RenteNix
             for (int i = 0; i < 80; i++)
                 RUSize[i] = 0;
 
-            // Clear does not re-create SubCarrierStartIndex or SubCarrierStopIndex, so their
-            // values carry over from before the call.
+            SubCarrierStartIndex = new int[80];
+            for (int i = 0; i < 80; i++)
+                SubCarrierStartIndex[i] = 0;
+            SubCarrierStopIndex = new int[80];
+            for (int i = 0; i < 80; i++)
+                SubCarrierStopIndex[i] = 0;
             SubCarrierIndices = new string[80];
             for (int i = 0; i < 80; i++)
                 SubCarrierIndices[i] = string.Empty;
@@ -346,6 +350,9 @@ namespace RenteNix
             MCS = new int[80];
             for (int i = 0; i < 80; i++)
                 MCS[i] = 0;
+            ModFormat = new string[80];
+            for (int i = 0; i < 80; i++)
+                ModFormat[i] = string.Empty;
 
             PowerindBm = new double[80];
             for (int i = 0; i < 80; i++)
