@@ -21,17 +21,18 @@ namespace SivPlatform
         }
 
         /// <summary>
-        /// Fixed layout over a 160-wide trace with edges at 5, 25, 44 and 46. Example: size 161
-        /// gives 5, 25, 44, 46, and mirrored 155, 135, 116, 114.
+        /// Fixed layout over a 130-wide trace, as the span-based layout at its smallest span, with
+        /// edges at 5, 25, 44 and 46. Example: size 131 gives 5, 25, 44, 46, and mirrored 125, 105,
+        /// 86, 84.
         /// </summary>
         protected void BuildMask(int size, double level_m80, double level_m60, double level_m40, double level_m21, double level_p21, double level_p40, double level_p60, double level_p80)
         {
             int span_m1 = size - 1;
 
-            double pos_m60 = span_m1 * 5.0e0 / 160;
-            double pos_m40 = span_m1 * 25.0e0 / 160;
-            double pos_m20 = span_m1 * 44.0e0 / 160;
-            double pos_m19 = span_m1 * 46.0e0 / 160;
+            double pos_m60 = span_m1 * 5.0e0 / 130;
+            double pos_m40 = span_m1 * 25.0e0 / 130;
+            double pos_m20 = span_m1 * 44.0e0 / 130;
+            double pos_m19 = span_m1 * 46.0e0 / 130;
             int m80 = (int)0;
             int m60 = (int)pos_m60;
             int m40 = (int)pos_m40;
