@@ -19,12 +19,12 @@ namespace SivPlatform
         protected void BuildMask(int size, double level_m60, double level_m30, double level_m20, double level_m11, double level_p11, double level_p20, double level_p30, double level_p60)
         {
             int index_size = size - 1;
-            // Breakpoints are fixed fractions of a 120-part span; with size 1201 they are 40, 140,
+            // Breakpoints are fixed fractions of a 68-part span; with size 681 they are 40, 140,
             // 230 and 250.
-            double sec0_x2 = index_size * 4.0 / 120.0;
-            double sec1_x2 = index_size * 14.0 / 120.0;
-            double sec2_x2 = index_size * 23.0 / 120.0;
-            double sec3_x2 = index_size * 25.0 / 120.0;
+            double sec0_x2 = index_size * 4.0 / 68.0;
+            double sec1_x2 = index_size * 14.0 / 68.0;
+            double sec2_x2 = index_size * 23.0 / 68.0;
+            double sec3_x2 = index_size * 25.0 / 68.0;
 
             int section0Start = 0;
             int section0Stop = (int)sec0_x2;
@@ -34,8 +34,8 @@ namespace SivPlatform
             int section2Stop = (int)sec2_x2;
             int section3Start = section2Stop + 1;
             int section3Stop = (int)sec3_x2;
-            // Right side mirrors the left: for index_size 1200 and section3Stop 250, section4Start
-            // is 950.
+            // Right side mirrors the left: for index_size 680 and section3Stop 250, section4Start
+            // is 430.
             int section4Start = index_size - section3Stop;  // symetric
             int section4Stop = index_size - section2Stop;
             int section5Start = index_size - section1Stop;
