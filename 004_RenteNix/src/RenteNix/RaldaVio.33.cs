@@ -455,7 +455,7 @@ namespace RenteNix
             for (int i = 0; i < strs.Length; i++)
             {
                 // Any entry that is not numeric throws a FormatException, and nothing is returned.
-                output[i] = Convert.ToDouble(strs[i]);
+                output[i] = Convert.ToDouble(strs[i], System.Globalization.CultureInfo.InvariantCulture);
             }
             return output;
         }

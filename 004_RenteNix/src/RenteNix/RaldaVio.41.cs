@@ -550,7 +550,7 @@ namespace RenteNix
 					return;
 				}
 
-				double sampleRate = double.Parse(inst_src.Query(":SOURce:RADio:ARB:SCLock:RATE?"));
+				double sampleRate = double.Parse(inst_src.Query(":SOURce:RADio:ARB:SCLock:RATE?"), System.Globalization.CultureInfo.InvariantCulture);
 				string wfmKey = wfm_filename.Replace("'", "");
 				wfmKey = wfmKey.Replace("\"", "");
 				// Sample rate and sample size are cached per unquoted filename. The first value

@@ -78,7 +78,7 @@ public partial class RaldaVio : InterceptorBehavior
                         // The sample rate and size are read back straight after each load, so they
                         // belong to the waveform that was just loaded (GetWaveformDuration needs
                         // both). Only the first values seen for a name are kept.
-                        double sampleRate = double.Parse(inst.Query(":SOURce:RADio:ARB:SCLock:RATE?"));
+                        double sampleRate = double.Parse(inst.Query(":SOURce:RADio:ARB:SCLock:RATE?"), System.Globalization.CultureInfo.InvariantCulture);
                         if (!waveformSampleRate.ContainsKey(waveform2Load))
                         {
                             waveformSampleRate.Add(waveform2Load, sampleRate);

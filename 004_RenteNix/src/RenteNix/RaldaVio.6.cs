@@ -594,7 +594,7 @@ namespace RenteNix
             // alternates between calls. For example, 0 dBm becomes -0.01, and the next call adds
             // +0.01, returning to 0. The ends at 0 and -150 force the first step inward.
             xSA.Write(":SOUR:POW?");
-            double qcmPower = double.Parse(xSA.Read());
+            double qcmPower = double.Parse(xSA.Read(), System.Globalization.CultureInfo.InvariantCulture);
 
             if (qcmPower == 0.0)
             {
