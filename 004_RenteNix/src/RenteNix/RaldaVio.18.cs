@@ -369,9 +369,8 @@ namespace RenteNix
                         foreach (InstIo moduleInst in m_wlanSourcePorts[initIndex].ActiveInsts)
                         {
                             InstIo.SourceSettings_t SourcingSettings = moduleInst.SourceSettings;
-                            // m_wlanRepeatCount is indexed here by position in the active list.
-                            // count advances only in this branch, so once a module falls through
-                            // to the continuous branch, later modules keep reading the same entry.
+                            // m_wlanRepeatCount is indexed here by position in the active list;
+                            // count advances in both branches.
                             if (m_wlanRepeatCount[count] > 0)
                             {
                                 // The repeat count is clamped to at least 3. For example, 1
@@ -407,6 +406,7 @@ namespace RenteNix
                             }
                             else
                             {
+                                count++;
                                 string epsiStart = moduleInst.Query("SOUR:RAD:ARB:WAV?");
                                 ConfigWaveformContinuously(initIndex, moduleInst, epsiStart, sourcesWereSynced);
                                 string[] syncSt = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" }; //this is for the < N9029A-505
