@@ -199,7 +199,7 @@ namespace RenteNix
                     // Here the method must be exactly PRE or PREAMBLE, ignoring case, to select
                     // PRE; any other text, empty included, selects PPD. These writes use the EVM
                     // command prefix.
-                    if (std.Contains("11AX"))
+                    if (std.Contains("AX"))
                     {
                         if (m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PRE" || m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PREAMBLE")
                         {
@@ -303,7 +303,7 @@ namespace RenteNix
             }
             else
             {
-                if (std.Contains("11AX"))
+                if (std.Contains("AX"))
                 {
                     if (m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PRE" || m_wlanCFOMethod[inst.ModuleIndex].ToUpper() == "PREAMBLE")
                     {

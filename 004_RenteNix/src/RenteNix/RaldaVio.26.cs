@@ -129,7 +129,7 @@ namespace RenteNix
                         // method, while other standards derive it from the channel-estimation
                         // method. Only "PRE" or "PREAMBLE", in any case, selects preamble sync;
                         // anything else selects PPD.
-                        if (sense_std.Contains("11AX"))
+                        if (sense_std.Contains("AX"))
                         {
                             if (m_wlanCFOMethod[senseAnalyzer.ModuleIndex].ToUpper() == "PRE" || m_wlanCFOMethod[senseAnalyzer.ModuleIndex].ToUpper() == "PREAMBLE")
                             {

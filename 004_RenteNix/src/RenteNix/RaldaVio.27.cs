@@ -175,9 +175,7 @@ namespace RenteNix
                     }
                     else
                     {
-                        // "11AX" is matched as a substring, so a plain "AX80" takes the
-                        // channel-estimation branch instead of the CFO branch.
-                        if (wlan_std.Contains("11AX"))
+                        if (wlan_std.Contains("AX"))
                         {
                             if (m_wlanCFOMethod[wmif].ToUpper() == "PRE" || m_wlanCFOMethod[wmif].ToUpper() == "PREAMBLE")
                             {
