@@ -496,9 +496,9 @@ namespace RenteNix
                     if (1 <= m_rfioNum && m_rfioNum <= 2)
                     {
                         if (is_source)
-                           m_inst.Write(string.Format("FEED:RF:PORT:OUTP RFO"));
+                           m_inst.Write("FEED:RF:PORT:OUTP RFO");
                         else
-                            m_inst.Write(string.Format("FEED:RF:PORT RFIN"));
+                            m_inst.Write("FEED:RF:PORT RFIN");
                     }
                     else if (3 <= m_rfioNum && m_rfioNum <= 4)
                     {
@@ -506,13 +506,13 @@ namespace RenteNix
                         // receiver selects RFO and inputs on RFHD.
                         if (is_source)
                         {
-                            m_inst.Write(string.Format("FEED:RF:PORT RFIN"));
-                            m_inst.Write(string.Format("FEED:RF:PORT:OUTP RFHD"));
+                            m_inst.Write("FEED:RF:PORT RFIN");
+                            m_inst.Write("FEED:RF:PORT:OUTP RFHD");
                         }
                         else
                         {
-                            m_inst.Write(string.Format("FEED:RF:PORT:OUTP RFO"));
-                            m_inst.Write(string.Format("FEED:RF:PORT RFHD"));
+                            m_inst.Write("FEED:RF:PORT:OUTP RFO");
+                            m_inst.Write("FEED:RF:PORT RFHD");
                         }
                     }
                 }

@@ -163,7 +163,7 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!this.IsWlanSmaskTracePortMaskValid(this.m_wlanSensePorts[smasIndex].ActiveMask, dut_port_mask, "QCOM:WLAN:CALCulate:SMASk:TRACe:POWer[:PMASk]?"))
             {
-                return string.Format("-1,0,9.91e37");
+                return "-1,0,9.91e37";
             }
             string res;
 
@@ -180,7 +180,7 @@ namespace RenteNix
             // limit.
             if (dut_port_mask != 1)
             {
-                return string.Format("-1,0,9.91e37");
+                return "-1,0,9.91e37";
             }
 
             if (this.m_smaskResults.BurstGood[mimoPortIdx])
@@ -192,7 +192,7 @@ namespace RenteNix
             }
             else
             {
-                res = string.Format("-1,0");
+                res = "-1,0";
             }
             return res;
         }
@@ -208,7 +208,7 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!this.IsWlanSmaskTracePortMaskValid(this.m_wlanSensePorts[smasIndex].ActiveMask, dut_port_mask, "QCOM:WLAN:CALCulate:SMASk:TRACe:FREQuency[:PMASk]?"))
             {
-                return string.Format("-1,0");
+                return "-1,0";
             }
             string res;
 
@@ -220,7 +220,7 @@ namespace RenteNix
             }
             if (dut_port_mask != 1)
             {
-                return string.Format("-1,0"); 
+                return "-1,0"; 
             }
 
             if (this.m_smaskResults.BurstGood[mimoPortIdx])
@@ -236,7 +236,7 @@ namespace RenteNix
             }
             else
             {
-                res = string.Format("-1,0");
+                res = "-1,0";
             }
             return res;
         }
@@ -252,7 +252,7 @@ namespace RenteNix
             bTrigArmedOnLastCommand = false;
             if (!this.IsWlanSmaskTracePortMaskValid(this.m_wlanSensePorts[smasIndex].ActiveMask, dut_port_mask, "QCOM:WLAN:CALCulate:SMASk:TRACe:MASK[:PMASk]?"))
             {
-                return string.Format("-1,0");
+                return "-1,0";
             }
             string res;
 
@@ -264,7 +264,7 @@ namespace RenteNix
             }
             if (dut_port_mask != 1)
             {
-                return string.Format("-1,0,9.91e37");
+                return "-1,0,9.91e37";
             }
 
 
@@ -406,7 +406,7 @@ namespace RenteNix
 
                 if (testMask == null)
                 {
-                    return string.Format("-1,0");
+                    return "-1,0";
                 }
                 StringBuilder sb = new StringBuilder();
                 // Each mask is built with ptscnt points, so the mask list lines up point by point
@@ -416,7 +416,7 @@ namespace RenteNix
             }
             else
             {
-                res = string.Format("-1,0");
+                res = "-1,0";
             }
             return res;
         }

@@ -736,32 +736,32 @@ namespace RenteNix
                         // output trigger, raised on step 1. Any other value triggers on each step.
                         if (m_sourceZigbeePa == 1)
                         {
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE MARK"));
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M1"));
-                            io.Write(String.Format("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1"));
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE MARK");
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M1");
+                            io.Write("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1");
                         }
                         else if (m_sourceZigbeePa == 2)
                         {
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE MARK"));
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M2"));
-                            io.Write(String.Format("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1"));
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE MARK");
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M2");
+                            io.Write("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1");
                         }
 
                         else if (m_sourceZigbeePa == 3)
                         {
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE MARK"));
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M3"));
-                            io.Write(String.Format("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1"));
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE MARK");
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M3");
+                            io.Write("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1");
                         }
                         else if (m_sourceZigbeePa == 4)
                         {
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE MARK"));
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M4"));
-                            io.Write(String.Format("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1"));
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE MARK");
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE:MARKer M4");
+                            io.Write("SOUR:LIST:STEP1:SETUP:OUTPUT:TRIGGER 1");
                         }
                         else
                         {
-                            io.Write(String.Format("SOURce:LIST:TRIGger:OUTPut:TYPE STEP"));
+                            io.Write("SOURce:LIST:TRIGger:OUTPut:TYPE STEP");
                         }
 
                         // Arms the list and records it, so the next command can see the trigger

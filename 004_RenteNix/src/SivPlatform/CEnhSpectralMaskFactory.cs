@@ -173,7 +173,7 @@ namespace SivPlatform
             double pos_m40 = span_m1 * (((span / 2) - 60) + 20) / span; //[-60..-40MHz): from -60 to -40
             double pos_m20p5 = span_m1 * (((span / 2) - 60) + 39.5) / span;
             double pos_m19p5 = span_m1 * (((span / 2) - 60) + 40.5) / span; //[-40..-19.5MHz): from -40 to -19.5
-            int m80 = (int)0;
+            int m80 = 0;
             int m60 = (int)pos_m60;
             int m40 = (int)pos_m40;
             int m20p5 = (int)pos_m20p5;
@@ -251,7 +251,7 @@ namespace SivPlatform
             double pos_m40 = span_m1 * 84 / 300e0;
             double pos_m39 = span_m1 * 86 / 300e0;
 
-            int m150 = (int)0;
+            int m150 = 0;
             int m120 = (int)pos_m120;
             int m80 = (int)pos_m80;
             int m40 = (int)pos_m40;
@@ -298,7 +298,7 @@ namespace SivPlatform
             double pos_m41 = span_m1 * ((span / 2 - 120) + 79) / span;
             double pos_m39 = span_m1 * ((span / 2 - 120) + 81) / span;
 
-            int m150 = (int)0;
+            int m150 = 0;
             int m120 = (int)pos_m120;
             int m80 = (int)pos_m80;
             int m41 = (int)pos_m41;
@@ -373,7 +373,7 @@ namespace SivPlatform
             double pos_m40p5 = span_m1 * ((span / 2 - 120) + 79.5) / span;
             double pos_m39p5 = span_m1 * ((span / 2 - 120) + 80.5) / span;
 
-            int m150 = (int)0;  //[-150..-120MHz): start at 0 to -120
+            int m150 = 0;  //[-150..-120MHz): start at 0 to -120
             int m120 = (int)pos_m120;  //[-120..-80MHz): start at -120 to -80
             int m80 = (int)pos_m80;  //[-80..-40.5MHz): start at -80 to -40.5
             int m40p5 = (int)pos_m40p5;  //[-40.5..-39.5MHz): start at -40.5 to -39.5
@@ -445,7 +445,7 @@ namespace SivPlatform
             double pos_m80 = span_m1 * 169 / 500e0;
             double pos_m79 = span_m1 * 171 / 500e0;
 
-            int m250 = (int)0;
+            int m250 = 0;
             int m240 = (int)pos_m240;
             int m160 = (int)pos_m160;
             int m80 = (int)pos_m80;
@@ -486,7 +486,7 @@ namespace SivPlatform
             double pos_m81 = span_m1 * ((span / 2 - 240) + 159) / span;
             double pos_m79 = span_m1 * ((span / 2 - 240) + 161) / span;
 
-            int m250 = (int)0;
+            int m250 = 0;
             int m240 = (int)pos_m240;
             int m160 = (int)pos_m160;
             int m81 = (int)pos_m81;
@@ -558,7 +558,7 @@ namespace SivPlatform
             double pos_m80p5 = span_m1 * ((span / 2 - 240) + 159.5) / span;
             double pos_m79p5 = span_m1 * ((span / 2 - 240) + 160.5) / span;
 
-            int m250 = (int)0;  //[-250..-240MHz): start at 0 to -240
+            int m250 = 0;  //[-250..-240MHz): start at 0 to -240
             int m240 = (int)pos_m240;  //[-240..-160MHz): start at -240 to -160
             int m160 = (int)pos_m160;  //[-160..-80.5MHz): start at -160 to -80.5
             int m80p5 = (int)pos_m80p5;  //[-80.5..-79.5MHz): start at -80.5 to -79.5

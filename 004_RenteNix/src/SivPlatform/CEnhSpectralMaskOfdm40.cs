@@ -33,7 +33,7 @@ namespace SivPlatform
             double pos_m40 = span_m1 * 25.0e0 / 130;
             double pos_m20 = span_m1 * 44.0e0 / 130;
             double pos_m19 = span_m1 * 46.0e0 / 130;
-            int m80 = (int)0;
+            int m80 = 0;
             int m60 = (int)pos_m60;
             int m40 = (int)pos_m40;
             int m20 = (int)pos_m20;
@@ -75,7 +75,7 @@ namespace SivPlatform
             double pos_m40 = span_m1 * ((span / 2 - 60) + 20) / span;
             double pos_m21 = span_m1 * ((span / 2 - 60) + 39) / span;
             double pos_m19 = span_m1 * ((span / 2 - 60) + 41) / span;
-            int m80 = (int)0;
+            int m80 = 0;
             int m60 = (int)pos_m60;
             int m40 = (int)pos_m40;
             int m21 = (int)pos_m21;
