@@ -260,17 +260,17 @@ namespace RenteNix
                             ConfigWaveformSequenceForDLSISOWithDummyIndex(initIndex, io, dummyWaveformName, sourcesWereSynced,
                                 io.ModuleIndex);
 
-                            string[] syncOptionStringsPXA = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
-                            string[] syncOptionStringsMXAandVXT = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                            string[] syncOptionStringsOlderFW = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                            string[] syncOptionStringsNewerFW = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
 
                             string[] syncOptionString;
                             // Firmware below 1506 expects "NON" as the no-sync keyword; later
                             // firmware expects "NONE". Every other entry is the same in both
                             // tables.
                             if (g_fwVersion < 1506)
-                                syncOptionString = syncOptionStringsPXA;
+                                syncOptionString = syncOptionStringsOlderFW;
                             else
-                                syncOptionString = syncOptionStringsMXAandVXT;
+                                syncOptionString = syncOptionStringsNewerFW;
 
                             // j equals the final numActiveModules, so j-1 maps the synced module
                             // count to a sync option: 1 gives "NON"/"NONE", 2 gives "TWO", 4 gives
@@ -294,14 +294,14 @@ namespace RenteNix
                         ConfigWaveformContinuously(initIndex, io, wvfmName, sourcesWereSynced);
 
                         // Set Sync Config on Master based on configuration
-                        string[] syncOptionStringsPXA = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
-                        string[] syncOptionStringsMXAandVXT = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                        string[] syncOptionStringsOlderFW = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                        string[] syncOptionStringsNewerFW = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
 
                         string[] syncOptionString;
                         if (g_fwVersion < 1506)
-                            syncOptionString = syncOptionStringsPXA;
+                            syncOptionString = syncOptionStringsOlderFW;
                         else
-                            syncOptionString = syncOptionStringsMXAandVXT;
+                            syncOptionString = syncOptionStringsNewerFW;
                         io.Write("SOUR:SYNC:CONF " + syncOptionString[j-1]);
 
                         // Enter string of PXA Address sent in as user input at master(first source in PORT config)
@@ -331,14 +331,14 @@ namespace RenteNix
                         dummyWaveformName, m_exmInsts.Inst(index).ModuleIndex, dummyFreq, dummyPower);
 
                     // Set Sync Config
-                    string[] syncOptionStringsPXA = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
-                    string[] syncOptionStringsMXAandVXT = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                    string[] syncOptionStringsOlderFW = { "NON", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
+                    string[] syncOptionStringsNewerFW = { "NONE", "TWO", "THR", "FOUR", "EIGH", "EIGH", "EIGH", "EIGH" };
 
                     string[] syncOptionString;
                     if (g_fwVersion < 1506)
-                        syncOptionString = syncOptionStringsPXA;
+                        syncOptionString = syncOptionStringsOlderFW;
                     else
-                        syncOptionString = syncOptionStringsMXAandVXT;
+                        syncOptionString = syncOptionStringsNewerFW;
                     m_exmInsts.Inst(index).Write("SOUR:SYNC:CONF " + syncOptionString[j-1]);
 
                     // Enter string of PXA Address sent in as user input at master(first source in PORT config)

@@ -687,12 +687,12 @@ namespace RenteNix
             // Indexed by active source count minus one. For example, 1 source gives the first
             // entry, 2 gives TWO, and 5 to 8 all give EIGH. Zero sources or more than eight throw
             // IndexOutOfRangeException.
-            string[] sourceSyncConfig = new string[]
+            string[] sourceSyncConfigOlderFW = new string[]
             {
                 "NON", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
 
-            string[] sourceSyncConfigOlderFW = new string[]
+            string[] sourceSyncConfigNewerFW = new string[]
             {
                 "NONE", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
@@ -702,11 +702,11 @@ namespace RenteNix
             // depends on the firmware version read into g_fwVersion.
             if (g_fwVersion < 1506)
             {
-                sourceSyncConfigFinal = sourceSyncConfig;
+                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
             }
             else
             {
-                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
+                sourceSyncConfigFinal = sourceSyncConfigNewerFW;
             }
 
             inst.Write("SOUR:SYNC:CONF " + sourceSyncConfigFinal[m_wlanSourcePorts[dut_index].ActiveInsts.Count - 1]);
@@ -761,12 +761,12 @@ namespace RenteNix
                 }
             }
 
-            string[] sourceSyncConfig = new string[]
+            string[] sourceSyncConfigOlderFW = new string[]
             {
                 "NON", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
 
-            string[] sourceSyncConfigOlderFW = new string[]
+            string[] sourceSyncConfigNewerFW = new string[]
             {
                 "NONE", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
@@ -774,11 +774,11 @@ namespace RenteNix
             string[] sourceSyncConfigFinal;
             if (g_fwVersion < 1506)
             {
-                sourceSyncConfigFinal = sourceSyncConfig;
+                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
             }
             else
             {
-                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
+                sourceSyncConfigFinal = sourceSyncConfigNewerFW;
             }
             inst.Write("SOUR:SYNC:CONF " + sourceSyncConfigFinal[m_wlanSourcePorts[dut_index].ActiveInsts.Count - 1]);
             inst.Write("OUTP ON");
@@ -849,12 +849,12 @@ namespace RenteNix
                 }
             }
 
-            string[] sourceSyncConfig = new string[]
+            string[] sourceSyncConfigOlderFW = new string[]
             {
                 "NON", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
 
-            string[] sourceSyncConfigOlderFW = new string[]
+            string[] sourceSyncConfigNewerFW = new string[]
             {
                 "NONE", "TWO", "THR", "FOUR","EIGH","EIGH","EIGH","EIGH"
             };
@@ -862,11 +862,11 @@ namespace RenteNix
             string[] sourceSyncConfigFinal;
             if (g_fwVersion < 1506)
             {
-                sourceSyncConfigFinal = sourceSyncConfig;
+                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
             }
             else
             {
-                sourceSyncConfigFinal = sourceSyncConfigOlderFW;
+                sourceSyncConfigFinal = sourceSyncConfigNewerFW;
             }
 
             inst.Write("SOUR:SYNC:CONF " + sourceSyncConfigFinal[m_wlanSourcePorts[dut_index].ActiveInsts.Count - 1]);
