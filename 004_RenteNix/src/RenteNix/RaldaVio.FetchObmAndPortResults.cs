@@ -115,20 +115,20 @@ namespace RenteNix
                     m_smaskResults.Traces[iter2].AssignResults(mresults2);
                     // Six offset ranges, each 10 fields wide. The two frequency values of range k
                     // sit at 14 + 10k and 19 + 10k, so the reply must have at least 82 fields.
-                    double[] temp = new double[]{ mresults[14], mresults[24], mresults[34], mresults[44], mresults[54], mresults[64] };
-                    double[] temp2 = new double[] { mresults[19], mresults[29], mresults[39], mresults[49], mresults[59], mresults[69] };
+                    double[] negFreqs = new double[]{ mresults[14], mresults[24], mresults[34], mresults[44], mresults[54], mresults[64] };
+                    double[] posFreqs = new double[] { mresults[19], mresults[29], mresults[39], mresults[49], mresults[59], mresults[69] };
                     // Power values follow the range blocks as pairs from field 70 on. Range k uses
                     // fields 70 + 2k and 71 + 2k.
-                    double[] temp3 = new double[] { mresults[70], mresults[72], mresults[74], mresults[76], mresults[78], mresults[80]};
-                    double[] temp4 = new double[] { mresults[71], mresults[73], mresults[75], mresults[77], mresults[79], mresults[81] };
+                    double[] negPowers = new double[] { mresults[70], mresults[72], mresults[74], mresults[76], mresults[78], mresults[80]};
+                    double[] posPowers = new double[] { mresults[71], mresults[73], mresults[75], mresults[77], mresults[79], mresults[81] };
                     // The mask result is always marked good here. Validity for reporting comes
                     // from m_txModResults.BurstGood, not from this flag.
                     m_smaskResults.BurstGood[iter2] = true;
                     // NumMeas is set from the configured range count, while six entries are always
                     // supplied below.
                     m_smaskResults.Margins[iter2].NumMeas = m_smaskResults.NumRanges;
-                    m_smaskResults.Margins[iter2].AssignFreqs(temp, temp2);
-                    m_smaskResults.Margins[iter2].AssignPowers(temp3, temp4);
+                    m_smaskResults.Margins[iter2].AssignFreqs(negFreqs, posFreqs);
+                    m_smaskResults.Margins[iter2].AssignPowers(negPowers, posPowers);
                 }
             }
         }

@@ -649,20 +649,20 @@ namespace RenteNix
 
                     m_smaskResults.Traces[j].AssignResults(tracesDouble);
 
-                    // The upper-side vertices are taken every 10 values, starting at element 14
-                    // for frequency and element 19 for power. The lower-side vertices are paired
-                    // values at elements 70..81.
-                    double[] testUpperX = new double[] { masksDouble[14], masksDouble[24], masksDouble[34], masksDouble[44], masksDouble[54], masksDouble[64] };
-                    double[] testUpperY = new double[] { masksDouble[19], masksDouble[29], masksDouble[39], masksDouble[49], masksDouble[59], masksDouble[69] };
-                    double[] testLowerX = new double[] { masksDouble[70], masksDouble[72], masksDouble[74], masksDouble[76], masksDouble[78], masksDouble[80] };
-                    double[] testLowerY = new double[] { masksDouble[71], masksDouble[73], masksDouble[75], masksDouble[77], masksDouble[79], masksDouble[81] };
+                    // As in WlanFetchOBM: six offset ranges, each 10 fields wide, give the lower- and
+                    // upper-side frequencies of range k at 14 + 10k and 19 + 10k; the powers follow
+                    // as pairs from field 70 on.
+                    double[] negFreqs = new double[] { masksDouble[14], masksDouble[24], masksDouble[34], masksDouble[44], masksDouble[54], masksDouble[64] };
+                    double[] posFreqs = new double[] { masksDouble[19], masksDouble[29], masksDouble[39], masksDouble[49], masksDouble[59], masksDouble[69] };
+                    double[] negPowers = new double[] { masksDouble[70], masksDouble[72], masksDouble[74], masksDouble[76], masksDouble[78], masksDouble[80] };
+                    double[] posPowers = new double[] { masksDouble[71], masksDouble[73], masksDouble[75], masksDouble[77], masksDouble[79], masksDouble[81] };
 
 
                     m_smaskResults.BurstGood[j] = true;
 
                     m_smaskResults.Margins[j].NumMeas = m_smaskResults.NumRanges;
-                    m_smaskResults.Margins[j].AssignFreqs(testUpperX, testUpperY);
-                    m_smaskResults.Margins[j].AssignPowers(testLowerX, testLowerY);
+                    m_smaskResults.Margins[j].AssignFreqs(negFreqs, posFreqs);
+                    m_smaskResults.Margins[j].AssignPowers(negPowers, posPowers);
                 }
 
             }
