@@ -60,7 +60,7 @@ namespace RenteNix
                 string triggerType = "";
                 string outputTriggerType = "";
                 int userInfoElementCount = USER_INFO_ELEMENT_COUNT;
-                double maxAcqDur_ms = 1.0;
+                double maxAcqDur_s = 1.0;
                 double delayTolerance_ms = 0.01;
 
                 // An empty duration list returns before the sequence is cleared or anything is
@@ -243,8 +243,8 @@ namespace RenteNix
                 double lastFreq = -9999.0;
                 double lastLvl = -9999.0;
                 double levelErrorCompenstion = 0.0;
-                double durationOfSeqLinesThreshForMinBlueBarMs = 0.0;
-                double durationPlayingSameAcqMs = 0.0;
+                double durationOfSeqLinesThreshForMinBlueBarS = 0.0;
+                double durationPlayingSameAcqS = 0.0;
                 Acquisition acq = null;
                 Acquisition acqPrev = null;
                 AnalysisStep ana = null;
@@ -337,14 +337,14 @@ namespace RenteNix
 
                     // A new acquisition starts for a measured segment on a new frequency, on a new
                     // level (only while frequencies don't change), at the marker limit, or when
-                    // this segment would push the acquisition past maxAcqDur_ms. A large power
+                    // this segment would push the acquisition past maxAcqDur_s. A large power
                     // change starts one even for a blue bar.
                     if (
                         (measFreq != lastFreq && segmentOpType != 0) || //new acquisition with different freq
                         (!isFreqChange && segmentRlevel != lastLvl && segmentOpType != 0) || //new acquisition with different power, only if not already new freq
                         (isLargePowerChanged) ||
                         (!isOnlyFreqChange && blueBarCount == userInfoElementCount && segmentOpType != 0) || //new acquisition with max markers
-                            (durationPlayingSameAcqMs + segmentDuration > maxAcqDur_ms && segmentOpType != 0) //new acquisition if 1ms threshold reached
+                            (durationPlayingSameAcqS + segmentDuration > maxAcqDur_s && segmentOpType != 0) //new acquisition if 1 s threshold reached
                            )
                     {
                         // This closes the previous acquisition. Segment durations are in seconds
@@ -356,17 +356,17 @@ namespace RenteNix
                             // after the acquisition. For example, with 0.8 ms played, the last 0.3
                             // ms of it blue bar, and a 0.2 ms transition, DelayAfter is 0.31 and
                             // Duration is 0.49.
-                            if (durationOfSeqLinesThreshForMinBlueBarMs * 1000 > transTime_ms)//if blue bar duration exceeds min blue bar threshold
+                            if (durationOfSeqLinesThreshForMinBlueBarS * 1000 > transTime_ms)//if blue bar duration exceeds min blue bar threshold
                             {
-                                acq.DelayAfter = durationOfSeqLinesThreshForMinBlueBarMs * 1000;
-                                acq.Duration = durationPlayingSameAcqMs * 1000 - durationOfSeqLinesThreshForMinBlueBarMs * 1000 - localHoldOffMarkerOffset;
+                                acq.DelayAfter = durationOfSeqLinesThreshForMinBlueBarS * 1000;
+                                acq.Duration = durationPlayingSameAcqS * 1000 - durationOfSeqLinesThreshForMinBlueBarS * 1000 - localHoldOffMarkerOffset;
                                 acq.DelayAfter += delayTolerance_ms;
                                 acq.Duration -= delayTolerance_ms;
                             }
                             else
                             {
                                 acq.DelayAfter = transTime_ms;
-                                acq.Duration = durationPlayingSameAcqMs * 1000 + durationOfSeqLinesThreshForMinBlueBarMs * 1000 
+                                acq.Duration = durationPlayingSameAcqS * 1000 + durationOfSeqLinesThreshForMinBlueBarS * 1000 
                                     - transTime_ms - localHoldOffMarkerOffset;
 
 
@@ -391,7 +391,7 @@ namespace RenteNix
                         // count for each further acquisition. For example, 0.5 times 8 gives -4 dB
                         // per step.
                         if (measFreq != lastFreq || (!isFreqChange && segmentRlevel != lastLvl
-                                || (durationPlayingSameAcqMs + segmentDuration > maxAcqDur_ms || isLargePowerChanged)
+                                || (durationPlayingSameAcqS + segmentDuration > maxAcqDur_s || isLargePowerChanged)
                                 )
                             )
                         {
@@ -415,8 +415,8 @@ namespace RenteNix
                         }
 
                         //Reset for this bar
-                        durationPlayingSameAcqMs = 0.0;
-                        durationOfSeqLinesThreshForMinBlueBarMs = 0.0;
+                        durationPlayingSameAcqS = 0.0;
+                        durationOfSeqLinesThreshForMinBlueBarS = 0.0;
 
                         // Acquisitions after the first run back-to-back on an immediate trigger.
                         // On VXT, the second one also emits an internal output trigger.
@@ -517,7 +517,7 @@ namespace RenteNix
                             {
                                 Number = anaStepCount++,
                                 Power = thisLevelErrorCompenstion,
-                                AbsoluteOffset = (durationPlayingSameAcqMs + measOffset) * 1000,
+                                AbsoluteOffset = (durationPlayingSameAcqS + measOffset) * 1000,
                                 Duration = measDuration * 1000 - triggerHoldoffMarkerOffset,
                                 MeasurementBitmap = 1
                             };
@@ -528,7 +528,7 @@ namespace RenteNix
                             {
                                 Number = anaStepCount++,
                                 Power = thisLevelErrorCompenstion,
-                                AbsoluteOffset = (durationPlayingSameAcqMs + measOffset) * 1000,
+                                AbsoluteOffset = (durationPlayingSameAcqS + measOffset) * 1000,
                                 Duration = measDuration * 1000 - triggerHoldoffMarkerOffset,
                                 MeasurementBitmap = 8
                             };
@@ -538,36 +538,36 @@ namespace RenteNix
                         blueBarCount++;
                         // A measured segment resets the trailing blue-bar time, so only blue bars
                         // after the last measurement can become the gap.
-                        durationOfSeqLinesThreshForMinBlueBarMs = 0.0;
+                        durationOfSeqLinesThreshForMinBlueBarS = 0.0;
                     }
                     else
                     {//blue bar
-                        durationOfSeqLinesThreshForMinBlueBarMs += segmentDuration;
+                        durationOfSeqLinesThreshForMinBlueBarS += segmentDuration;
                     }
 
-                    durationPlayingSameAcqMs += segmentDuration;
+                    durationPlayingSameAcqS += segmentDuration;
                 }
                 // This closes the last acquisition; acqPrev is the last one built. A lone
                 // acquisition gets a fixed 2 ms gap and drops its trailing blue-bar time from the
                 // capture.
                 if (acqPrev.Number == 1)
                 {//ACQ 1 is the only acq
-                    acqPrev.Duration = durationPlayingSameAcqMs * 1000 - durationOfSeqLinesThreshForMinBlueBarMs * 1000 - triggerHoldoffMarkerOffset;
+                    acqPrev.Duration = durationPlayingSameAcqS * 1000 - durationOfSeqLinesThreshForMinBlueBarS * 1000 - triggerHoldoffMarkerOffset;
                     acqPrev.DelayAfter = 2;
                 }
                 else
                 {
-                    if (durationOfSeqLinesThreshForMinBlueBarMs * 1000 > transTime_ms)
+                    if (durationOfSeqLinesThreshForMinBlueBarS * 1000 > transTime_ms)
                     {
-                        acqPrev.DelayAfter = durationOfSeqLinesThreshForMinBlueBarMs * 1000;
-                        acqPrev.Duration = durationPlayingSameAcqMs * 1000 - durationOfSeqLinesThreshForMinBlueBarMs * 1000;
+                        acqPrev.DelayAfter = durationOfSeqLinesThreshForMinBlueBarS * 1000;
+                        acqPrev.Duration = durationPlayingSameAcqS * 1000 - durationOfSeqLinesThreshForMinBlueBarS * 1000;
                         acqPrev.DelayAfter += delayTolerance_ms;
                         acqPrev.Duration -= delayTolerance_ms;
                     }
                     else
                     {
                         acqPrev.DelayAfter = transTime_ms;
-                        acqPrev.Duration = durationPlayingSameAcqMs * 1000 + durationOfSeqLinesThreshForMinBlueBarMs * 1000 - transTime_ms;
+                        acqPrev.Duration = durationPlayingSameAcqS * 1000 + durationOfSeqLinesThreshForMinBlueBarS * 1000 - transTime_ms;
                     }
 
                 }
