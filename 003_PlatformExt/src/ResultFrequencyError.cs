@@ -18,7 +18,7 @@ namespace Platform.Ext
         public override string ToString()
         {
             // Any Verdict other than 0, including the preset -1, prints as Fail.
-            return string.Format("Freq error = {0}Hz ({1})", Math.Round(FrequencyError, 0), Verdict == 0 ? "Pass" : "Fail");
+            return string.Format("Freq error = {0}Hz ({1})", Math.Round(FrequencyError, 0), Verdict == VerdictResult.Pass ? "Pass" : "Fail");
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Platform.Ext
 
         public override string ToString()
         {
-            return string.Format("Phase error = {0}deg ({1})", Math.Round(PhaseError, 2), Verdict == 0 ? "Pass" : "Fail");
+            return string.Format("Phase error = {0}deg ({1})", Math.Round(PhaseError, 2), Verdict == VerdictResult.Pass ? "Pass" : "Fail");
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Platform.Ext
         {
             // Only a verdict of 0 is shown as Pass, and any other value prints Fail. The power is
             // rounded to 2 decimal places for display only.
-            return string.Format( "Power = {0}dBm ({1})", Math.Round( Power, 2 ), Verdict == 0 ? "Pass" : "Fail" );
+            return string.Format( "Power = {0}dBm ({1})", Math.Round( Power, 2 ), Verdict == VerdictResult.Pass ? "Pass" : "Fail" );
         }
     }
 }
