@@ -530,13 +530,11 @@ namespace RenteNix
                 throw new ArgumentException("Number of arguments not a multiple of 3");
             }
 
-            // Fixed at four entries: more than four name/instrument/port triples overflow the
-            // arrays, and that exception is swallowed by the empty catch so the extra triples are
-            // dropped. Unused slots keep instrument 0 and port 0 and are still mapped below.
-            string[] name = new string[4];
-            int[] instrument = new int[4];
-            int[] dutPort = new int[4];
-            int[] instPor = new int[4];
+            // One entry per name/instrument/port triple.
+            string[] name = new string[parms.Length / 3];
+            int[] instrument = new int[parms.Length / 3];
+            int[] dutPort = new int[parms.Length / 3];
+            int[] instPor = new int[parms.Length / 3];
 
             try
             {
@@ -552,8 +550,6 @@ namespace RenteNix
             catch
             {
             }
-            // Every slot is mapped, including the unused ones, so instrument index 0 must be a
-            // valid sense port group.
             for (int k = 0; k < dutPort.Length; k++)
             {
                 instPor[k] = m_btSensePorts[instrument[k]].DutPortToRfioNum(dutPort[k]);

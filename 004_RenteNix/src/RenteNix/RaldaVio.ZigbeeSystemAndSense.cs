@@ -607,12 +607,12 @@ namespace RenteNix
             }
 
             // put operands into arrays call names, pmask_index, dut_port_mask separately
-            string[] callnames = new string[4];
-            // Up to four triples fit. A parse failure stops filling, and because the exception is
+            string[] callnames = new string[parms.Length / 3];
+            // One slot per triple. A parse failure stops filling, and because the exception is
             // swallowed, later slots stay null or zero.
-            int[] pmask_index = new int[4] { 0, 0, 0, 0 }; // NOTE: for some reason, this is port-index, not port-mask index.
-            int[] dut_port_mask = new int[4] { 0, 0, 0, 0 };
-            int[] rfioport = new int[4] { 0, 0, 0, 0 };
+            int[] pmask_index = new int[parms.Length / 3]; // NOTE: for some reason, this is port-index, not port-mask index.
+            int[] dut_port_mask = new int[parms.Length / 3];
+            int[] rfioport = new int[parms.Length / 3];
 
             try
             {
@@ -631,7 +631,6 @@ namespace RenteNix
 
             for (int i = 0; i < dut_port_mask.Length; i++)
             {
-                // All four slots are converted, including unused ones whose mask is 0.
                 rfioport[i] = m_zigbeeSensePorts[pmask_index[i]].DutPortToRfioNum(dut_port_mask[i]);
             }
 
