@@ -181,7 +181,7 @@ namespace RenteNix
                     {
                         // Bit index2 of the mask stands for port index2 + 1. Ports that no segment
                         // uses get no acquisition.
-                        if ((((int)1 << index2) & allSegsPortMask) > 0) // checks which bits are set. 
+                        if (((1 << index2) & allSegsPortMask) > 0) // checks which bits are set. 
                         {
                             if (lastAcq[index2] != null)
                             {
@@ -245,7 +245,7 @@ namespace RenteNix
 
                         // A list operation of 0 adds no analysis step for the segment, and its
                         // duration is added to the delay instead.
-                        if (listOperation != 0 && ((((int)1 << index2) & allSegsPortMask) > 0))
+                        if (listOperation != 0 && (((1 << index2) & allSegsPortMask) > 0))
                         {
                             curStep[index2] = new AnalysisStep(curAcq[index2]) { Number = stepNb++, Power = new_PowerAvg_captDur, AbsoluteOffset = new_MeasOffset, Duration = ((m_MeasDuration[index2] / m_AverageCount[index2]) * 1000) - new_MeasOffset };
                             // Step length is capped at 100. The 0.001 floor below is applied after

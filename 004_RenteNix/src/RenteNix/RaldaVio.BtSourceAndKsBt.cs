@@ -102,7 +102,7 @@ namespace RenteNix
                   foreach (var inst in m_btSourcePorts[pmasIndex].MaskInsts(dut_port_mask))
                   {
                       bool enabled = false;
-                      var parm = (string)parms[index++];
+                      var parm = parms[index++];
                       // A value Str2Bool cannot parse is queued as an out-of-range error, and the
                       // loop moves on to the other ports.
                       if (Str2Bool(parm, ref enabled))
