@@ -102,6 +102,11 @@ namespace RenteNix.Tests
                 Assert.Contains("[1] SOUR:FREQ 5200000000", r.Io);
                 Assert.Contains("[1] SOUR:POW -25", r.Io);
                 r.Mark();
+                r.Send("QCOM:WLAN:SOUR:SWE:COUN 3,0,6", "QCOM:WLAN:SOUR:INIT");     // port 1 plays on, port 2 still counts 6
+                Assert.Contains("[0] SOUR:RAD:ARB:TRIG:TYPE CONT", r.Io);
+                Assert.Contains("[1] SOUR:RAD:ARB:SEQ", r.Io);
+                Assert.Contains(wfm + "\", 6, ALL", r.Io);
+                r.Mark();
                 r.Send("QCOM:WLAN:SOUR:ARB:LOAD 3,'WIFI_11N_HT20_MCS7',1", "QCOM:WLAN:SOUR:ARB:STAT 3,ON,OFF");
                 Assert.DoesNotContain("ARB:LOAD", r.Io);                       // the same load again is skipped
                 Assert.Contains("[1] SOUR:RAD:ARB OFF", r.Io);
