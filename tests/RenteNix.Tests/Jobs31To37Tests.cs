@@ -294,6 +294,18 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J31_OnePortWithAContinuousTriggerAndACount_PlaysContinuously()
+        {
+            using (var r = new Rig(1, "wlansourcewfmloadingmethod=1"))
+            {
+                r.Send("QCOM:WLAN:SOUR:ROUT 1,1", "QCOM:WLAN:SOUR:ARB:LOAD 1,'WIFI_11N_HT20_MCS7',1", "QCOM:WLAN:SOUR:TRIG:TYPE 1,CONT",
+                    "QCOM:WLAN:SOUR:SWE:COUN 1,5", "QCOM:WLAN:SOUR:INIT");
+                Assert.Contains("[0] SOUR:RAD:ARB:TRIG:TYPE CONT", r.Io);
+                Assert.Contains("[0] OUTP ON", r.Io);
+            }
+        }
+
         [Theory]
         [InlineData("'WIFI_11A_54',1", "OFF", "QC_WIFI_11A_54_MBPS_UNICAST.wfm|QC_WIFI_11A_54_MBPS_UNICAST.wfm")]   // the rate stays in a legacy name
         [InlineData("'WIFI_11A_54_MBPS',1", "OFF", "QC_WIFI_11A_54_MBPS_UNICAST.wfm|QC_WIFI_11A_54_MBPS_UNICAST.wfm")]   // ... or spelled out
