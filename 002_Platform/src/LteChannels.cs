@@ -22,7 +22,7 @@ using System.Linq;
      9        1749.9 - 1784.9 21,800    1844.9 - 1879.9   3800       FDD 3800-4149
     10        1710 - 1770     22,150    2110 - 2170       4150       FDD 4150-4749
     11        1427.9 - 1447.9 22,750    1475.9 - 1495.9   4750       FDD 4750-4949
-    12         698 - 716      23,010    728 -  746        5010       FDD 5010-5179
+    12         699 - 716      23,010    729 -  746        5010       FDD 5010-5179
     13         777 - 787      23,180    746 -  756       5180       FDD 5180-5279
     14         788 - 798      23,280    758 -  768       5280       FDD 5280-5379
     15                                                 Reserved   FDD
@@ -350,8 +350,8 @@ namespace Platform
                              Downlink= new ChannelInfo_t { F_low=1475.9e6, N_offset=4750,  N_upper=4949  },  // 1475.9 - 1495.9 MHz
                            },
             new BandInfo_t { Band=12,
-                             Uplink=   new ChannelInfo_t { F_low=698e6,  N_offset=23000, N_upper=23179 },  // 698  - 716  MHz
-                             Downlink= new ChannelInfo_t { F_low=728e6,  N_offset=5000,  N_upper=5179  },  // 728  - 746  MHz
+                             Uplink=   new ChannelInfo_t { F_low=699e6,  N_offset=23010, N_upper=23179 },  // 699  - 716  MHz
+                             Downlink= new ChannelInfo_t { F_low=729e6,  N_offset=5010,  N_upper=5179  },  // 729  - 746  MHz
                            },
             new BandInfo_t { Band=13,
                              Uplink=   new ChannelInfo_t { F_low=777e6,  N_offset=23180, N_upper=23279 },  // 777  - 787  MHz

@@ -97,6 +97,7 @@ namespace Platform.Tests
             Assert.Throws<ArgumentException>(() => LteChannels.DownlinkChannelToFrequency(15, 0));
             Assert.Throws<ArgumentOutOfRangeException>(() => LteChannels.DownlinkChannelToFrequency(1, 600));
             Assert.Throws<ArgumentOutOfRangeException>(() => LteChannels.UplinkChannelToFrequency(1, 17999));
+            Assert.Throws<ArgumentOutOfRangeException>(() => LteChannels.DownlinkChannelToFrequency(12, 5009));   // band 12 starts at 5010
             Assert.Throws<ArgumentException>(() => LteChannels.DownlinkFrequencyToChannel(1, 2109.8e6));
             Assert.Throws<ArgumentException>(() => LteChannels.DownlinkFrequencyToChannel(1, 2180e6));
             Assert.Throws<ArgumentException>(() => LteChannels.DownlinkFrequencyToChannel(1, 2140.05e6));

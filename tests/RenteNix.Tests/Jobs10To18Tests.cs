@@ -374,6 +374,16 @@ namespace RenteNix.Tests
         // ---- J17 generic source list ----
 
         [Fact]
+        public void J17_SourceListWithoutWaveforms_QueuesTheFailure()
+        {
+            using (var b = new Bench())
+            {
+                b.Run("OBVIRO:SOURce:LIST:SEGMent:COUNT 3", "OBVIRO:SOURce:LIST:SEGMent:FREQuency 1950e6,1960e6,1970e6", "OBVIRO:SOURce:LIST:INITiate");
+                Assert.Equal("-1,Index was outside the bounds of the array.", b.Send("QCOM:WLAN:ERRor?"));
+            }
+        }
+
+        [Fact]
         public void J17_SourceList_StepsPerSegmentLoadedAndStarted()
         {
             using (var b = new Bench())
@@ -392,7 +402,7 @@ namespace RenteNix.Tests
                 b.Send("MMEM:DEL \"WFM1\\QC_GSM_DL.wfm\"");   // not in the ARB's memory yet
                 b.Send("OBVIRO:SOURce:LIST:INITiate");
                 Assert.Contains("\"QC_GSM_DL.wfm\"", b.Send("SOUR:RAD:ARB:CAT?"));   // GMSK: its file loaded
-                Assert.Equal(new[] { "1\tIMMediate\t1\tNONE\tDOWN\t1950\t-20\tCont\tTIME\t2", "2\tIMMediate\t1\tNONE\tDOWN\t1960\t-30\tCont\tTIME\t1",
+                Assert.Equal(new[] { "1\tIMMediate\t1\tNONE\tDOWN\t1950\t-20\tCont\tTIME\t2", "2\tIMMediate\t1\tNONE\tDOWN\t1960\t-30\tOFF\tTIME\t1",
                     "3\tIMMediate\t1\tNONE\tDOWN\t1970\t-40\tCW\tTIME\t3" }, SourceSteps());
                 Assert.Equal("1", b.Send("SOUR:LIST?"));
                 Assert.Equal("0,\"No Error\"", b.Send("QCOM:WLAN:ERRor?"));
@@ -466,8 +476,8 @@ namespace RenteNix.Tests
 
         [Theory]
         [InlineData("OBVIRO:APVT:TRIG:STAT?", 0, "0", "1")]    // *OPC? 0: TRIG_ERROR
-        [InlineData("OBVIRO:APVT:TRIG:STAT?", 0, "65", "0")]   // bit 64: TRIG_OK
-        [InlineData("OBVIRO:APVT:TRIG:STAT?", 0, "1", "2")]    // otherwise TRIG_TIMEOUT
+        [InlineData("OBVIRO:APVT:TRIG:STAT?", 0, "1", "0")]    // operation complete: TRIG_OK
+        [InlineData("OBVIRO:APVT:TRIG:STAT?", 0, "2", "2")]    // otherwise TRIG_TIMEOUT
         [InlineData("OBVIRO:APVT:MEAS:STAT?", 1, "16", "2")]   // timeout bit: ANALYZER_ERR
         [InlineData("OBVIRO:APVT:MEAS:STAT?", 1, "32", "1")]   // executing: ANALYZER_INIT
         [InlineData("OBVIRO:APVT:MEAS:STAT?", 1, "64", "1")]

@@ -297,6 +297,17 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J29_ListOnTwoModules_LoadsTheSequenceIntoEach()
+        {
+            using (var b = TwoModules())
+            {
+                ConfigureList(b);
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                Assert.Equal("16", b.Field<RaldaVio.ExmInstruments>("m_exmInsts").Inst(1).Query("FETC:LSEQ?").Split(',')[3]);
+            }
+        }
+
         [Theory]
         [InlineData(":QCOM:WLAN:SENSe:LIST:SEGMent:MCS 7,x,9", "-151,Invalid string data;:QCOM:WLAN:SENSe:LIST:SEGMent:MCS at index 1", NoError)]
         [InlineData("QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:SMASk 0,MAYBE,0", "-222,Data out of range;QCOM:WLAN:SENSe:LIST:SEGMent:CONFigure:SMASk MAYBE", NoError)]

@@ -123,6 +123,40 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J31_TwoStreamsPlayedOnThreeChains_ConfigureEveryChain()
+        {
+            using (var r = new Rig(3, "wlansourcewfmloadingmethod=1"))
+            {
+                r.Send("QCOM:WLAN:SOUR:ROUT 7,1,5,9", "QCOM:WLAN:SOUR:ARB:LOAD 7,'WIFI_11N_HT20_MCS7',2", "QCOM:WLAN:SOUR:SWE:COUN 7,0,0,0", "QCOM:WLAN:SOUR:INIT");
+                for (int m = 0; m < 3; m++)
+                    Assert.Contains("[" + m + "] SOUR:SYNC:CONF THR", r.Io);
+                Assert.Equal(NoError, r.Error);
+            }
+        }
+
+        [Fact]
+        public void J31_InitiateOfTwoDevices_TheSecondKeepsTheLoadedStreams()
+        {
+            using (var r = new Rig(2, "wlansourcewfmloadingmethod=1"))
+            {
+                r.Send("QCOM:WLAN:SOUR:ROUT 3,1,5", "QCOM:WLAN:SOUR:ROUT:PMASk2 3,1,5", "QCOM:WLAN:SOUR:ARB:LOAD 3,'WIFI_11N_HT20_MCS7',2");
+                r.Mark();
+                r.Send("QCOM:WLAN:SOUR:INIT (@1,2)");
+                Assert.Equal(2, r.Io.Split('\n').Count(l => l.StartsWith("[1] SOUR:SYNC:CONF TWO")));   // two streams for each device
+            }
+        }
+
+        [Fact]
+        public void ArbLoad_AxWithA4kPayload_NamesTheRateBeforeThe4kSuffix()
+        {
+            using (var r = new Rig(1, "wlansourcewfmloadingmethod=1"))
+            {
+                r.Send("QCOM:WLAN:SOUR:ROUT 1,1", "KS:WLAN:SOUR:CONF:PACK:PAYL:LENG 4000", "QCOM:WLAN:SOUR:FEC 1,LDPC", "QCOM:WLAN:SOUR:ARB:LOAD 1,'WIFI_11AX_BW20_MCS7',1");
+                Assert.Contains("[0] SOUR:RAD:ARB:LOAD \"NVWFM:QC_WIFI_11AX_HE20_LDPC_MCS7_4K_UNICAST.wfm\"", r.Io);
+            }
+        }
+
+        [Fact]
         public void J32_SourcePhyParameters_NameTheWaveformOfEachPort()
         {
             using (var r = new Rig(2, "wlansourcewfmloadingmethod=1"))

@@ -30,7 +30,11 @@ namespace RenteNix.Tests
         {
             using (var b = Open(4, true, "commandscheck=1"))
             {
-                b.Run("QCOM:BT:SOUR:ROUT 3,1,5", "QCOM:BT:SOUR:STAT 3,ON,OFF", "OBVIRO:BT:SOUR:FREQ 3,2402e6,2480e6",
+                b.Run("QCOM:BT:SOUR:ROUT 3,1,5");
+                string state = b.Traced("QCOM:BT:SOUR:STAT 3,ON,OFF").Replace("\r", "");
+                Assert.Contains("[0] OUTP 1\n", state);                            // ON switches port 1's output on, OFF port 2's off
+                Assert.Contains("[1] OUTP 0\n", state);
+                b.Run("OBVIRO:BT:SOUR:FREQ 3,2402e6,2480e6",
                     "OBVIRO:BT:SOUR:POW 3,-10,-20", "OBVIRO:BT:SOUR:ARB:LOAD 3,'BT_DH1_X_1'", "OBVIRO:BT:SOUR:SWE:COUN 3,5,0",
                     "OBVIRO:BT:SOUR:TRIG:TYPE 3,CONT,CONT", "OBVIRO:BT:SOUR:POW 3,-30");   // one level for two ports: refused
                 string trace = b.Traced("OBVIRO:BT:SOUR:INIT", "OBVIRO:BT:SOUR:ARB:WAV? 3");
@@ -59,7 +63,7 @@ namespace RenteNix.Tests
             {
                 b.Run("QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:CONF:MOD 3,ON,ON", "QCOM:BT:SENS:CONF:POW 3,ON,ON",
                     "QCOM:BT:SENS:CONF:SPEC 3,OFF,ON", "QCOM:BT:SENS:CONF:SPEC 3,OFF,MAYBE",   // refused, port 2 keeps ON
-                    "QCOM:BT:SENS:PAR 3,'BT_LELR2_X_1','BT_LELR2_X_1'", "QCOM:BT:SENS:FREQ 3,2402e6,2478e6",
+                    "QCOM:BT:SENS:PAR 3,'BT_LELR2_X_1','BT_LELR2_X_1'", "QCOM:BT:UNIT:FREQ MHZ", "QCOM:BT:SENS:FREQ 3,2402,2478",
                     "QCOM:BT:SENS:TRIG:LEV 3,-30,-35", "QCOM:BT:SENS:AVER:COUN 3,1,1");
                 Assert.Equal("3", b.Send("QCOM:BT:SENS:PMAS?"));
                 string trace = b.Traced("QCOM:BT:SENS:INIT", "QCOM:BT:FETC");
@@ -81,6 +85,8 @@ namespace RenteNix.Tests
             {
                 b.Run("QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:PAR 3,'BT_DH1_X_1','BT_DH1_X_1'", "QCOM:BT:SENS:INIT");
                 Assert.Equal(5 + 0.1, b.Field<ListSequence>("seq").Acquisitions[0].Duration, 6);   // the dwell and a 0.1 ms trigger lead
+                b.Run("QCOM:BT:UNIT:TIME US", "QCOM:BT:SENS:DWEL 3,8,8", "QCOM:BT:SENS:INIT");
+                Assert.Equal(0.008 + 0.1, b.Field<ListSequence>("seq").Acquisitions[0].Duration, 6);   // 8 us in the BT time unit
             }
         }
 
@@ -245,7 +251,11 @@ namespace RenteNix.Tests
         {
             using (var b = Open(4, true, "commandscheck=1"))
             {
-                b.Run("QCOM:ZIGB:SOUR:ROUT 3,1,5", "QCOM:ZIGB:SOUR:STAT 3,ON,OFF", "QCOM:ZIGB:SOUR:FREQ 3,2405e6,2480e6",
+                b.Run("QCOM:ZIGB:SOUR:ROUT 3,1,5");
+                string state = b.Traced("QCOM:ZIGB:SOUR:STAT 3,ON,OFF").Replace("\r", "");
+                Assert.Contains("[0] OUTP 1\n", state);
+                Assert.Contains("[1] OUTP 0\n", state);
+                b.Run("QCOM:ZIGB:UNIT:FREQ MHZ", "QCOM:ZIGB:SOUR:FREQ 3,2405,2480",
                     "QCOM:ZIGB:SOUR:POW 3,-10,-20", "QCOM:ZIGB:SOUR:ARB:STAT 3,ON,ON", "QCOM:ZIGB:SOUR:ARB:LOAD 3,'ZIGBEE_OQPSK_PN9_20'",
                     "QCOM:ZIGB:SOUR:ARB:LOAD 3,'ZIGBEE_FSK_PN9_20'",   // unknown modulation: refused, nothing loaded
                     "QCOM:ZIGB:SOUR:SWE:COUN 3,5,0");
@@ -269,7 +279,7 @@ namespace RenteNix.Tests
             {
                 b.Run("QCOM:ZIGB:SENS:ROUT:PMAS 3,1,5", "QCOM:ZIGB:SENS:CONF:MOD 3,ON,ON", "QCOM:ZIGB:SENS:CONF:POW 3,ON,ON",
                     "QCOM:ZIGB:SENS:CONF:SMAS 3,ON,ON", "QCOM:ZIGB:SENS:PAR 3,'ZIGBEE_OQPSK_PN9_20','ZIGBEE_OQPSK_PN9_20'",
-                    "QCOM:ZIGB:SENS:FREQ 3,2405e6,2480e6", "QCOM:ZIGB:SENS:FREQ 3,2450e6",   // one value for two ports: refused
+                    "QCOM:ZIGB:UNIT:FREQ MHZ", "QCOM:ZIGB:SENS:FREQ 3,2405,2480", "QCOM:ZIGB:SENS:FREQ 3,2450",   // one value for two ports: refused
                     "QCOM:ZIGB:SENS:POW:REF 3,10,5", "QCOM:ZIGB:SENS:TRIG:LEV 3,-30,-35", "QCOM:ZIGB:SENS:DWEL 3,1,2",
                     "QCOM:ZIGB:SENS:AVER:COUN 3,2,0");
                 Assert.Equal("3", b.Send("QCOM:ZIGB:SENS:PMAS?"));

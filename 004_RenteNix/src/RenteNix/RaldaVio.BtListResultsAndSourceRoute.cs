@@ -635,7 +635,7 @@ namespace RenteNix
                         case ("ON"):
                             {
                                 inst.Write("SOUR:LIST OFF");
-                                inst.Write("OUTP 0");
+                                inst.Write("OUTP 1");
                                 break;
                             }
                         case ("0"):

@@ -153,7 +153,7 @@ namespace RenteNix
         }
 
         /// <summary>
-        /// Durations are scaled by timeUnitsMultiplier as they are stored. On a parse failure the
+        /// Durations are scaled by bt_timeUnitsMultiplier as they are stored. On a parse failure the
         /// values before index are kept and the rest stay 0.
         /// </summary>
         [Intercept(":QCOM:BT:SENSe:LIST:SEGMent:DURation")]
@@ -170,7 +170,7 @@ namespace RenteNix
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    m_btSenseListDuration[i] = double.Parse(parms[i]) * timeUnitsMultiplier;
+                    m_btSenseListDuration[i] = double.Parse(parms[i]) * bt_timeUnitsMultiplier;
                     index++;
                 }
 
@@ -197,7 +197,7 @@ namespace RenteNix
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    m_btSenseListMOffset[i] = double.Parse(parms[i]) * timeUnitsMultiplier;
+                    m_btSenseListMOffset[i] = double.Parse(parms[i]) * bt_timeUnitsMultiplier;
                     index++;
                 }
 
@@ -223,7 +223,7 @@ namespace RenteNix
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    m_btSenseListMDuration[i] = double.Parse(parms[i]) * timeUnitsMultiplier;
+                    m_btSenseListMDuration[i] = double.Parse(parms[i]) * bt_timeUnitsMultiplier;
                     index++;
                 }
 
@@ -249,7 +249,7 @@ namespace RenteNix
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    m_btSenseListFrequency[i] = double.Parse(parms[i]) * freqUnitsMultiplier;
+                    m_btSenseListFrequency[i] = double.Parse(parms[i]) * bt_freqUnitsMultiplier;
                     index++;
                 }
 
@@ -332,7 +332,7 @@ namespace RenteNix
 
                 for (int i = 0; i < cnt; i++)
                 {
-                    m_btSenseListTriggerOffset[i] = double.Parse(parms[i]) * timeUnitsMultiplier;
+                    m_btSenseListTriggerOffset[i] = double.Parse(parms[i]) * bt_timeUnitsMultiplier;
                     index++;
                 }
 

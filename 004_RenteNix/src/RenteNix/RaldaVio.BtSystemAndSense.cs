@@ -871,9 +871,9 @@ namespace RenteNix
                 int index = 0;
                 foreach (InstIo inst in m_btSensePorts[pmasIndex].MaskInsts(dut_port_mask))
                 {
-                    // Stored in Hz through the frequency multiplier, while the copy below keeps
+                    // Stored in Hz through the BT frequency multiplier, while the copy below keeps
                     // the value in the user's units.
-                    inst.SenseSettings.Frequency = freqUnitsMultiplier * frequencies[index++];
+                    inst.SenseSettings.Frequency = bt_freqUnitsMultiplier * frequencies[index++];
                 }
 
                 int j = 0;
@@ -986,7 +986,7 @@ namespace RenteNix
                 {
                     // Capture time is capped at 10 in user units before conversion: 20 in MS
                     // becomes 10 ms, which is 0.01 s.
-                    inst.SenseSettings.DwellTime = timeUnitsMultiplier * Math.Min(10.0, capture_times[index++]);
+                    inst.SenseSettings.DwellTime = bt_timeUnitsMultiplier * Math.Min(10.0, capture_times[index++]);
                 }
             }
         }

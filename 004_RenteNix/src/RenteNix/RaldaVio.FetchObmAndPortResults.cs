@@ -335,10 +335,9 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
-                // The total is summed during the validity pass, so the header count and the number
-                // of values written below match only when every burst is good.
+                // The total is summed over every module, as one value per RU of each module is
+                // written below.
                 numValues += m_senseRUCount[module_index];
             }
 
@@ -390,7 +389,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -431,7 +429,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -471,7 +468,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -525,7 +521,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -563,7 +558,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -601,7 +595,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -639,7 +632,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -677,7 +669,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -715,7 +706,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -753,7 +743,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -791,7 +780,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -829,7 +817,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -867,7 +854,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -905,7 +891,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -943,7 +928,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -981,7 +965,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }
@@ -1019,7 +1002,6 @@ namespace RenteNix
                 if (m_txModResults.BurstGood[module_index] == false)
                 {
                     result = -1; // QC validity is -1 if any Analyzer error
-                    break;
                 }
                 numValues += m_senseRUCount[module_index];
             }

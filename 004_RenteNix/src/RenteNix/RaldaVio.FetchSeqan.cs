@@ -181,10 +181,11 @@ namespace RenteNix
                             string[] stringpair = query_result.Split(',');
                             double[] doublepair = StringArrayToDoubleArray(stringpair);
                             int count = 0;
-                            // Each user record is USER_INFO_ELEMENT_COUNT values long, and record
-                            // j starts at USER_INFO_ELEMENT_COUNT*j. A pilot position of 0 ends
-                            // pilot matching, because the != 0 test makes it match nothing.
-                            for (j = 0; j < (doublepair.Length / USER_INFO_ELEMENT_COUNT); j++)
+                            // Each user record is USER_INFO_ELEMENT_COUNT values long. Data user j
+                            // reads record j+count, count being the pilots skipped so far, so the
+                            // loop ends when j+count reaches the last record. A pilot position of 0
+                            // ends pilot matching, because the != 0 test makes it match nothing.
+                            for (j = 0; (j + count) < (doublepair.Length / USER_INFO_ELEMENT_COUNT); j++)
                             {
                                 if ((m_ofdma_pilot_positions[count]!=0)&&
                                     (m_ofdma_pilot_positions[count] == (j + count)))

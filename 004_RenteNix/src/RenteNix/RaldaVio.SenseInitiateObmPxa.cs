@@ -251,14 +251,13 @@ namespace RenteNix
 
                 }
 
-                // The SEM averaging count is written after INIT has already been sent in this
-                // block.
+                // The SEM averaging count is written before INIT, as the EVM count is before
+                // EVM:OPT.
                 if (do_sem[i])
                 {
                     senseAnalyzer.Write("CONF:SEM:NDEF");
                     senseAnalyzer.Write("TRIG:SEM:SOUR IMM");
                     senseAnalyzer.Write("POW:RANG:OPT IMM");
-                    senseAnalyzer.Write("INIT");
 
                     // The same per-module average count is used for both SEM and EVM.
                     sem_average_count = this.m_senseAverageCount[senseAnalyzer.ModuleIndex];
@@ -272,6 +271,7 @@ namespace RenteNix
                         senseAnalyzer.Write("SEM:AVERage 1");
                         senseAnalyzer.Write("SEM:AVERage:COUNt 1");
                     }
+                    senseAnalyzer.Write("INIT");
                 }
 
                 i++;

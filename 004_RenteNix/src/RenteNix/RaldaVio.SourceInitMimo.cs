@@ -709,8 +709,8 @@ namespace RenteNix
                         else
                             syncconfigSeq = syncSt2;
                         moduleInst.Write("SOUR:SYNC:CONF " + syncconfigSeq[m_wlanSourcePorts[initIndex].ActiveInsts.Count - 1]);
-                        // Only modules up to module 0 in the list get the sync configuration.
-                        // Module 0 also gets sync subsetting enabled, and then the loop ends.
+                        // Every active module gets the sync configuration. Module 0 also gets
+                        // sync subsetting enabled.
                         if(moduleInst.ModuleIndex == 0)
                         {
                             if (syncconfigSeq[m_wlanSourcePorts[initIndex].ActiveInsts.Count - 1].Contains("EIGH"))
@@ -718,7 +718,6 @@ namespace RenteNix
                                 moduleInst.Write("SOUR:SYNC:REM:ADDR \"" + m_addresses[0] + "\"");
                             }
                             moduleInst.Write("SOUR:SYNC:SETT:ENAB ON");
-                            break;
                         }
 
                     }

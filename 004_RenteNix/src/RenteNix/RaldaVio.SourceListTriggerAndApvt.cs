@@ -340,7 +340,7 @@ namespace RenteNix
         /// <summary>
         /// Builds one SourceStep per segment, loads the ARB files it needs, loads the sequence into
         /// the platform and, for timed-trigger modes, initiates it. Errors from the platform are
-        /// queued on m_wlanScpiErrors. Any exception ends the build without a report.
+        /// queued on m_wlanScpiErrors. Any exception ends the build, and its message is queued too.
         /// </summary>
         [Intercept("OBVIRO:SOURce:LIST:INITiate")]
         [Intercept("OBVIRO:INIT:SOURce:LIST")]
@@ -517,9 +517,9 @@ namespace RenteNix
                             (waveform!="CW"))
                                 waveform = "Cont";
 
-                    // Every step that is not CW, including OFF, is given "Cont" here, so the block
-                    // above has no extra effect.
-                    if (waveform != "CW")
+                    // Every step that is not CW or OFF is given "Cont" here, so the block above has
+                    // no extra effect.
+                    if (waveform != "CW" && waveform != "OFF")
                          waveform = "Cont";
                     
                 
@@ -594,8 +594,9 @@ namespace RenteNix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                m_wlanScpiErrors.PushError(ex.Message);
             }
 
         }
@@ -853,7 +854,7 @@ namespace RenteNix
         public string APvTTrigStatQuery()
         {
             bTrigArmedOnLastCommand = false;
-            // A reply of 0 is reported as an error. Otherwise bit 64 decides between OK and
+            // A reply of 0 is reported as an error. Otherwise bit 1 decides between OK and
             // timeout.
             int status = int.Parse(m_exmInsts.Inst(0).Query("*OPC?"));
             if(status == 0)
@@ -862,7 +863,7 @@ namespace RenteNix
             }
             else
             {
-                if ((status & 64) != 0)	// Operation complete
+                if ((status & 1) != 0)	// Operation complete
                     return (ApvtTrigStatus.TRIG_OK.GetHashCode()).ToString();      // success
                 return (ApvtTrigStatus.TRIG_TIMEOUT.GetHashCode()).ToString();
             }

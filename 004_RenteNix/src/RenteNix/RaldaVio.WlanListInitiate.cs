@@ -244,6 +244,7 @@ namespace RenteNix
 						this.GetValuesBasedOnPortMask<int>(ref avgCountInt, this.m_wlanSenseListAverageCount, curPorts, currentportsmask);
 						this.GetValuesBasedOnPortMask<double>(ref triggerLevelSeg, this.m_wlanSenseListTriggerLevel, curPorts, currentportsmask);
 						this.GetValuesBasedOnPortMask<double>(ref triggerOffsetSeg, this.m_wlanSenseListTriggerOffset, curPorts, currentportsmask);
+						curPorts += numActivePorts;
 					}
 					else
 					{
@@ -282,6 +283,9 @@ namespace RenteNix
 						// One entry per port pass, measured or not, holding the number of its first
 						// acquisition.
 						this.m_wlanSenseListAcqIndexPerSegment.Add(acqNum);
+						// newConf holds one configuration per segment. On EXTC, ports is a port
+						// of segment segCount2; elsewhere ports is the segment.
+						int confIndex = this.m_model == RaldaVio.InstrumentModel.EXTC ? segCount2 : ports;
 						if ((confSeg[ports] || confModulSeg[ports]) || confPowerSeg[ports])
 						{
 							mOffmsSeg = measOffSeg[ports] * 1000.0;
@@ -346,9 +350,9 @@ namespace RenteNix
 								{
 									dummyAcqPresent.Add(acqNum);
 									// The map key is the acquisition number and the value is the
-									// port index. acqNum increases after every Add, so the keys
+									// segment index. acqNum increases after every Add, so the keys
 									// never repeat.
-									this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, ports);
+									this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, confIndex);
 									acqMeasMode[ports] = new Platform.Ext.Acquisition
 									{
 										Standard = "WLAN",
@@ -400,7 +404,7 @@ namespace RenteNix
 										};
 
 										seqTemp.Acquisitions.Add(acqMod);
-										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, ports);
+										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, confIndex);
 										acqNum = acqNum + 1;
 
 										// Bitmap 2048 selects the modulation analysis. The step's
@@ -464,7 +468,7 @@ namespace RenteNix
 										}
 
 										seqTemp.Acquisitions.Add(acqMask);
-										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, ports);
+										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, confIndex);
 										acqNum++;
 										acqMask.AnalysisSteps.Add(maskStep);
 
@@ -539,7 +543,7 @@ namespace RenteNix
 										};
 
 										seqTemp.Acquisitions.Add(acqPow);
-										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, ports);
+										this.m_wlanSenseListModeSequenceConfigWithSegModeDic.Add(acqNum, confIndex);
 										acqNum = acqNum + 1;
 
 										analysisStep1[ports] = new Platform.Ext.AnalysisStep(acqPow)
@@ -573,6 +577,7 @@ namespace RenteNix
 				delayBeforeFirstTrig = Math.Min(10, delayBeforeFirstTrig);
 				int portmask = 0;
 				int length = 0;
+				int portBit = 0;
 				string[] availableModes = new string[this.m_wlanSenseListSegmentCount];
 				string[] newConf = new string[this.m_wlanSenseListSegmentCount];
 				if (this.m_model == RaldaVio.InstrumentModel.EXTC)
@@ -592,8 +597,7 @@ namespace RenteNix
 					if ((portmask & 1) == 1)
 					{
 						// The sequences are loaded only to the instruments on sense port 1. length
-						// advances once per instrument and per active bit, and it selects which
-						// seqs entry is loaded.
+						// advances once per instrument and per active bit.
 						foreach (RaldaVio.InstIo ins in this.m_wlanSensePorts[1].ActiveInsts)
 						{
 							for (int segCount3 = 0; segCount3 < segCountMax; segCount3++)
@@ -751,9 +755,9 @@ namespace RenteNix
 							Msg = "";
 
 
-							// The file suffix ends in "p" plus the sequence index, so each loaded
-							// sequence gets its own file.
-							ins.PlatformInst.LoadSequence(seqs[length], ref Msg, this.m_destFilenameSuffix + "p" + length);
+							// The sequence built for this port bit is loaded (seqs[0] off EXTC). The
+							// file suffix ends in "p" plus the load count, so each load gets its own file.
+							ins.PlatformInst.LoadSequence(seqs[this.m_model == RaldaVio.InstrumentModel.EXTC ? portBit : 0], ref Msg, this.m_destFilenameSuffix + "p" + length);
 							if (Msg != "")
 							{
 								this.m_wlanScpiErrors.PushError(Msg);
@@ -774,8 +778,8 @@ namespace RenteNix
 								if (!init)
 								{
 									this.m_wlanScpiErrors.PushError("Source List Init failed");
-									// continue skips length++, so the next instrument loads the
-									// same seqs entry.
+									// continue skips length++, so the next instrument reuses the
+									// same file suffix.
 									continue;
 								}
 								else
@@ -792,6 +796,7 @@ namespace RenteNix
 						}
 					}
 					portmask >>= 1;
+					portBit++;
 				}
 			}
 			catch

@@ -362,10 +362,6 @@ namespace RenteNix
 
 						wfm_std = wfm_std.Replace("BW", "HE");
 						wfm_std = wfm_std + "LDPC_";
-						if (inst_src.SourceSettings.payloadLength > 2000)
-						{
-							wfm_std = wfm_std + "_4K";
-						}
 						// In the AX path, the stream count comes from the 11ax setting and
 						// overrides the caller's value, both for naming and for the later SYNC
 						// configuration.
@@ -409,6 +405,10 @@ namespace RenteNix
 							}
 						}
 
+						if (inst_src.SourceSettings.payloadLength > 2000)
+						{
+							wfm_std = wfm_std + "_4K";
+						}
 						if (m_sourceMIGroup[loop] == false)
 						{
 							wfm_std = wfm_std + "_UNICAST";

@@ -697,8 +697,9 @@ Agilent.Interceptor.Framework.Output.Log("Information", "", "WlanSourceInitSingl
 WlanSourceInitSingleStreamSinglePort(arrSrc, bIsMimo);
 }
 
-// Per-test settings return to their defaults after each device is started (guard interval 0.8, LTF
-// type 4, one stream), so every test must resend any non-default values.
+}
+// Per-test settings return to their defaults after the listed devices are started (guard interval
+// 0.8, LTF type 4, one stream), so every test must resend any non-default values.
 InitializeDouble(ref m_sourceGInterval, m_sourceGInterval.Length, 0.8);
 InitializeInt(ref m_sourceLTFType, m_sourceLTFType.Length, 4);
 newltfTestNode = false;
@@ -709,7 +710,6 @@ m_allSourceSISO = true;
 InitializeInt(ref m_senseNSS, m_senseNSS.Length, 1);
 b_wfmChangeFlag = false;
 b_wfmGenOnFW = false;
-}
 }
 }
 

@@ -407,10 +407,10 @@ namespace RenteNix
                         case "ON":
                         case "0":
                         case "OFF":
-                            // List mode is turned off before the output.
+                            // List mode is turned off before the output is switched.
                             io.Write("SOUR:LIST OFF");
 
-                            io.Write("OUTP 0");
+                            io.Write("OUTP " + (trimmedUpper == "1" || trimmedUpper == "ON" ? "1" : "0"));
                             break;
 
                         default:
@@ -442,7 +442,7 @@ namespace RenteNix
 
                     double val;
 
-                    val = frequencies[e++] * freqUnitsMultiplier;
+                    val = frequencies[e++] * zigbee_freqUnitsMultiplier;
 
                     io.Write("SOUR:FREQ " + val.ToString());
                     io.SourceSettings.Frequency = val;

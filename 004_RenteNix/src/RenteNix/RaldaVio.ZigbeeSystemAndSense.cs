@@ -771,7 +771,7 @@ namespace RenteNix
             {
                 foreach (InstIo scope in m_zigbeeSensePorts[pmasIndex].MaskInsts(dut_port_mask))
                 {
-                    scope.SenseSettings.DwellTime = ((double)timeUnitsMultiplier * capture_times[parms_index++]);
+                    scope.SenseSettings.DwellTime = ((double)zigbee_timeUnitsMultiplier * capture_times[parms_index++]);
                 }
             }
         }
@@ -934,9 +934,9 @@ namespace RenteNix
                 int parms_index = 0;
                 foreach (InstIo scope in m_zigbeeSensePorts[pmasIndex].MaskInsts(dut_port_mask))
                 {
-                    // The frequency is scaled to Hz with freqUnitsMultiplier. The fetch uses this
-                    // stored value as the path-loss key.
-                    scope.SenseSettings.Frequency = (freqUnitsMultiplier * frequencies[parms_index++]);
+                    // The frequency is scaled to Hz with zigbee_freqUnitsMultiplier. The fetch uses
+                    // this stored value as the path-loss key.
+                    scope.SenseSettings.Frequency = (zigbee_freqUnitsMultiplier * frequencies[parms_index++]);
                 }
 
                 parms_index = 0;
