@@ -319,7 +319,7 @@ namespace RenteNix
         }
         /// <summary>
         /// Answer format: "validity,mask,count," then one coding name per resource unit, module by
-        /// module. count is the sum of the RU counts of the modules checked.
+        /// module. count is the sum of the RU counts of every active module.
         /// </summary>
         private string ActivePortResultOFDMAFEC(int dut_index)
         {
