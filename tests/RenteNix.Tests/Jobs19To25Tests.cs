@@ -245,6 +245,21 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void SpectralMask_WithATriggerTypeOffsetNumber_BurstsOnlyTheFirstOffsetsOfEachHalf()
+        {
+            using (var b = Open(1, true, "commandscheck=1", "wlanftmsemacquisitionnumbersiso=5", "wlantrigtypeforseqmaskoffsetnumber=1"))
+            {
+                b.Run("QCOM:SYSTem:PRESet", "OBVIRO:WLAN:SENSe:ROUTe:PMASk 1,1", "QCOM:WLAN:SENSe:FREQuency:PMASk 1,5180e6",
+                    "QCOM:WLAN:SENSe:EVM:OCEM:PMASk 1,PRE", "QCOM:WLAN:SENSe:CFO:OEM:PMASk 1,PRE", "OBVIRO:WLAN:SENSe:CONFigure:MODulation:PMASk 1,ON",
+                    "OBVIRO:WLAN:SENSe:CONFigure:SMASk:PMASk 1,ON", "OBVIRO:WLAN:SENSe:PARameters:STANdard:PMASk 1,'WIFI_11AC'",
+                    "QCOM:WLAN:SENSe:FREQuency:BWIDth:PMASk 1,20e6", "QCOM:WLAN:SENSe:INITiate");
+                // after the modulation and mask acquisitions: 4 offsets, 2 LOWer and 2 UPPer
+                var acqs = b.Field<Platform.Ext.ListSequence>("seq").Acquisitions.Skip(2);
+                Assert.Equal("LOWer RFBurst|LOWer IMMediate|UPPer RFBurst|UPPer IMMediate", string.Join("|", acqs.Select(a => a.IntegrationType + " " + a.InputTriggerType)));
+            }
+        }
+
+        [Fact]
         public void MaskFactory_11pGettersBuildTheirOwnMasks()
         {
             Type factory = typeof(RaldaVio).Assembly.GetType("SivPlatform.EnhSpectralMaskFactory");

@@ -287,11 +287,35 @@ namespace RenteNix.Tests
         }
 
         [Fact]
+        public void J29_ListMaskWithATriggerTypeOffsetNumber_BurstsOnlyTheFirstOffsetsOfEachHalf()
+        {
+            using (var b = Open(1, true, "wlantrigtypeforseqmaskoffsetnumber=1"))
+            {
+                b.Send("OBVIRO:WLAN:SENSe:ROUTe:PMASk 3,1,2");
+                ConfigureList(b);
+                // segment 2 (80 MHz): the mask acquisition, then 4 offsets, 2 LOWer and 2 UPPer
+                var acqs = b.Field<Platform.Ext.ListSequence[]>("seqs")[0].Acquisitions.Skip(3).Take(5);
+                Assert.Equal("RFBurst RFBurst IMMediate RFBurst IMMediate", string.Join(" ", acqs.Select(a => a.InputTriggerType)));
+            }
+        }
+
+        [Fact]
         public void J29_ListConfigure_WithoutOcemOrCfoSent_LoadsTheList()
         {
             using (var b = Routed())
             {
                 ConfigureList(b, null, l => !l.Contains("EVM:OCEM") && !l.Contains("CFO:OEM"));
+                Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
+                Assert.Equal("16", b.Send("FETC:LSEQ?").Split(',')[3]);
+            }
+        }
+
+        [Fact]
+        public void J29_ListConfigure_WithMoreDurationsThanSegments_LoadsTheList()
+        {
+            using (var b = Routed())
+            {
+                ConfigureList(b, ":QCOM:WLAN:SENSe:LIST:SEGMent:DURation 10,10,10,10");
                 Assert.Equal(NoError, b.Send("QCOM:WLAN:ERRor?"));
                 Assert.Equal("16", b.Send("FETC:LSEQ?").Split(',')[3]);
             }
@@ -452,6 +476,13 @@ namespace RenteNix.Tests
 
             var e = Assert.Throws<TargetInvocationException>(() => Call(mask, "Compare", trace.Take(680).ToList()));
             Assert.Contains("amplitudes.Count < m_stop", e.InnerException.Message);       // one point short
+
+            // Spans are in MHz, as the section offsets: without one the 11ax 40 MHz mask spans 130,
+            // flat from -19.5 to +19.5 (1298 points: 9.98 a MHz).
+            var ax40 = (List<double>)Call(Call(factory, "Get11ax40", 1299, Type.Missing), "Mask");
+            Assert.Equal(new[] { -40.0, 0, 0 }, new[] { ax40[0], ax40[649 - 190], ax40[649 + 190] });
+            var n40 = (List<double>)Call(Activator.CreateInstance(Module.GetType("SivPlatform.CEnhSpectralMask11n40"), 1301), "Mask");
+            Assert.Equal(new[] { -45.0, -28, 0 }, new[] { n40[0], n40[250], n40[650] });   // -60, -40 MHz, centre
         }
     }
 }

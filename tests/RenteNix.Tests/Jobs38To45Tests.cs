@@ -217,6 +217,20 @@ namespace RenteNix.Tests
             }
         }
 
+        [Fact]
+        public void J41_BtListThatCannotBeBuilt_QueuesTheFailure()
+        {
+            using (var b = Open(4, true, "commandscheck=1"))
+            {
+                b.Run("QCOM:BT:SENS:ROUT:PMAS 3,1,5", "QCOM:BT:SENS:LIST:SEGM:COUN 2", "QCOM:BT:SENS:LIST:SEGM:PMAS 1,1",
+                    "QCOM:BT:SENS:LIST:SEGM:CONF:MOD ON,ON", "QCOM:BT:SENS:LIST:SEGM:CONF:POW ON,ON", "QCOM:BT:SENS:LIST:SEGM:CONF:SMAS OFF,OFF",
+                    "QCOM:BT:SENS:LIST:SEGM:PAR 'BT_DH1_X_1',1,'BT_DH1_X_1',1", "QCOM:BT:SENS:LIST:SEGM:DUR 2,2", "QCOM:BT:SENS:LIST:SEGM:MOFF 0,0",
+                    "QCOM:BT:SENS:LIST:SEGM:MDUR 1,1", "QCOM:BT:SENS:LIST:SEGM:FREQ 2402e6,2440e6", "QCOM:BT:SENS:LIST:SEGM:POW:REF 10,10",
+                    "QCOM:BT:SENS:LIST:SEGM:AVER:COUN 1,1", "QCOM:BT:SENS:LIST:INIT ON,ON");   // no segment operations
+                Assert.Equal(new[] { "\"-300,:QCOM:BT:SENSe:LIST:INITiate Index was outside the bounds of the array.\"" }, Drain(b, "m_btScpiErrors"));
+            }
+        }
+
         [Theory]
         [InlineData(":QCOM:BT:SENS:LIST:SEGM:PAR 'BT_DH1_X_1',1,'BT_DH1_X_1'", "\"-151,Invalid string data;:QCOM:BT:SENSe:LIST:SEGMent:PARameters at index 0\"")]
         [InlineData(":QCOM:BT:SENS:LIST:SEGM:DUR 2,x,2", "\"-151,Invalid string data;:QCOM:BT:SENSe:LIST:SEGMent:DURation at index 1\"")]

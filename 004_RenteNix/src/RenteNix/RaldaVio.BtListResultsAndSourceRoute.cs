@@ -366,8 +366,9 @@ namespace RenteNix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                m_btScpiErrors.PushError(-300, ":QCOM:BT:SENSe:LIST:INITiate " + ex.Message);
             }
         }
 

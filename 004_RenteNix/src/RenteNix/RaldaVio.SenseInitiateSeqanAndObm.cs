@@ -506,14 +506,14 @@ namespace RenteNix
                         // 3..6, four acquisitions. N below 2 adds none.
                         for (int sem_ind = (3 + (m_wlanFtmSemAcquisitionNumberSiso + 1) * average_ind); sem_ind <= ((m_wlanFtmSemAcquisitionNumberSiso + 1) * (average_ind + 1)); sem_ind++)
                         {
+                            triggerType = "IMMediate";
                             // The first (N-1)/2 offsets are LOWer and the rest UPPer. For N=5: 3
                             // and 4 are LOWer, 5 and 6 are UPPer.
                             if (sem_ind - (3 + (m_wlanFtmSemAcquisitionNumberSiso + 1) * average_ind) < (m_wlanFtmSemAcquisitionNumberSiso - 1) / 2)
                             {
                                 ACQstr = "LOWer";
                                 // The first m_wlanTrigTypeForSeqMaskOffsetNumb offsets on each
-                                // side use the input trigger type. triggerType is not reset, so
-                                // once switched it stays switched for the later slots.
+                                // side use the input trigger type; the others trigger immediately.
                                 if (sem_ind - (3 + (m_wlanFtmSemAcquisitionNumberSiso + 1) * average_ind) < m_wlanTrigTypeForSeqMaskOffsetNumb)
                                 { triggerType = InputTriggerType; }
                             }

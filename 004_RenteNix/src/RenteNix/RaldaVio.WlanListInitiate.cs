@@ -188,7 +188,7 @@ namespace RenteNix
 					{
 						refLevelTrigger += tmpDuration[loopseg];
 					}
-					for (int j = 0; j < tmpDuration.Length; j++)
+					for (int j = 0; j < listNavDuration_ms.Length; j++)
 					{
 						listNavDuration_ms[j] = refLevelTrigger;
 					}
@@ -483,15 +483,14 @@ namespace RenteNix
 											int j = 3 + (this.WlanSenseMaskAcqNumberInSeqMode(this.m_wlanSenseListBandwidth[ports], this.m_wlanSenseListFrequency[ports]) + 1) * ports + ((mOffmsSeg > 0.0) ? 1 : 0);
 											while (j <= (this.WlanSenseMaskAcqNumberInSeqMode(this.m_wlanSenseListBandwidth[ports], this.m_wlanSenseListFrequency[ports]) + 1) * (ports + 1) + ((mOffmsSeg > 0.0) ? 1 : 0))
 											{
+												triggerType = "IMMediate";
 												string integrationType = "LOWer";
 												if (j - (3 + (this.WlanSenseMaskAcqNumberInSeqMode(this.m_wlanSenseListBandwidth[ports], this.m_wlanSenseListFrequency[ports]) + 1) * ports) - ((mOffmsSeg > 0.0) ? 1 : 0) < (this.WlanSenseMaskAcqNumberInSeqMode(this.m_wlanSenseListBandwidth[ports], this.m_wlanSenseListFrequency[ports]) - 1) / 2)
 												{
 													integrationType = "LOWer";
 													// Inside each half, the offsets below
 													// m_wlanTrigTypeForSeqMaskOffsetNumb switch to an RF
-													// burst trigger. triggerType is not reset inside the
-													// loop, so once it becomes RFBurst it stays RFBurst
-													// for the remaining sub-acquisitions.
+													// burst trigger; the others trigger immediately.
 													if (j - (3 + (this.WlanSenseMaskAcqNumberInSeqMode(this.m_wlanSenseListBandwidth[ports], this.m_wlanSenseListFrequency[ports]) + 1) * ports) - ((mOffmsSeg > 0.0) ? 1 : 0) < this.m_wlanTrigTypeForSeqMaskOffsetNumb)
 													{
 														triggerType = "RFBurst";

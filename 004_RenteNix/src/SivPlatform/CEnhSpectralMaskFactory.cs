@@ -612,10 +612,10 @@ namespace SivPlatform
         }
 
         /// <summary>
-        /// The default span 68e6 is used as given. On a cache hit for the size the span argument is
-        /// ignored.
+        /// The default span is 68, in MHz like the section offsets. On a cache hit for the size the
+        /// span argument is ignored.
         /// </summary>
-        public IEnhSpectralMask Get11a2G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11a2G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11a2G.TryGetValue(size, out mask))
@@ -626,7 +626,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11a5G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11a5G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11a.TryGetValue(size, out mask))
@@ -648,7 +648,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11n202G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11n202G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11n202G.TryGetValue(size, out mask))
@@ -658,7 +658,7 @@ namespace SivPlatform
             }
             return mask;
         }
-        public IEnhSpectralMask Get11n205G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11n205G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11n20.TryGetValue(size, out mask))
@@ -669,7 +669,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11n402G(int size, double span = 130e6)
+        public IEnhSpectralMask Get11n402G(int size, double span = 130)
         {
             IEnhSpectralMask mask = null;
             if (!m_11n402G.TryGetValue(size, out mask))
@@ -679,7 +679,7 @@ namespace SivPlatform
             }
             return mask;
         }
-        public IEnhSpectralMask Get11n405G(int size, double span = 130e6)
+        public IEnhSpectralMask Get11n405G(int size, double span = 130)
         {
             IEnhSpectralMask mask = null;
             if (!m_11n40.TryGetValue(size, out mask))
@@ -690,7 +690,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ac202G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11ac202G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac202G.TryGetValue(size, out mask))
@@ -700,7 +700,7 @@ namespace SivPlatform
             }
             return mask;
         }
-        public IEnhSpectralMask Get11ac205G(int size, double span = 68e6)
+        public IEnhSpectralMask Get11ac205G(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac20.TryGetValue(size, out mask))
@@ -711,7 +711,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ac402G(int size, double span = 130e6)
+        public IEnhSpectralMask Get11ac402G(int size, double span = 130)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac402G.TryGetValue(size, out mask))
@@ -721,7 +721,7 @@ namespace SivPlatform
             }
             return mask;
         }
-        public IEnhSpectralMask Get11ac405G(int size, double span = 130e6)
+        public IEnhSpectralMask Get11ac405G(int size, double span = 130)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac40.TryGetValue(size, out mask))
@@ -732,7 +732,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ac805G(int size, double span = 250e6)
+        public IEnhSpectralMask Get11ac805G(int size, double span = 250)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac80.TryGetValue(size, out mask))
@@ -743,7 +743,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ac1605G(int size, double span = 500e6)
+        public IEnhSpectralMask Get11ac1605G(int size, double span = 500)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ac160.TryGetValue(size, out mask))
@@ -754,7 +754,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ax20(int size, double span = 68e6)
+        public IEnhSpectralMask Get11ax20(int size, double span = 68)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ax20.TryGetValue(size, out mask))
@@ -765,7 +765,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ax40(int size, double span = 130e6)
+        public IEnhSpectralMask Get11ax40(int size, double span = 130)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ax40.TryGetValue(size, out mask))
@@ -776,7 +776,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ax80(int size, double span = 250e6)
+        public IEnhSpectralMask Get11ax80(int size, double span = 250)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ax80.TryGetValue(size, out mask))
@@ -787,7 +787,7 @@ namespace SivPlatform
             return mask;
         }
 
-        public IEnhSpectralMask Get11ax160(int size, double span = 500e6)
+        public IEnhSpectralMask Get11ax160(int size, double span = 500)
         {
             IEnhSpectralMask mask = null;
             if (!m_11ax160.TryGetValue(size, out mask))

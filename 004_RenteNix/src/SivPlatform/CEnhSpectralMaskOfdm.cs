@@ -4,12 +4,12 @@ namespace SivPlatform
     internal class CEnhSpectralMask11a : CEnhSpectralMaskOfdm20
     {
         public CEnhSpectralMask11a(int size)
-            : base(size, -40, -28, -20, -20, -28, -40)
+            : base(size, -40, -40, -28, -20, -20, -28, -40, -40)
         {
         }
 
         public CEnhSpectralMask11a(int size, double level_m30, double level_m20, double level_m11, double level_p11, double level_p20, double level_p30)
-            : base(size, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30)
+            : base(size, level_m30, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30, level_p30)
         {
         }
     }
@@ -18,12 +18,12 @@ namespace SivPlatform
     internal class CEnhSpectralMask11n20 : CEnhSpectralMaskOfdm20
     {
         public CEnhSpectralMask11n20(int size)
-            : base(size, -45, -28, -20, -20, -28, -45)
+            : base(size, -45, -45, -28, -20, -20, -28, -45, -45)
         {
         }
 
         public CEnhSpectralMask11n20(int size, double level_m30, double level_m20, double level_m11, double level_p11, double level_p20, double level_p30)
-            : base(size, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30)
+            : base(size, level_m30, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30, level_p30)
         {
         }
     }
@@ -32,12 +32,12 @@ namespace SivPlatform
     internal class CEnhSpectralMask11ac20 : CEnhSpectralMaskOfdm20
     {
         public CEnhSpectralMask11ac20(int size)
-            : base(size, -40, -28, -20, -20, -28, -40)
+            : base(size, -40, -40, -28, -20, -20, -28, -40, -40)
         {
         }
 
         public CEnhSpectralMask11ac20(int size, double level_m30, double level_m20, double level_m11, double level_p11, double level_p20, double level_p30)
-            : base(size, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30)
+            : base(size, level_m30, level_m30, level_m20, level_m11, level_p11, level_p20, level_p30, level_p30)
         {
         }
     }
@@ -46,12 +46,12 @@ namespace SivPlatform
     internal class CEnhSpectralMask11n40 : CEnhSpectralMaskOfdm40
     {
         public CEnhSpectralMask11n40(int size)
-            : base(size, -45, -28, -20, -20, -28, -45)
+            : base(size, -45, -45, -28, -20, -20, -28, -45, -45)
         {
         }
 
         public CEnhSpectralMask11n40(int size, double level_m60, double level_m40, double level_m21, double level_p21, double level_p40, double level_p60)
-            : base(size, level_m60, level_m40, level_m21, level_p21, level_p40, level_p60)
+            : base(size, level_m60, level_m60, level_m40, level_m21, level_p21, level_p40, level_p60, level_p60)
         {
         }
 
@@ -61,12 +61,12 @@ namespace SivPlatform
     internal class CEnhSpectralMask11ac40 : CEnhSpectralMaskOfdm40
     {
         public CEnhSpectralMask11ac40(int size)
-            : base(size, -40, -28, -20, -20, -28, -40)
+            : base(size, -40, -40, -28, -20, -20, -28, -40, -40)
         {
         }
 
         public CEnhSpectralMask11ac40(int size, double level_m60, double level_m40, double level_m21, double level_p21, double level_p40, double level_p60)
-            : base(size, level_m60, level_m40, level_m21, level_p21, level_p40, level_p60)
+            : base(size, level_m60, level_m60, level_m40, level_m21, level_p21, level_p40, level_p60, level_p60)
         {
         }
 
